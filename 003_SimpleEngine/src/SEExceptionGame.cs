@@ -145,7 +145,7 @@ namespace SimpleEngine
 			// The body is escaped so newlines and '&' in the error text cannot break the mailto
 			// query. A null message becomes an empty body.
 			string mailto = "mailto:bugs@selvotix.com?subject=Bug in game '"+SECore.GameName+"'"+"&body="+Uri.EscapeDataString(BadNews ?? "");
-			System.Diagnostics.Process.Start(mailto);
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(mailto) { UseShellExecute = true });
 		}
 	}
 }

@@ -189,7 +189,7 @@ namespace SimpleEngine
                 vertexBufferBinding = new VertexBufferBinding(instanceDataStream, 0, 1);
 
                 vertexBufferBindingArray = new VertexBufferBinding[2];
-                vertexBufferBindingArray[0] = vertexBuffer;
+                vertexBufferBindingArray[0] = new VertexBufferBinding(vertexBuffer);
                 vertexBufferBindingArray[1] = vertexBufferBinding;
             }
 

@@ -145,7 +145,7 @@ namespace SimpleEngine
                 });
                 SEProcess localAnimation = localWidget.GetMoveScript(300, startPoint, new Vector3(localWidget.Position.X, localY, 0));
 
-                SEProcessable fadeAway = new SEProcess();
+                SEProcess fadeAway = new SEProcess();
                 ((SEProcess)fadeAway).Type = 1;
                 ((SEProcess)fadeAway).Add(new SEPauser(FadeTime));
                 ((SEProcess)fadeAway).Add(localWidget.GetFadeOutScript(5000));
