@@ -64,7 +64,7 @@ public class CellLevel00 : CellLevel {
     StartCameraTweener();
     game.HideCursor();
     stats.Active = false;
-    game.GameState = GameState.NeuroblastomaBriefing;
+    game.GameState = GameState.Cutscene;
   }
 
   public override void StartMusic() {

@@ -131,7 +131,7 @@ public class CellLevel01 : CellLevel
 		introScript.Type = SEProcessType.Asynchronous;
 		introScript.Add(new SEDelegator(o => 
 		{
-			game.GameState = GameState.ControlsDisabled;
+			game.GameState = GameState.Cutscene;
 			((Cell)game).screenCurrent = CellScreens.Help; 
 		}));
 		introScript.Add(new SEPauser(1000));
@@ -222,7 +222,7 @@ public class CellLevel01 : CellLevel
 	{
 		base.Start (now);
 		// Controls stay off until the cutscene and intro script hand control back.
-		game.GameState = GameState.ControlsDisabled;
+		game.GameState = GameState.Cutscene;
 		hudCancerState = HUDState.Won;
 		((Cell)game).hasBuckyfiber = true;
 		((Cell)game).hasBullets = true;
@@ -549,7 +549,7 @@ public class CellLevel01 : CellLevel
 			CS04.Type = SEProcessType.Asynchronous;
             CS04.Add(new SEDelegator((o) =>
             {
-                game.GameState = GameState.ControlsDisabled;	// cutscenes disables controls
+                game.GameState = GameState.Cutscene;	// cutscenes disables controls
                 ((Cell)game).screenCurrent = CellScreens.CS04;
                 voicePlaying = true;
             }));
@@ -588,7 +588,7 @@ public class CellLevel01 : CellLevel
 	{
 		base.UpdateState ();
 		// If the game has ended, or we already know the game is over, don't bother running thru the rest of this.
-		if (game.GameState == GameState.ControlsDisabled)
+		if (game.GameState == GameState.Cutscene)
 			return;
 
 		// The level is lost in one of two cases: (1) run out of membrane, or (2) the cancer has grown beyond the limit.

@@ -106,7 +106,7 @@ public class CellLevel02 : CellLevel
 
         SEProcess vectorScript = GetHelpTextScript(new string[] { Strings.Help_Vector_1, Strings.Help_Vector_2, Strings.Help_Vector_3 }, new Color[] { Color.DarkSalmon, Color.White, Color.White });
         introScript = new SEProcess();
-        introScript.Type = SEProcess.DestructionTypes.Parallel;
+        introScript.Type = SEProcessType.Asynchronous;
         // voicePlaying stays true for the whole intro and is cleared only once the player
         // dismisses the overlay and the vector hints finish.
         introScript.Add(new SEDelegator(delegate (object o) { voicePlaying = true; }));

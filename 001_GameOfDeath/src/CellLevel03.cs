@@ -82,7 +82,7 @@ public class CellLevel03 : CellLevel
         introScript.Type = SEProcessType.Progressor;
         introScript.Add(new SEDelegator((o) =>
         {
-            game.GameState = GameState.PlayingHelp;
+            game.GameState = GameState.Help;
             ((Cell)game).screenCurrent = CellScreens.Help;
             voicePlaying = true;
         }));
@@ -188,7 +188,7 @@ public class CellLevel03 : CellLevel
 
         // Help state is entered straight away so that UpdateState skips its win and loss checks
         // until the intro hands control back.
-        game.GameState = GameState.PlayingHelp;
+        game.GameState = GameState.Help;
         ((Cell)game).screenCurrent = CellScreens.Help;
         ((Cell)game).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState(CellTypes.Seed, CellStates.Immature) + game.gameReactor.model.CountCellsOfTypeAndState(CellTypes.Seed, CellStates.Dormant);
 
@@ -251,7 +251,7 @@ public class CellLevel03 : CellLevel
             CS05.Type = SEProcessType.Progressor;
             CS05.Add(new SEDelegator((o) =>
             {
-                game.GameState = GameState.PlayingHelp;
+                game.GameState = GameState.Help;
                 ((Cell)game).screenCurrent = CellScreens.CS05;
                 game.audioManager.Play("Voice/CS05/CS05");
                 voicePlaying = true;
@@ -826,7 +826,7 @@ public class CellLevel03 : CellLevel
         base.UpdateState();
         // No win or loss is judged during help or cut scenes, so counts taken while the board is
         // still forming cannot end the level.
-        if (game.GameState == GameState.PlayingHelp)
+        if (game.GameState == GameState.Help)
         {
             return;
         }

@@ -86,7 +86,7 @@ using Microsoft.Xna.Framework.Graphics;
 				// Pushes the last voice finish time 5000 ms ahead, which holds off other voice
 				// lines until the intro has had its turn.
 				voiceLastFinishTime = SECore.now + 5000;
-				game.GameState = GameState.Level;
+				game.GameState = GameState.Playing;
 				((Cell)game).screenCurrent = CellScreens.Playing;
 				SetDefaultSong();
 								
@@ -184,7 +184,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 			// While the state is StoryBoard, UpdateState returns early, so no win or loss can fire
 			// until the intro script switches to Level.
-			game.GameState = GameState.StoryBoard;
+			game.GameState = GameState.Cutscene;
 			((Cell)game).screenCurrent = CellScreens.Help;
 
 		
@@ -593,7 +593,7 @@ using Microsoft.Xna.Framework.Graphics;
 		{
 			base.UpdateState();
 			// No scoring while the intro storyboard is on screen.
-			if (game.GameState == GameState.StoryBoard)
+			if (game.GameState == GameState.Cutscene)
 			{
 				return;
 			}

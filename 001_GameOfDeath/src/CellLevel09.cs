@@ -85,10 +85,10 @@ public class CellLevel09 : CellLevel
 		base.PreloadThreaded();
         SEProcess fadeOutGameplay = game.black.GetFadeOutScript(1000);
         introScript = new SEProcess();
-        introScript.Type = SE.PROCESS_SERIES_CHRONO;
+        introScript.Type = SEProcessType.Series;
 		introScript.Add(new SEDelegator(delegate(object o)
 			{
-				game.GameState = GameState.DemoPauseNo;
+				game.GameState = GameState.Cutscene;
 				((Cell)game).screenCurrent = CellScreens.Help;
 				voicePlaying = true;
             }));
@@ -96,7 +96,7 @@ public class CellLevel09 : CellLevel
             {
                 voicePlaying = false;
                 voiceLastFinishTime = SECore.now + 5000L;
-                game.GameState = GameState.GamePlay;
+                game.GameState = GameState.Playing;
                 ((Cell)game).screenCurrent = CellScreens.Playing;
                 SetDefaultSong();
             }));
@@ -173,7 +173,7 @@ public class CellLevel09 : CellLevel
         ((Cell)game).hasBullets = true;
         ((Cell)game).hasCutter = true;
 
-		game.GameState = GameState.DemoPauseNo;
+		game.GameState = GameState.Cutscene;
 		((Cell)game).screenCurrent = CellScreens.Help;
 		info1Played = false;
 		jigSpawnDelay = 7000;
@@ -240,7 +240,7 @@ public class CellLevel09 : CellLevel
 				game.processHost.Add(gameScriptSpawn);
             }));
 		gameScriptOutro = new SEProcess();
-		gameScriptOutro.Type = SE.PROCESS_SERIES_CHRONO;
+		gameScriptOutro.Type = SEProcessType.Series;
 		gameScriptOutro.Add(new SEDelegator(delegate(object o)
 			{
 				state09 = CellLevel09.CellLevel09State.Dying;
@@ -251,12 +251,12 @@ public class CellLevel09 : CellLevel
                 ((Cell)game).redFlash.fadeInTweener.Duration = 1500L;
                 ((Cell)game).redFlash.FadeIn();
 				game.audioManager.Play("RadiationPulse");
-				game.GameState = GameState.ScreenWin;
+				game.GameState = GameState.GameWon;
             }));
 		gameScriptOutro.Add(new SEPauser(4000));
 		gameScriptOutro.Add(new SEDelegator(delegate(object o)
 			{
-				game.GameState = GameState.DemoPauseNo;
+				game.GameState = GameState.Cutscene;
 				HUDCancerState = HUDState.Normal;
 				HUDSeedState = HUDState.Normal;
 				HUDMembraneState = HUDState.Normal;
@@ -297,7 +297,7 @@ public class CellLevel09 : CellLevel
 	public override void UpdateState()
 	{
 		base.UpdateState();
-		if (game.GameState == GameState.DemoPauseNo)
+		if (game.GameState == GameState.Cutscene)
 		{
 			return;
 		}

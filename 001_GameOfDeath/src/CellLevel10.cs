@@ -61,10 +61,10 @@ public class CellLevel10 : CellLevel
         base.PreloadThreaded();
 
         introScript = new SEProcess();
-        introScript.Type = SEProcess.types.FREE;
+        introScript.Type = SEProcessType.Destroy;
         introScript.Add(new SEDelegator(delegate(object o)
         {
-            game.GameState = GameState.LevelIntroVoiceover;
+            game.GameState = GameState.Cutscene;
             ((Cell)game).screenCurrent = CellScreens.Help;
             voicePlaying = true;
         }));
@@ -233,7 +233,7 @@ public class CellLevel10 : CellLevel
 
         hudCancerState = HUDState.Won;
 
-        game.GameState = GameState.LevelIntroVoiceover;
+        game.GameState = GameState.Cutscene;
         ((Cell)game).screenCurrent = CellScreens.Help;
     }
 
@@ -307,7 +307,7 @@ public class CellLevel10 : CellLevel
             secondImg2.Layer = layer + 5;
 
             SEProcess fade_page_1 = new SEProcess();
-            fade_page_1.Type = SEProcess.types.FREE;
+            fade_page_1.Type = SEProcessType.Destroy;
             fade_page_1.Add(new SEDelegator(delegate(object o)
             {
                 black.Alpha = 0;
@@ -319,7 +319,7 @@ public class CellLevel10 : CellLevel
             panel1Fade.Processor = new SEProcessSynchronizerStatic();
             panel1Fade.Add(panel1.GetFadeOutScript(500));
             panel1Fade.Add(black.GetFadeInScript(500));
-            panel1Fade.Type = SEProcess.types.FREE;
+            panel1Fade.Type = SEProcessType.Destroy;
             fade_page_1.Add(panel1Fade);
             fade_page_1.Add(new SEPauser(2000));
             fade_page_1.Add(new SEDelegator(delegate(object o)
@@ -329,13 +329,13 @@ public class CellLevel10 : CellLevel
             }));
 
             SEProcess harrowFade = new SEProcess();
-            harrowFade.Type = SEProcess.types.FREE;
+            harrowFade.Type = SEProcessType.Destroy;
             harrowFade.Processor = new SEProcessSynchronizerStatic();
             harrowFade.Add(harrow1.GetFadeOutScript(500));
             harrowFade.Add(harrow2.GetFadeOutScript(500));
 
             SEProcess secondImgFade = new SEProcess();
-            secondImgFade.Type = SEProcess.types.FREE;
+            secondImgFade.Type = SEProcessType.Destroy;
             secondImgFade.Processor = new SEProcessSynchronizerStatic();
             secondImgFade.Add(secondImg1.GetFadeOutScript(3500));
             secondImgFade.Add(secondImg2.GetFadeOutScript(3500));
@@ -348,7 +348,7 @@ public class CellLevel10 : CellLevel
             ((Cell)game).gradientAnimations[0].flashFunction.Coeff = 0.6f;
 
             CS08 = new SEProcess();
-            CS08.Type = SEProcess.types.FREE;
+            CS08.Type = SEProcessType.Destroy;
 
             CS08.Add(new SEDelegator(delegate(object o)
             {
@@ -365,7 +365,7 @@ public class CellLevel10 : CellLevel
                     ((Cell)game).redFlash.widget.Alpha = 0;
                 }
 
-                game.GameState = GameState.LevelIntroVoiceover;
+                game.GameState = GameState.Cutscene;
                 ((Cell)game).screenCurrent = CellScreens.CS08;
                 voicePlaying = true;
 
@@ -588,7 +588,7 @@ public class CellLevel10 : CellLevel
     {
         // FREE type matches the other scripts that are re-added to processHost repeatedly.
         spawnPauser = new SEPauser(90000);
-        spawnPauser.Type = SEProcess.types.FREE;
+        spawnPauser.Type = SEProcessType.Destroy;
         gameScriptSpawn = new SEProcess();
         gameScriptSpawn.Add(spawnPauser);
         gameScriptSpawn.Add(new SEMessageSender(this, "SpawnAJig"));
@@ -710,7 +710,7 @@ public class CellLevel10 : CellLevel
 
         // No win or loss is judged during the cutscene or intro voiceover. Start() sets this
         // state, and the intro script switches it to Playing.
-        if (game.GameState == GameState.LevelIntroVoiceover)
+        if (game.GameState == GameState.Cutscene)
             return;
 
         // A missing membrane key means no membrane cells remain, which is treated as the same loss

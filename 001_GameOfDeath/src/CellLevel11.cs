@@ -277,7 +277,7 @@ public class CellLevel11 : CellLevel {
             CS09.Add(
                 new SEDelegator(
                 delegate {
-                    game.GameState = GameState.CutScene;
+                    game.GameState = GameState.Cutscene;
                     game.screenCurrent = CellScreens.CS09;
                     game.audioManager.Play("Voice/CS09/CS09");
                     voicePlaying = true;
@@ -570,7 +570,7 @@ public class CellLevel11 : CellLevel {
         base.UpdateState();
         // During the cut scene the counts are not judged, so the level cannot end while CS09 is
         // playing.
-        if (game.GameState == GameState.CutScene)
+        if (game.GameState == GameState.Cutscene)
             return;
         // If there is no membrane key in the counts at all, the membrane has been wiped out. In
         // that case the level is lost before any of the lookups below can throw.

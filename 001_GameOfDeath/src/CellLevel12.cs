@@ -75,7 +75,7 @@ public class CellLevel12 : CellLevel
         base.PreloadThreaded();
 
         introScript = new SEProcess();
-        introScript.Type = SEProcess.MANUAL;
+        introScript.Type = SEProcessType.Progressor;
         // The first step runs immediately when the intro process starts: gameplay, music, five
         // initial germs, the spawn loop and the delayed hint all begin before the fade-out
         // finishes.
@@ -85,7 +85,7 @@ public class CellLevel12 : CellLevel
             // Pushes the last-voice time five seconds ahead so ambient voice lines do not cut into
             // the intro.
             voiceLastFinishTime = SECore.now + 5000;
-            game.GameState = GameState.Running;
+            game.GameState = GameState.Playing;
             ((Cell)game).screenCurrent = CellScreens.Playing;
             SetDefaultSong();
             for (int i = 0; i < 5; i++)
@@ -380,7 +380,7 @@ public class CellLevel12 : CellLevel
         base.UpdateState();
 
         // State checks are skipped while a reaction is running, since cell counts are in flux.
-        if (game.GameState == GameState.ReactionActive)
+        if (game.GameState == GameState.Playing)
         {
             return;
         }

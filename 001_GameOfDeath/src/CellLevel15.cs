@@ -96,11 +96,11 @@ public class CellLevel15 : CellLevel
         SEProcess titleScript = GetHelpTextScript(new string[] { Strings.Help_Lev15_A0 }, new Color[] { Color.LightYellow });
 
         this.introScript = new SEProcess();
-        this.introScript.Type = SEProcess.ProcessType.Sequence;
+        this.introScript.Type = SEProcessType.Series;
 
         this.introScript.Add(new SEDelegator(delegate (object o)
         {
-            this.game.GameState = GameOfDeath.GameState.GameStateHelp;
+            this.game.GameState = GameOfDeath.GameState.Help;
             ((Cell)this.game).screenCurrent = CellScreens.Help;
 
             this.voicePlaying = true;
@@ -114,7 +114,7 @@ public class CellLevel15 : CellLevel
             // Pushes the last-voice time 5 s into the future, which keeps other voice lines back
             // for a moment after the help screen closes.
             this.voiceLastFinishTime = SECore.now + 5000;
-            this.game.GameState     = GameOfDeath.GameState.GameStatePlaying;
+            this.game.GameState     = GameOfDeath.GameState.Playing;
             ((Cell)this.game).screenCurrent = CellScreens.Playing;
             this.SetDefaultSong();
         }));
@@ -253,7 +253,7 @@ public class CellLevel15 : CellLevel
 
         // The level opens on the help screen. UpdateState skips all win and lose checks while this
         // state holds.
-        game.GameState = GameOfDeath.GameState.GameStateHelp;
+        game.GameState = GameOfDeath.GameState.Help;
         ((Cell)game).screenCurrent = CellScreens.Help;
     }
 
@@ -654,10 +654,10 @@ public class CellLevel15 : CellLevel
 
 
             CS11 = new SEProcess();
-            CS11.Type = SEProcess.ProcessType.Sequence;
+            CS11.Type = SEProcessType.Series;
             CS11.Add(new SEDelegator(delegate(object o)
             {
-                this.game.GameState = GameOfDeath.GameState.GameStateHelp;
+                this.game.GameState = GameOfDeath.GameState.Help;
                 ((Cell)this.game).screenCurrent = CellScreens.CS11;
 
                 this.voicePlaying = true;
@@ -994,7 +994,7 @@ public class CellLevel15 : CellLevel
         base.UpdateState();
         
         // No win or lose checks run while the help or cutscene screen is up.
-        if (game.GameState == GameOfDeath.GameState.GameStateHelp) return;
+        if (game.GameState == GameOfDeath.GameState.Help) return;
 
         // No membrane entry in counts at all means the membrane is gone, so this counts as lost.
         if (!counts.ContainsKey(CellLib.CELL_TYPE_MEMBRANE))

@@ -112,7 +112,7 @@ public class CellLevel18 : CellLevel
                 // Holds off the next ambient voice line for 5000 ms after the intro hands control
                 // back to the player.
                 voiceLastFinishTime = SECore.now + 5000;
-                game.GameState = GameState.PlayingNotStarted;
+                game.GameState = GameState.Cutscene;
                 ((Cell)game).screenCurrent = CellScreens.Playing;
                 SetDefaultSong();
                 // Gameplay and its respawn clocks only start when the intro finishes, not at
@@ -427,7 +427,7 @@ public class CellLevel18 : CellLevel
             {
                 // The first 3000 ms fade runs with the state still live, before the switch to
                 // Cutscene.
-                game.GameState = GameState.PlayingLive;
+                game.GameState = GameState.Playing;
             }));
             CS13.Add(game.black.GetFadeInScript(3000));
             CS13.Add(new SEDelegator(delegate(object o)

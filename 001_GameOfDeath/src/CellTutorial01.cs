@@ -167,7 +167,7 @@ public class CellTutorial01 : CellLevel
 			{
 				// Menu state makes UpdateState return early, so the level cannot be won or lost
 				// while the help screen is up.
-				game.GameState = GameState.Menu;
+				game.GameState = GameState.Help;
 				((Cell)game).screenCurrent = CellScreens.Help;
 				((Cell)game).SetSongJumpTarget("CS01SongEnd2", 1);
 			}
@@ -193,7 +193,7 @@ public class CellTutorial01 : CellLevel
 				// Pushes the last-voice time 5 s into the future, counted from when gameplay
 				// starts.
 				voiceLastFinishTime = SECore.now + 5000;
-				game.GameState = GameState.Gameplay;
+				game.GameState = GameState.Playing;
 				((Cell)game).screenCurrent = CellScreens.Playing;
 				StartGameplay();
 			}
@@ -233,7 +233,7 @@ public class CellTutorial01 : CellLevel
 
 		// The level opens in the menu state behind a fully black cover. The board stays hidden and
 		// the win/lose checks stay idle until introScript switches to gameplay.
-		game.GameState = GameState.Menu;
+		game.GameState = GameState.Help;
 		((Cell)game).screenCurrent = CellScreens.Help;
 		game.black.Alpha = 255;
 	}
@@ -520,7 +520,7 @@ public class CellTutorial01 : CellLevel
 
 			CS01.Add(new SEDelegator(delegate(object o)
 				{
-					game.GameState = GameState.Menu;
+					game.GameState = GameState.Help;
 					((Cell)game).screenCurrent = CellScreens.CS01;
 
 					// Set here while the cutscene voice plays. It is cleared in introScript when
@@ -685,7 +685,7 @@ public class CellTutorial01 : CellLevel
 
 		///////////////////////////////////////////
 		// Game over
-		if (game.GameState == GameState.Menu) return;
+		if (game.GameState == GameState.Help) return;
 
 		// Adds key 32 with a count of 0 if it is absent, so the lookup below cannot throw. A zero
 		// count is at or below the win threshold, so that case ends as a win.

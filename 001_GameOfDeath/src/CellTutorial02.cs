@@ -140,12 +140,12 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 		// Create intro
 		introScript = new SEProcess();
 		// Added to the process host in PlayIntro and removed in End if still running.
-		introScript.Type = SEProcess.TYPE.SINGLE;
+		introScript.Type = SEProcessType.Destroy;
 
 		// Set up initial buffered view showing tutorial
 		introScript.Add(new SEDelegator(delegate(object o)
 		{
-			game.GameState = GameState.HELP;
+			game.GameState = GameState.Help;
 			((Cell)game).screenCurrent = CellScreens.Help;
 		}));
 
@@ -171,7 +171,7 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 		{
 			voicePlaying = false;
 			voiceLastFinishTime = SECore.now + 5000;
-			game.GameState = GameState.FLOWING;
+			game.GameState = GameState.Playing;
 			((Cell)game).screenCurrent = CellScreens.Playing;
 			SetDefaultSong();
 		}));
@@ -257,7 +257,7 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 		((Cell)game).hasCutter = false;
 
 		// Start paused to ensure screen / UI are paused to load.
-		game.GameState = GameState.HELP;
+		game.GameState = GameState.Help;
 		((Cell)game).screenCurrent = CellScreens.Help;
 	}
 
@@ -378,7 +378,7 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 
 		// Win and loss checks are skipped while help screens are up, so the player cannot lose
 		// during the intro.
-		if (game.GameState == GameState.HELP)
+		if (game.GameState == GameState.Help)
 			return;
 
 		if (!terminated)

@@ -99,7 +99,7 @@ public class CellTutorial04 : CellLevel
             voicePlaying = false;
             // Voice lines wait until 5000 ms after this step runs.
             voiceLastFinishTime = SECore.now + 5000;
-            game.GameState = GameState.Simulating;
+            game.GameState = GameState.Playing;
             (game as Cell).screenCurrent = CellScreens.Playing;
         }));
 

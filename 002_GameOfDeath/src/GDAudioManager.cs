@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 using SimpleEngine;
 
 namespace GameOfDeath
@@ -432,7 +431,7 @@ namespace GameOfDeath
             {
                 Duck();
             }
-            if (ducked && sounds[name].DuckType == SEDuckType.ShouldNotCauseDuck)
+            if (ducked && sounds[name].DuckType == SEDuckType.ShouldDuck)
             {
                 sounds[name].NextInstance.Volume = sounds[name].DuckVolume;
             }
@@ -483,7 +482,7 @@ namespace GameOfDeath
             {
                 Duck();
             }
-            if (ducked && sounds[name].DuckType == SEDuckType.ShouldNotCauseDuck)
+            if (ducked && sounds[name].DuckType == SEDuckType.ShouldDuck)
             {
                 // The caller's volume is scaled by the same ratio as the duck, for example 0.8 *
                 // (0.3 / 0.6) = 0.4. This divides by Volume, so a sound whose Volume is zero must
@@ -751,7 +750,7 @@ namespace GameOfDeath
             SendMessage("Ducked");
             foreach (string sound in sounds.Keys)
             {
-                if (sounds[sound].DuckType == SEDuckType.ShouldNotCauseDuck)
+                if (sounds[sound].DuckType == SEDuckType.ShouldDuck)
                 {
                     for (int i = 0; i < sounds[sound].Instances.Length; i++)
                     {
@@ -823,7 +822,7 @@ namespace GameOfDeath
             SendMessage("Unducked");
             foreach (string sound in sounds.Keys)
             {
-                if (sounds[sound].DuckType == SEDuckType.ShouldNotCauseDuck)
+                if (sounds[sound].DuckType == SEDuckType.ShouldDuck)
                 {
                     for (int i = 0; i < sounds[sound].Instances.Length; i++)
                     {

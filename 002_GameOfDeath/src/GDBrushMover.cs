@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using SimpleEngine;
-using MathLib;
 
 
 namespace GameOfDeath

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using SimpleEngine;
-using MathLib;
 
 
 namespace GameOfDeath

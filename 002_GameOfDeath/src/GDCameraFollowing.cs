@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
-using SimpleModel;
 using SimpleEngine;
 using System.Diagnostics;
 
@@ -73,22 +72,22 @@ namespace GameOfDeath
             }
             switch (cursorOrientation)
             {
-                case GDDirection.FORWARD:
+                case GDDirection.Front:
                     offsetsComposited = Vector3.Transform(Offsets + BackLean, rotMatrix);
                     break;
-                case GDDirection.BACK:
+                case GDDirection.Back:
                     offsetsComposited = Vector3.Transform(Offsets + FrontLean, rotMatrix);
                     break;
-                case GDDirection.WEST:
+                case GDDirection.Left:
                     offsetsComposited = Vector3.Transform(Offsets + LeftLean, rotMatrix);
                     break;
-                case GDDirection.EAST:
+                case GDDirection.Right:
                     offsetsComposited = Vector3.Transform(Offsets + RightLean, rotMatrix);
                     break;
-                case GDDirection.UP:
+                case GDDirection.Up:
                     offsetsComposited = Vector3.Transform(Offsets + UpLean, rotMatrix);
                     break;
-                case GDDirection.DOWN:
+                case GDDirection.Down:
                     offsetsComposited = Vector3.Transform(Offsets + DownLean, rotMatrix);
                     break;
             }
@@ -431,8 +430,8 @@ namespace GameOfDeath
                         // the other pair of axes. The result is then rotated to the camera side.
                         switch (cursorOrientation)
                         {
-                            case GDDirection.FORWARD:
-                            case GDDirection.BACK:
+                            case GDDirection.Front:
+                            case GDDirection.Back:
                                 if (alternatePlane)
                                 {
                                     toMove = new Vector3(moveToX * 0.02f, 0, moveToY * 0.02f);
@@ -442,8 +441,8 @@ namespace GameOfDeath
                                     toMove = new Vector3(moveToX * 0.02f, -moveToY * 0.02f, 0);
                                 }
                                 break;
-                            case GDDirection.WEST:
-                            case GDDirection.EAST:
+                            case GDDirection.Left:
+                            case GDDirection.Right:
                                 if (alternatePlane)
                                 {
                                     toMove = new Vector3(moveToX * 0.02f, -moveToY * 0.02f, 0);
@@ -453,8 +452,8 @@ namespace GameOfDeath
                                     toMove = new Vector3(0, -moveToY * 0.02f, moveToX * 0.02f);
                                 }
                                 break;
-                            case GDDirection.UP:
-                            case GDDirection.DOWN:
+                            case GDDirection.Up:
+                            case GDDirection.Down:
                                 if (alternatePlane)
                                 {
                                     toMove = new Vector3(moveToX * 0.02f, moveToY * 0.02f, 0);
@@ -525,22 +524,22 @@ namespace GameOfDeath
                         // camera.
                         switch (cursorOrientation)
                         {
-                            case GDDirection.FORWARD:
+                            case GDDirection.Front:
                                 toMove = new Vector3(0, 0, -moveFactor * 0.01f);
                                 break;
-                            case GDDirection.BACK:
+                            case GDDirection.Back:
                                 toMove = new Vector3(0, 0, moveFactor * 0.01f);
                                 break;
-                            case GDDirection.WEST:
+                            case GDDirection.Left:
                                 toMove = new Vector3(-moveFactor * 0.01f, 0, 0);
                                 break;
-                            case GDDirection.EAST:
+                            case GDDirection.Right:
                                 toMove = new Vector3(moveFactor * 0.01f, 0, 0);
                                 break;
-                            case GDDirection.UP:
+                            case GDDirection.Up:
                                 toMove = new Vector3(0, moveFactor * 0.01f, 0);
                                 break;
-                            case GDDirection.DOWN:
+                            case GDDirection.Down:
                                 toMove = new Vector3(0, -moveFactor * 0.01f, 0);
                                 break;
                         }

@@ -2,10 +2,6 @@ namespace GameOfDeath {
     /// <summary>
     /// The two enums order faces differently, so a value of one must not be cast to the other.
     /// </summary>
-    public enum GDDirection {
-        Left, Right, Up, Down, Front, Back
-    }
-
     public enum GDFaceIndex {
         Front, Right, Back, Left, Top, Bottom
     }

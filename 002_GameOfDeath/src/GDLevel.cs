@@ -1,4 +1,4 @@
-using System; using System.Collections.Generic; using System.Linq; using System.Text; using Microsoft.Xna.Framework; using Microsoft.Xna.Framework.Input; using Microsoft.Xna.Framework.Graphics; using Microsoft.Xna.Framework.Audio; using Microsoft.Xna.Framework.Content; using Microsoft.Xna.Framework.Media; using SimpleModel; using SimpleEngine;
+using System; using System.Collections.Generic; using System.Linq; using System.Text; using Microsoft.Xna.Framework; using Microsoft.Xna.Framework.Input; using Microsoft.Xna.Framework.Graphics; using Microsoft.Xna.Framework.Audio; using Microsoft.Xna.Framework.Content; using Microsoft.Xna.Framework.Media; using SimpleEngine;
 
 namespace GameOfDeath
 {
@@ -94,7 +94,7 @@ namespace GameOfDeath
         public virtual void PlayVoice(string soundName)
         {
             SEProcess voiceProcess = new SEProcess();
-            SEPauser voicePauser = new SEPauser(game.audioManager, "SoundStopped", soundName);
+            SEPauser voicePauser = new SEPauser(game.audioManager, "SoundStopped", new object[] { soundName });
             game.audioManager.PlayAndWatch(soundName);
 
             voicePlaying = true;

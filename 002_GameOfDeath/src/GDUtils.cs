@@ -4,20 +4,12 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 using SimpleEngine;
 
 
 namespace GameOfDeath
 {
-    public unsafe delegate CommitDelegate CommitOpDelegate(CellActionDelegate commitTo, CellActionDelegate revertTo, ref GDCellChangeList changeList);
-    public unsafe delegate int CompositeColorDelegate(GDCompositionArgs* args);
-    public unsafe delegate void CellOpDelegate(GDCell cell, int value);
-
-    public delegate int CountCellsDelegate(ref GDCell cell, ref GDCell[][][] gameBoard, int type);
-    public delegate void NeighborsFastDelegate(ref GDCell cell, ref GDCell[][][] gameBoard, ref GDCell[] retList);
-    public delegate int CountCellsFastDelegate(ref GDCell[] neighbors, int type);
 
     [Flags]
     public enum GDDirection
@@ -28,16 +20,6 @@ namespace GameOfDeath
         Right = 3,
         Up = 4,
         Down = 5
-    }
-
-    public struct GDCellChangeList
-    {
-        public bool cellTypeChanged;
-        public bool cellStateChanged;
-        public bool cellModifierChanged;
-        public int cellType;
-        public int cellState;
-        public int cellModifier;
     }
 
     public delegate bool GDFilterForCellDelegate(ref GDCell cell);

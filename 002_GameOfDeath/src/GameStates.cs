@@ -6,7 +6,8 @@ namespace GameOfDeath {
     /// with Playing gives 3, which collides with no flag.
     /// </summary>
     public enum GameState {
-        Inactive = 0, Playing = 1, UI = 2, Morphing = (1 << 2), Paused = (1 << 3), Title = (1 << 4)
+        Inactive = 0, Playing = 1, UI = 2, Morphing = (1 << 2), Paused = (1 << 3), Title = (1 << 4),
+        Help = (1 << 5), Cutscene = (1 << 6), GameWon = (1 << 7), GameOver = (1 << 8)
     }
 
     /// <summary>

@@ -23,7 +23,7 @@ namespace GameOfDeath {
     /// <summary>
     /// The thread argument lets each worker keep to its own slice of changes.
     /// </summary>
-    public unsafe delegate void RuleApplier(int *changes, ref GDUberCell[][][] reactCells, GDViewChange** internalChanges, int thread);
+    public unsafe delegate void RuleApplier(nint *changes, ref GDUberCell[][][] reactCells, GDViewChange** internalChanges, int thread);
 
     public delegate bool RuleIsCellActive(GDCell[][][] gameBoard, int i, int j, int k);
 }

@@ -213,7 +213,7 @@ namespace GameOfDeath
         { }
 
 
-        public unsafe void CellApplyRules(int* changes, ref GDUberCell[][][] reactCells, GDViewChange** internalChanges, int thread)
+        public unsafe void CellApplyRules(nint* changes, ref GDUberCell[][][] reactCells, GDViewChange** internalChanges, int thread)
         {
             GDUberCell[] setStack;
             int i, j, k;

@@ -1,0 +1,166 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using SimpleEngine;
+using Xunit;
+
+namespace CellTests
+{
+    /// <summary>Records the names of the messages it receives.</summary>
+    class Inbox : IMessageReceiver, IUpdatable
+    {
+        public List<string> names = new List<string>();
+        public List<float> values = new List<float>();
+        public void MessageReceived(SEMessage message) { names.Add(message.name); }
+        public void Update(float value) { values.Add(value); }
+    }
+
+    public class SimpleEngineTests
+    {
+        static SimpleEngineTests()
+        {
+            if (SECore.stopwatch == null) { SECore.stopwatch = Stopwatch.StartNew(); }
+            SECore.Initialize();
+        }
+
+        static void RunUntilDone(IProcessable p, int maxSteps = 100)
+        {
+            for (int i = 0; i < maxSteps && !p.Process(0); i++) { }
+        }
+
+        [Fact]
+        public void ProcessRunsChildrenInOrderAndSendsDoneOnce()
+        {
+            List<int> order = new List<int>();
+            Inbox inbox = new Inbox();
+            SEProcess p = new SEProcess();
+            p.Add(new SEDelegator(o => order.Add(1)));
+            p.Add(new SEDelegator(o => order.Add(2)));
+            p.Listeners.Add(inbox);
+            p.Start(0);
+            RunUntilDone(p);
+            Assert.Equal(new[] { 1, 2 }, order);
+            p.Process(0);
+            Assert.Single(inbox.names.FindAll(n => n == "Done"));
+        }
+
+        [Fact]
+        public void SynchronizerRunsChildrenTogetherAndDropsFinishedOnes()
+        {
+            SECore.elapsedTime = 100;
+            SEProcess p = new SEProcess();
+            p.Processor = new SEProcessSynchronizer();
+            SEPauser slow = new SEPauser(300);
+            int ticks = 0;
+            p.Add(slow);
+            p.Add(new SEDelegator(o => ticks++));
+            p.Start(0);
+            Assert.False(p.Process(0));
+            Assert.Equal(1, ticks);
+            Assert.Single(p.Processables);
+            Assert.False(p.Process(0));
+            Assert.True(p.Process(0));
+        }
+
+        [Fact]
+        public void PauserWaitsForItsConditionOrItsMessage()
+        {
+            bool open = false;
+            SEPauser until = new SEPauser();
+            until.Until = now => open;
+            until.Start(0);
+            Assert.False(until.Process(0));
+            open = true;
+            Assert.True(until.Process(0));
+
+            SEProcess sender = new SEProcess();
+            SEPauser waiter = new SEPauser(sender, "Go");
+            waiter.Start(0);
+            Assert.False(waiter.Process(0));
+            SEMessage go = default(SEMessage);
+            go.name = "Go";
+            go.from = sender;
+            waiter.MessageReceived(go);
+            Assert.True(waiter.Process(0));
+        }
+
+        [Fact]
+        public void DelayedMessageIsDeliveredByTheProcessHost()
+        {
+            SEProcess host = new SEProcess();
+            host.Processor = new SEProcessSynchronizer();
+            SEProcess old = SECore.ProcessHost;
+            SECore.ProcessHost = host;
+            try
+            {
+                host.Start(0);
+                Inbox inbox = new Inbox();
+                SECore.SendMessageDelayed("Later", inbox);
+                Assert.Empty(inbox.names);
+                host.Process(0);
+                Assert.Equal(new[] { "Later" }, inbox.names);
+            }
+            finally { SECore.ProcessHost = old; }
+        }
+
+        [Fact]
+        public void TweenerLandsOnItsEndValue()
+        {
+            SECore.elapsedTime = 400;
+            Inbox target = new Inbox();
+            SETweenerUpdate t = new SETweenerUpdate(target, 1000, 10f, 20f);
+            t.Listeners.Add(target);
+            t.Start(0);
+            RunUntilDone(t);
+            Assert.Equal(new[] { 10f, 14f, 18f, 20f }, target.values);
+            Assert.Contains("Done", target.names);
+        }
+
+        [Fact]
+        public void PoolHandsBackReturnedItemsAndInitializesThem()
+        {
+            SEPool<SEPauser> pool = new SEPool<SEPauser>(1, () => new SEPauser());
+            SEPauser first = pool.Get();
+            Assert.Contains("Initialize", first.messagesReceived.Keys);
+            pool.Return(first);
+            Assert.Same(first, pool.Get());
+            Assert.Throws<System.InvalidOperationException>(() => pool.Get());
+        }
+
+        [Fact]
+        public void FunctionCurvesAtTheirEndsAndMiddle()
+        {
+            SEFunctionFloat line = new SEFunctionLine();
+            line.Start = 2f;
+            line.End = 6f;
+            Assert.Equal(4f, line.Value(0.5f));
+            SEFunctionAccelDecel ease = new SEFunctionAccelDecel();
+            Assert.Equal(0f, ease.Value(0f));
+            Assert.Equal(0.25f, ease.Value(0.5f));
+            Assert.Equal(1f, ease.Value(1f));
+        }
+
+        [Fact]
+        public void EndCascadesOnlyWhenAskedAndRemovalWaitsForNextProcess()
+        {
+            SEPauser a = new SEPauser(), b = new SEPauser();
+            SEProcess p = new SEProcess();
+            p.Add(a);
+            p.Add(b);
+            p.Start(0);
+            p.Remove(a);
+            Assert.Equal(2, p.Processables.Count);
+            p.Process(0);
+            Assert.Equal(new IProcessable[] { b }, p.Processables);
+
+            SEPauser c = new SEPauser();
+            SEProcess keep = new SEProcess();
+            keep.EndAllWhenInterrupted = false;
+            keep.Add(c);
+            keep.Start(0);
+            keep.End();
+            Assert.False(c.Process(0));
+            p.End();
+            Assert.True(b.Process(0));
+        }
+    }
+}
