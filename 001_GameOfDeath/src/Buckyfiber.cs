@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 using GameOfDeath;
 
@@ -31,6 +30,84 @@ public partial class Buckyfiber
     public unsafe Rule GetDelegate()
     {
         return new Rule(ProcessCell);
+    }
+
+    /// <summary>
+    /// Growing fibre (modifier = how far it still grows) spreads into every neighbour that does
+    /// not inhibit it and matures; past FragThreshold a growing cell only pulses. Antibodies and
+    /// germs step in a random direction along mature fibre or into plain membrane. A charged cell
+    /// builds charge in its modifier and, past FragThreshold, bursts into frags ("ChargedBuckyHatched")
+    /// and pops; a popped cell empties.
+    /// </summary>
+    public unsafe void ProcessCell(GDCell cell, GDCell[] neighbors, RuleRegisters* registers)
+    {
+        GDCell nbrCell;
+        int direction;
+        switch (cell.cellState)
+        {
+            case (int)BuckyfiberStates.Growing:
+                if (cell.cellModifier > (int)BuckyfiberConstants.FragThreshold)
+                {
+                    SetChangeColor(GetChargePulseColor(cell, cell.cellModifier), registers->changes);
+                    CommitChange(cell, registers->changes);
+                    break;
+                }
+                if (cell.cellModifier > 0)
+                {
+                    for (direction = 0; direction < 6; direction++)
+                    {
+                        if ((neighbors[direction].cellType & inhibitionMask) == 0)
+                            GrowToCell(neighbors[direction], registers, cell.cellModifier - 1);
+                    }
+                }
+                SetChangeType(128, registers->changes);
+                SetChangeState((int)BuckyfiberStates.Mature, registers->changes);
+                SetChangeColor((int)CellColors.BuckyfiberMature, registers->changes);
+                CommitChange(cell, registers->changes);
+                break;
+            case (int)BuckyfiberStates.Antibody:
+            case (int)BuckyfiberStates.Germ:
+                // As Membrane does: Random() in 1..100 over 100/6 picks one of six neighbours.
+                direction = (int)(GDUtils.Random() / directionRangeFactor);
+                if (direction == 6) { direction = 5; }
+                nbrCell = neighbors[direction];
+                bool antibody = cell.cellState == (int)BuckyfiberStates.Antibody;
+                if (nbrCell.cellType == 128 && nbrCell.cellState == (int)BuckyfiberStates.Mature)
+                {
+                    if (antibody) MoveAntibodyToBuckyfiber(nbrCell, cell, registers->changes);
+                    else MoveGermToBuckyfiber(nbrCell, cell, registers->changes);
+                }
+                else if (nbrCell.cellType == 16 && nbrCell.cellState == (int)MembraneStates.Normal)
+                {
+                    if (antibody) MoveAntibodyToMembrane(nbrCell, cell, registers->changes);
+                    else MoveGermToMembrane(nbrCell, cell, registers->changes);
+                }
+                break;
+            case (int)BuckyfiberStates.Charged:
+                if (cell.cellModifier > (int)BuckyfiberConstants.FragThreshold)
+                {
+                    SimpleEngine.SEMessage msg = new SimpleEngine.SEMessage();
+                    msg.name = "ChargedBuckyHatched";
+                    msg.args = SimpleEngine.SECore.NextArgArray;
+                    msg.args[0] = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
+                    GDUtils.gameReactor.game.MessageReceived(msg);
+                    SetChangeState((int)BuckyfiberStates.Popping, registers->changes);
+                    SetChangeColor((int)CellColors.BuckyfiberPopping, registers->changes);
+                    CommitChange(cell, registers->changes);
+                    break;
+                }
+                SetChangeModifier(cell.cellModifier + 1, registers->changes);
+                SetChangeColor(GetChargeColor(cell.cellModifier + 1), registers->changes);
+                CommitChange(cell, registers->changes);
+                break;
+            case (int)BuckyfiberStates.Popping:
+                SetChangeType(0, registers->changes);
+                SetChangeState(0, registers->changes);
+                SetChangeModifier(0, registers->changes);
+                SetChangeColor(0, registers->changes);
+                CommitChange(cell, registers->changes);
+                break;
+        }
     }
 
     static public int GetChargeColor(int modifier)

@@ -41,13 +41,13 @@ public class CancerBud
     /// </summary>
     public CancerBud()
     {
-        budChanges.cellType = GDConstants.CANCERBUD;
+        budChanges.cellType = (int)CellTypes.JumpingCancer;
         budChanges.cellTypeChanged = true;
 
         budChanges.colorChanged = true;
         budChanges.color = JumpingCancer.GetBudColor(GDConstants.CANCERBUDJUMPFRAMES);
 
-        budChanges.cellState = GDConstants.CANCERBUDNORMALSTATE;
+        budChanges.cellState = (int)JumpingCancerStates.Budding;
         budChanges.cellStateChanged = true;
 
         budChanges.cellModifierChanged = true;
@@ -60,7 +60,7 @@ public class CancerBud
     /// </summary>
     public unsafe void ProcessCell(GDCell cell, GDCell[] neighbors, RuleRegisters* registers)
     {
-        if (cell.cellType != GDConstants.CANCERBUD)
+        if (cell.cellType != (int)CellTypes.JumpingCancer)
         {
             registers->result = GDConstants.NULLRULE;
             return;
@@ -74,7 +74,7 @@ public class CancerBud
         }
         // A bud enclosed on all sides returns without setting a result, unlike the other early
         // exits.
-        if (CountOrthoNeighbors(ref neighbors, GDConstants.EMPTY) == 0)
+        if (CountOrthoNeighbors(ref neighbors, (int)CellTypes.Null) == 0)
         {
             return;
         }
@@ -84,9 +84,9 @@ public class CancerBud
         // and color; the first match in index order wins.
         for (c = 0; c < 6; c++)
         {
-            if (neighbors[c].cellType == GDConstants.CANCER)
+            if (neighbors[c].cellType == (int)CellTypes.Tumor)
             {
-                SetChangeType(GDConstants.CANCER, registers->changes);
+                SetChangeType((int)CellTypes.Tumor, registers->changes);
                 SetChangeState(neighbors[c].cellState, registers->changes);
                 SetChangeModifier(neighbors[c].cellModifier, registers->changes);
                 SetChangeColor(neighbors[c].voxel.color, registers->changes);
@@ -101,8 +101,8 @@ public class CancerBud
         if (newJump <= 0)
         {
             // Jump!
-            SetChangeType(GDConstants.CANCERBUD, registers->changes);
-            SetChangeState(GDConstants.CANCERJUMP, registers->changes);
+            SetChangeType((int)CellTypes.JumpingCancer, registers->changes);
+            SetChangeState((int)JumpingCancerStates.Mature, registers->changes);
             CommitChange(cell, registers->changes);
             // The game is told where the jump happened so it can react at that position; the
             // argument array comes from a shared pool rather than being allocated.
@@ -118,16 +118,16 @@ public class CancerBud
         int i;
         for (i = 0; i < 6; i++)
         {
-            if (neighbors[i].cellType == GDConstants.EMPTY)
+            if (neighbors[i].cellType == (int)CellTypes.Null)
             {
                 // Counts buds around the empty neighbour itself, looked up in the full model, so
                 // new buds only appear where at least three buds already border the gap.
-                int numNeighbors = GDUtils.CountOrthoNeighborsFast(ref GDUtils.gameReactor.model.uberCells[neighbors[i].voxel.X][neighbors[i].voxel.Y][neighbors[i].voxel.Z].neighbors, GDConstants.CANCERBUD);
+                int numNeighbors = GDUtils.CountOrthoNeighborsFast(ref GDUtils.gameReactor.model.uberCells[neighbors[i].voxel.X][neighbors[i].voxel.Y][neighbors[i].voxel.Z].neighbors, (int)CellTypes.JumpingCancer);
                 if (numNeighbors > 2)
                 {
                     // All right! Transform into a bud!
-                    SetChangeType(GDConstants.CANCERBUD, registers->changes);
-                    SetChangeState(GDConstants.CANCERJUMP, registers->changes);
+                    SetChangeType((int)CellTypes.JumpingCancer, registers->changes);
+                    SetChangeState((int)JumpingCancerStates.Mature, registers->changes);
                     SetChangeModifier(0, registers->changes);
                     SetChangeColor(-12582848, registers->changes);
                     CommitChange(cell, registers->changes);
@@ -155,10 +155,10 @@ public class CancerBud
         }
 
         // Free space is too tight; stay put
-        SetChangeType(GDConstants.CANCERBUD, registers->changes);
+        SetChangeType((int)CellTypes.JumpingCancer, registers->changes);
         // Staying put still commits the decremented countdown and a matching color so the bud
         // visibly progresses toward its jump.
-        SetChangeState(GDConstants.CANCERBUDNORMALSTATE, registers->changes);
+        SetChangeState((int)JumpingCancerStates.Budding, registers->changes);
         SetChangeModifier(newJump, registers->changes);
         SetChangeColor(JumpingCancer.GetBudColor(newJump), registers->changes);
         CommitChange(cell, registers->changes);

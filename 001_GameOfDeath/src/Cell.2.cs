@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
-using Coroutine = CellLib.Coroutine ;
 using SimpleEngine;
 using GameOfDeath;
-using RARC;
-using Utils;
 using CellLib;
 
 #if XBOX
@@ -247,7 +244,7 @@ public partial class Cell : GDGame
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    corrosionBrush.BrushData.fastCells[i][j][k].cellType = 512U;
+                    corrosionBrush.BrushData.fastCells[i][j][k].cellType = 512;
                     corrosionBrush.BrushData.fastCells[i][j][k].cellModifier = 140;
                 }
             }
@@ -277,8 +274,8 @@ public partial class Cell : GDGame
                 {
                     if (formBrush.BrushData.fastCells[i][j][k].voxel.color != 0)
                     {
-                        formBrush.BrushData.fastCells[i][j][k].cellType = 32U;
-                        formBrush.BrushData.fastCells[i][j][k].cellState = 1111123U;
+                        formBrush.BrushData.fastCells[i][j][k].cellType = 32;
+                        formBrush.BrushData.fastCells[i][j][k].cellState = 1111123;
                         formBrush.BrushData.fastCells[i][j][k].cellModifier = 100;
                     }
                 }
@@ -296,8 +293,8 @@ public partial class Cell : GDGame
                     if (formBrushGerms.BrushData.fastCells[i][j][k].voxel.color != 0)
                     {
                         formBrushGerms.BrushData.fastCells[i][j][k].voxel.color = unchecked((int)0xFD5F5FBD);
-                        formBrushGerms.BrushData.fastCells[i][j][k].cellType = 32U;
-                        formBrushGerms.BrushData.fastCells[i][j][k].cellState = 1111123U;
+                        formBrushGerms.BrushData.fastCells[i][j][k].cellType = 32;
+                        formBrushGerms.BrushData.fastCells[i][j][k].cellState = 1111123;
                         formBrushGerms.BrushData.fastCells[i][j][k].cellModifier = 100;
                     }
                 }
@@ -313,7 +310,7 @@ public partial class Cell : GDGame
 
         GDAudioRuleContinuous corrosionRule = new GDAudioRuleContinuous(audioManager);
         corrosionRule.Sound = "corrosion";
-        corrosionRule.CellType = 512U;
+        corrosionRule.CellType = 512;
         corrosionRule.RangeVolume = new float[] { 0, saveGameData.Settings.CorrosionMaxVolume };
         corrosionRule.Range = new int[] { 20, 300 };
         this.audioManager.Rules.Add(corrosionRule);
@@ -360,8 +357,8 @@ public partial class Cell : GDGame
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    nullBrush.BrushData.fastCells[i][j][k].cellType = 0U;
-                    nullBrush.BrushData.fastCells[i][j][k].cellState = 0U;
+                    nullBrush.BrushData.fastCells[i][j][k].cellType = 0;
+                    nullBrush.BrushData.fastCells[i][j][k].cellState = 0;
                     nullBrush.BrushData.fastCells[i][j][k].cellModifier = 0;
                 }
             }
@@ -400,7 +397,7 @@ public partial class Cell : GDGame
         jumpSproutPool = new SEPool<GDSprout>(200, CreateJumpSprout);
 
         daisyCutterStreaker = new GDBrushStreaker(cursor.model, gameReactor.model);
-        daisyCutterStreaker.CellType = 8U;
+        daisyCutterStreaker.CellType = 8;
         daisyCutterStreaker.CellState = 1727987712;
         daisyCutterStreaker.CellModifier = unchecked((int)0xFFFFFF00);
         daisyCutterStreaker.Color = 1727987712;
@@ -410,7 +407,7 @@ public partial class Cell : GDGame
             gameReactor.reactor.ReactionAreaEnd);
 
         buckyfiberStreaker = new GDBrushStreaker(cursor.model, gameReactor.model);
-        buckyfiberStreaker.CellType = 8U;
+        buckyfiberStreaker.CellType = 8;
         buckyfiberStreaker.CellState = unchecked((int)0xFF666666);
         buckyfiberStreaker.CellModifier = unchecked((int)0xFF8888FF);
         buckyfiberStreaker.Color = unchecked((int)0xFF666666);
@@ -454,8 +451,8 @@ public partial class Cell : GDGame
                     if ((i == 1 && j == 1) || (j == 1 && k == 1)
                         || (i == 1 && k == 1))
                     {
-                        cancerBrush.BrushData.fastCells[i][j][k].cellType = 32U;
-                        cancerBrush.BrushData.fastCells[i][j][k].cellState = 1U;
+                        cancerBrush.BrushData.fastCells[i][j][k].cellType = 32;
+                        cancerBrush.BrushData.fastCells[i][j][k].cellState = 1;
                     }
                 }
             }
@@ -469,8 +466,8 @@ public partial class Cell : GDGame
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    buckyInfectBrush.BrushData.fastCells[i][j][k].cellType = 128U;
-                    buckyInfectBrush.BrushData.fastCells[i][j][k].cellState = 8U;
+                    buckyInfectBrush.BrushData.fastCells[i][j][k].cellType = 128;
+                    buckyInfectBrush.BrushData.fastCells[i][j][k].cellState = 8;
                     buckyInfectBrush.BrushData.fastCells[i][j][k].cellModifier = 0;
                     buckyInfectBrush.BrushData.fastCells[i][j][k].voxel.color = unchecked((int)0x99FF0000);
                 }
@@ -485,8 +482,8 @@ public partial class Cell : GDGame
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    singeBrush.BrushData.fastCells[i][j][k].cellType = 1024U;
-                    singeBrush.BrushData.fastCells[i][j][k].cellState = 64U;
+                    singeBrush.BrushData.fastCells[i][j][k].cellType = 1024;
+                    singeBrush.BrushData.fastCells[i][j][k].cellState = 64;
                     singeBrush.BrushData.fastCells[i][j][k].cellModifier = 0;
                     singeBrush.BrushData.fastCells[i][j][k].voxel.color = unchecked((int)0x33FF3300);
                 }
@@ -579,8 +576,8 @@ public partial class Cell : GDGame
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    acidBrush.BrushData.fastCells[i][j][k].cellType = 2U;
-                    acidBrush.BrushData.fastCells[i][j][k].cellState = 16U;
+                    acidBrush.BrushData.fastCells[i][j][k].cellType = 2;
+                    acidBrush.BrushData.fastCells[i][j][k].cellState = 16;
                     acidBrush.BrushData.fastCells[i][j][k].cellModifier = 0;
                 }
             }

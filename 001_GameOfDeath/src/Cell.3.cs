@@ -4,7 +4,6 @@ using GameOfDeath;
 using SimpleEngine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 
@@ -357,7 +356,7 @@ public partial class Cell : GDGame
         {
             DoneEvent = "MusicTweenerDone",
             Listeners = { this },
-            Type = SEFunction.Quadratic
+            Function = new SEFunctionAccelDecel()
         };
     }
 
@@ -439,7 +438,7 @@ public partial class Cell : GDGame
             gameReactor.model,
             gameReactor.view);
 
-        frag.view.RenderOperation = GDRenderOperation.Point;
+        frag.view.RenderOperation = GDRenderOperation.Copy;
 
         frag.collider.Listeners.Add(this);
 
@@ -468,7 +467,7 @@ public partial class Cell : GDGame
             gameReactor.model,
             gameReactor.view);
 
-        frag.view.RenderOperation = GDRenderOperation.Point;
+        frag.view.RenderOperation = GDRenderOperation.Copy;
 
         frag.collider.Listeners.Add(this);
 
@@ -522,7 +521,7 @@ public partial class Cell : GDGame
         // The block is rewritten every frame so its state holds while the automaton runs. Its fade
         // in takes 1 s, it stays lit for 15 s, and it fades out over 10 s.
         block.WriteEveryFrame = true;
-        block.view.RenderOperation = GDRenderOperation.Point;
+        block.view.RenderOperation = GDRenderOperation.Copy;
         return block;
     }
 
@@ -539,7 +538,7 @@ public partial class Cell : GDGame
         burn.DoneMessage = "BurnDone";
         // The burn lasts longer than a block: 1 s fade in, 8 s lit and a 30 s fade out.
         burn.WriteEveryFrame = true;
-        burn.view.RenderOperation = GDRenderOperation.Fire;
+        burn.view.RenderOperation = GDRenderOperation.Light;
 
         return burn;
     }
@@ -570,7 +569,7 @@ public partial class Cell : GDGame
     public GDSprout CreateJumpSprout()
     {
         GDSprout sprout = new GDSprout(this, new GDBrushModel(sproutData), gameReactor.model, gameReactor.view);
-        sprout.view.RenderOperation = GDRenderOperation.Fur;
+        sprout.view.RenderOperation = GDRenderOperation.Average;
 
         sprout.collider.Listeners.Add(this);
 

@@ -5,10 +5,8 @@ using GameOfDeath;
 
 public partial class Cell : GDGame
 {
-	public class GDStateBall : GDCollider
+	public partial class GDStateBall : GDCollider
 	{
-		public bool WriteEveryFrame;
-		
 		public override bool Process(long now)
 		{
 			// Base processing comes first; once it finishes or the object is terminated, state is
@@ -121,7 +119,7 @@ public partial class Cell : GDGame
 				// The blocker vanishes as soon as any watched cell stops being circuit or is
 				// switched off; the check runs before base processing so a broken circuit hides it
 				// that same frame.
-				if (watchList[i].cellType != (int)GDCell.CellType.Circuit || watchList[i].cellState == (int)GDCell.CellState.Off)
+				if (watchList[i].cellType != (int)CellTypes.Circuit || watchList[i].cellState == (int)CircuitStates.MeltingInert)
 				{
 					Hide();
 					return true;
@@ -314,7 +312,7 @@ public partial class Cell : GDGame
 			
 			for (int i = 0; i < watchCount; i++)
 			{
-				if (watchList[i].cellType != (int)GDCell.CellType.Circuit || watchList[i].cellState == (int)GDCell.CellState.Off)
+				if (watchList[i].cellType != (int)CellTypes.Circuit || watchList[i].cellState == (int)CircuitStates.MeltingInert)
 				{
 					Hide();
 					return true;
@@ -418,19 +416,19 @@ public partial class Cell : GDGame
 			collider.CollideMessage = "SpikeCollided";
 			
 			watchList = new GDCell[model.BrushData.lengthX * model.BrushData.lengthY * model.BrushData.lengthZ];
-			view.RenderOperation = GDRenderOperation.Blend;
+			view.RenderOperation = GDRenderOperation.Average;
 			
 			// The centre is moved to the middle of X and Y and the far end of Z, so the spike sits
 			// on the cell at its base.
 			model.BrushData.Center = new GDVector3Int((int)Math.Round(model.BrushData.lengthX / 2f) - 1, (int)Math.Round(model.BrushData.lengthY / 2f) - 1, model.BrushData.lengthZ - 1);
 			lightFlash = new GDLight(GDUtils.game, new GDBrushModel(lightFlashData), GDUtils.game.gameReactor.view);
-			lightFlash.view.Layer = ViewFloors.Over;
+			lightFlash.view.Layer = (int)ViewFloors.Over;
 			lightFlash.alphaTweener.Duration = 2000;
 			lightGlow = new GDLight(GDUtils.game, new GDBrushModel(lightGlowData), GDUtils.game.gameReactor.view);
 			// The middle voxel of the glow ball is given the same half-alpha colour as the rest.
 			lightGlow.model.BrushData.fastCells[2][2][2].voxel.color = unchecked((int)0x80ff8080);
-			lightGlow.view.Layer = ViewFloors.Cell;
-			lightGlow.view.RenderOperation = GDRenderOperation.Blend;
+			lightGlow.view.Layer = (int)ViewFloors.Cell;
+			lightGlow.view.RenderOperation = GDRenderOperation.Average;
 			
 			spawnAlphaTweener = new SETweenerAlpha(view, 2000, 0f, 1f);
 			
@@ -527,7 +525,7 @@ public partial class Cell : GDGame
 			
 			for (int i = 0; i < watchCount; i++)
 			{
-				if (watchList[i].cellType != (int)GDCell.CellType.Circuit || watchList[i].cellState == (int)GDCell.CellState.Off)
+				if (watchList[i].cellType != (int)CellTypes.Circuit || watchList[i].cellState == (int)CircuitStates.MeltingInert)
 				{
 					this.SendMessage(destroyedMessage);
 					Hide();
@@ -541,7 +539,7 @@ public partial class Cell : GDGame
 				
 				for (int i = 0; i < watchCount; i++)
 				{
-					if (watchList[i].cellType == (int)GDCell.CellType.Circuit && watchList[i].cellState == (int)GDCell.CellState.On)
+					if (watchList[i].cellType == (int)CellTypes.Circuit && watchList[i].cellState == (int)CircuitStates.Fading)
 					{
 						// The top byte of the voxel colour is read as brightness; only cells above
 						// 220 of 255 count as a charging pulse.

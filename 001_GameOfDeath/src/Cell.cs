@@ -12,7 +12,6 @@ using GameOfDeath;
 using CellGame;
 using CellLib;
 
-using Microsoft.Xna.Framework.Storage;
 
 using Microsoft.Xna.Framework.Input;
 
@@ -264,7 +263,7 @@ public partial class Cell : GDGame
                                            new Vector3(1,-1,-1),
                                            new Vector3(-1,-1,-1),
                                        };
-    public GDDirection cursorOrientation = GDDirection.POS_Z;
+    public GDDirection cursorOrientation = GDDirection.Front;
     private GDBrushStreaker daisyCutterStreaker;
     private bool daisyCutterOn;
 
@@ -398,7 +397,7 @@ public partial class Cell : GDGame
 
     #endregion
 
-    public CellSaveLoadState saveLoadState = CellSaveLoadState.INACTIVE;
+    public CellSaveLoadState saveLoadState = CellSaveLoadState.Idle;
     public CellSaveGameData saveGameData;
     public Dictionary<string, int> saveGameNamesToNumbers;
     public Dictionary<string, string> saveGameLongNames;
@@ -594,6 +593,7 @@ public partial class Cell : GDGame
         // The scripts are built here, after the fonts load, so widgets made inside them can use
         // the fonts; introScript, added below, comes from this step.
         BuildScripts();
+        BuildLoadScreen();
 
         // Load music wavebank
         
@@ -601,7 +601,7 @@ public partial class Cell : GDGame
         musicWaveBank = new WaveBank(musicEngine, "Content\\Audio\\Songs\\Song Tracks PC.xwb");
 
         // Show intro scene
-        GameState = GameState.INTRO;
+        GameState = GameState.Title;
         // The screen starts fully black (alpha 255), so the intro fades in from black.
         black.Alpha = 255;
         black.Start();

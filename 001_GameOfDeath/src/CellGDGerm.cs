@@ -61,7 +61,7 @@ public partial class Cell
 
             Fade f = new Fade();
 
-            view.RenderOperation = GDRenderOperation.MOVER_BLENDED;
+            view.RenderOperation = GDRenderOperation.Average;
 
             collider.CollisionMask = 2300;
             collider.CollideWithAdjacent = false;
@@ -75,8 +75,8 @@ public partial class Cell
             collider.CallData = this;
 
             streaker.Color = 0x40ff0000;
-            streaker.CellType = GDCell.GERM;
-            streaker.CellState = GDCell.GROW;
+            streaker.CellType = (int)CellTypes.Fade;
+            streaker.CellState = (int)JumpingCancerStates.Growing;
             streaker.Rule = f.GetDelegate();
             streaker.ShouldBlend = true;
             streaker.ShouldStreakToEdge = false;
@@ -88,13 +88,13 @@ public partial class Cell
 
             daisySensor = new GDSensor(collider.BrushModel, (GDBrushModel)parentModel);
             daisySensor.CollideMessage = "GermHitByDaisy";
-            daisySensor.CollisionMask = GDCell.ROCK;
+            daisySensor.CollisionMask = (int)CellTypes.DaisyCutter;
             daisySensor.Radius = 2;
             daisySensor.Listeners.Add(this);
 
             // Infection write for the fiber path: sets colour and a cellState of 8 and keeps the
             // cell type.
-            changes.cellType = GDCell.NONE;
+            changes.cellType = (int)CellTypes.Null;
             changes.cellTypeChanged = false;
             changes.colorChanged = true;
             changes.color = unchecked((int)0x99ff0000);
@@ -115,8 +115,8 @@ public partial class Cell
             infectScript.Add(infectPause);
             infectScript.Add(infectMessageSender);
 
-            budCellChange.cellType = GDCell.CANCER;
-            budCellChange.cellState = GDCell.GROW;
+            budCellChange.cellType = (int)CellTypes.JumpingCancer;
+            budCellChange.cellState = (int)JumpingCancerStates.Growing;
             budCellChange.cellModifier = 500;
             budCellChange.color = JumpingCancer.GetBudColor(500);
             budCellChange.cellModifierChanged = true;
@@ -131,7 +131,7 @@ public partial class Cell
         /// </summary>
         public virtual void Fly(Vector3 position, Vector3 velocity)
         {
-            materialCollidedWith = GDCell.NONE;
+            materialCollidedWith = (int)CellTypes.Null;
             collider.CollisionMask = 2300;
             collider.Velocity = velocity;
             collider.Position = position;
@@ -172,7 +172,7 @@ public partial class Cell
 
                 GDCell cell = game.gameReactor.model.CellAt(position);
 
-                if (cell.cellType == GDCell.MEMBRANE || cell.cellType == 128)
+                if (cell.cellType == (int)CellTypes.Membrane || cell.cellType == 128)
                 {
                     materialCollidedWith = cell.cellType;
 
@@ -180,7 +180,7 @@ public partial class Cell
                     collider.Velocity = new Vector3(0,0,0);
                     // A NONE mask stops further collisions while bound; the daisy sensor then
                     // watches for rock within radius 2.
-                    collider.CollisionMask = GDCell.NONE;
+                    collider.CollisionMask = (int)CellTypes.Null;
                     game.processHost.Add(daisySensor);
                     light.model.Position = position;
                     light.Pulse();
@@ -188,14 +188,14 @@ public partial class Cell
 
                     GDVector3Int cpVector = new GDVector3Int(position);
                     // Clears the cell the germ bound to.
-                    GDUtils.gameReactor.model.WriteCell(cpVector, GDCell.NONE, GDCell.NONE, 0, 0);
+                    GDUtils.gameReactor.model.WriteCell(cpVector, (int)CellTypes.Null, (int)CellTypes.Null, 0, 0);
                 }
-                else if (cell.cellType == GDCell.ROCK)
+                else if (cell.cellType == (int)CellTypes.DaisyCutter)
                 {
                     ((Cell)game).germDieSounds.PlayRandom3D(collider.Position, Vector3.Zero);
                     Hide();
                 }
-                else if(cell.cellType == GDCell.CANCER)
+                else if(cell.cellType == (int)CellTypes.JumpingCancer)
                 {
                     Hide();
 
@@ -230,7 +230,7 @@ public partial class Cell
 
                                     game.gameReactor.model.WriteCell(fcl, game.gameReactor.model.uberCells[fcl->x][fcl->y][fcl->z], auto_rule);
 
-                                    GDUtils.gameReactor.model.WriteCell(new GDVector3Int(position), GDCell.CANCER, GDCell.GROW, 0, 0);
+                                    GDUtils.gameReactor.model.WriteCell(new GDVector3Int(position), (int)CellTypes.JumpingCancer, (int)JumpingCancerStates.Growing, 0, 0);
                                 }
                             }
                         }
@@ -261,12 +261,12 @@ public partial class Cell
                 // A membrane bind composites the membrane brush; any other bind, which here means
                 // cellType 128, writes the change list into fiber cells masked by 128. A null
                 // brush writes nothing, and the germ still hides.
-                if (materialCollidedWith == GDCell.MEMBRANE)
+                if (materialCollidedWith == (int)CellTypes.Membrane)
                 {
                     if (membraneBrush != null)
                     {
                         membraneBrush.Position = position;
-                        GDUtils.gameReactor.model.CompositeBrushBufferedClipped(membraneBrush, GDRenderOperation.NORMAL_BLENDED, false,
+                        GDUtils.gameReactor.model.CompositeBrushBufferedClipped(membraneBrush, GDRenderOperation.Average, false,
                                                                                         GDUtils.gameReactor.reactor.ReactionAreaStart + cpVector, GDUtils.gameReactor.reactor.ReactionAreaEnd - cpVector);
                         ((Cell)game).cancerPenetrateSounds.PlayRandom3D(position, Vector3.Zero);
                     }
@@ -276,7 +276,7 @@ public partial class Cell
                     if (buckyfiberBrush != null)
                     {
                         buckyfiberBrush.Position = position;
-                        game.gameReactor.model.CompositeBrushImmediateMasked(buckyfiberBrush, changes, 128, GDRenderOperation.NORMAL_BLENDED, false,
+                        game.gameReactor.model.CompositeBrushImmediateMasked(buckyfiberBrush, changes, 128, GDRenderOperation.Average, false,
                                                                                         game.gameReactor.reactor.ReactionAreaStart + cpVector, game.gameReactor.reactor.ReactionAreaEnd - cpVector);
                     }
                 }

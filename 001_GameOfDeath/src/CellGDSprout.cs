@@ -78,8 +78,8 @@ public partial class Cell
 
             // Bud template written on done; cellModifier 500 is the default age, and the spread
             // code overwrites it with 600 to 619 before each write.
-            budCellChange.cellType = GDCell.CANCER;
-            budCellChange.cellState = GDCell.GROW;
+            budCellChange.cellType = (int)CellTypes.JumpingCancer;
+            budCellChange.cellState = (int)JumpingCancerStates.Growing;
             budCellChange.cellModifier = 500;
             budCellChange.color = JumpingCancer.GetBudColor(500);
             budCellChange.cellModifierChanged = true;
@@ -169,7 +169,7 @@ public partial class Cell
             if (state != GDSproutState.Sprouting)
             {
                 cellTmp = game.gameReactor.model.CellAt(view.brushModel.Position);
-                if (cellTmp.cellType != GDCell.CANCER)
+                if (cellTmp.cellType != (int)CellTypes.JumpingCancer)
                     Hide();
             }
             else
@@ -201,7 +201,7 @@ public partial class Cell
             {
                 Vector3 position = message.position;
                 GDCell cell = game.gameReactor.model.CellAt(position);
-                if (cell.cellType == GDCell.MEMBRANE)
+                if (cell.cellType == (int)CellTypes.Membrane)
                 {
                     // Membrane impacts: over 18000 ms since the last impact plays full volume and
                     // a moan, over 5000 ms full volume only, over 350 ms secondary volume; only
@@ -231,7 +231,7 @@ public partial class Cell
                     SendMessage(doneMessage, this);
                     sproutDoneMessageSent = true;
 
-                    if (game.GameState == GameState.PLAYING)
+                    if (game.GameState == GameState.Playing)
                     {
                         // The loud end sound plays at most once per 5000 ms across all sprouts,
                         // since the timestamp is kept on the game; others use the secondary
@@ -250,7 +250,7 @@ public partial class Cell
                     }
 
                     // Demo mode plays the end sound only and writes no bud.
-                    if (game.GameState != GameState.DEMO)
+                    if (game.GameState != GameState.Title)
                     {
                         budCellChange.x = (int)collider.Position.X;
                         budCellChange.y = (int)collider.Position.Y;
@@ -304,7 +304,7 @@ public partial class Cell
                                         if (axis <= 33)
                                         {
                                             fcl->x += xDir;
-                                            if (fastCells[fcl->x][fcl->y][fcl->z].cellType == GDCell.NONE || fastCells[fcl->x][fcl->y][fcl->z].cellType == GDCell.CANCER)
+                                            if (fastCells[fcl->x][fcl->y][fcl->z].cellType == (int)CellTypes.Null || fastCells[fcl->x][fcl->y][fcl->z].cellType == (int)CellTypes.JumpingCancer)
                                             {
                                                 age = (int)
                                                     (GDUtils.Random() * 20) +
@@ -318,7 +318,7 @@ public partial class Cell
                                         else if (axis <= 66)
                                         {
                                             fcl->y += yDir;
-                                            if (fastCells[fcl->x][fcl->y][fcl->z].cellType == GDCell.NONE || fastCells[fcl->x][fcl->y][fcl->z].cellType == GDCell.CANCER)
+                                            if (fastCells[fcl->x][fcl->y][fcl->z].cellType == (int)CellTypes.Null || fastCells[fcl->x][fcl->y][fcl->z].cellType == (int)CellTypes.JumpingCancer)
                                             {
                                                 age = (int)
                                                     (GDUtils.Random() * 20) +
@@ -336,7 +336,7 @@ public partial class Cell
                                                 (GDUtils.Random() * 20) +
                                                 600;
 
-                                            if (fastCells[fcl->x][fcl->y][fcl->z].cellType == GDCell.NONE || fastCells[fcl->x][fcl->y][fcl->z].cellType == GDCell.CANCER)
+                                            if (fastCells[fcl->x][fcl->y][fcl->z].cellType == (int)CellTypes.Null || fastCells[fcl->x][fcl->y][fcl->z].cellType == (int)CellTypes.JumpingCancer)
                                             {
 
                                                 fcl->cellModifier = age;

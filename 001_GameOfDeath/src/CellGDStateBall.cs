@@ -106,7 +106,7 @@ public partial class Cell
         {
             base.Initialize(_parentModel);
 
-            view.RenderOperation = GDRenderOperation.PARTICLE_BOX;
+            view.RenderOperation = GDRenderOperation.Average;
             view.Alpha = 0;
 
             changes.cellType = 0;
@@ -144,7 +144,7 @@ public partial class Cell
 
         public virtual void WriteState()
         {
-            game.gameReactor.model.CompositeBrushImmediateMasked(model, changes, targetMask, GDRenderOperation.NORMAL_BLENDED, false, game.gameReactor.reactor.ReactionAreaStart, game.gameReactor.reactor.ReactionAreaEnd);
+            game.gameReactor.model.CompositeBrushImmediateMasked(model, changes, targetMask, GDRenderOperation.Average, false, game.gameReactor.reactor.ReactionAreaStart, game.gameReactor.reactor.ReactionAreaEnd);
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ public partial class Cell
 
             if (SimpleUndo)
             {
-                game.gameReactor.model.CompositeBrushImmediateMasked(model, changesUndo, targetMask, GDRenderOperation.NORMAL_BLENDED, false, game.gameReactor.reactor.ReactionAreaStart, game.gameReactor.reactor.ReactionAreaEnd);
+                game.gameReactor.model.CompositeBrushImmediateMasked(model, changesUndo, targetMask, GDRenderOperation.Average, false, game.gameReactor.reactor.ReactionAreaStart, game.gameReactor.reactor.ReactionAreaEnd);
             }
             else
             {
@@ -188,7 +188,7 @@ public partial class Cell
                         {
                             // Only cells that pass the target mask get restored, just as
                             // WriteState only touches those.
-                            if ((((GDBrushModel)parentModel).BrushData.fastCells[i][j][k].cellType & targetMask) != GDCell.NONE)
+                            if ((((GDBrushModel)parentModel).BrushData.fastCells[i][j][k].cellType & targetMask) != (int)CellTypes.Null)
                             {
                                 ((GDBrushModel)parentModel).BrushData.fastCells[i][j][k].cellState = undoStates[li, lj, lk];
                                 ((GDBrushModel)parentModel).BrushData.fastCells[i][j][k].cellModifier = undoModifiers[li, lj, lk];

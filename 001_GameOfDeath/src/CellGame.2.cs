@@ -7,9 +7,9 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using SimpleEngine;
 using GameOfDeath;
+using CellGame;
 
 public partial class Cell: GDGame
 {
@@ -164,7 +164,7 @@ public partial class Cell: GDGame
         gameOverScript.Add(new SEDelegator(delegate(Object o)
         {
             transitioningFromPreviousLevel = false;
-            GameState = GameOfDeath.GameState.IntroScreen;
+            GameState = GameOfDeath.GameState.Title;
             screenCurrent = CellScreens.GameOver;
         }));
 
@@ -317,7 +317,7 @@ public partial class Cell: GDGame
             else {
 				SetSongTarget("PulseLoop", 3000);
 				// HandleEscape is called only when the game is not in the Playing state.
-				if (gameState != GameOfDeath.GameState.Playing)
+				if (GameState != GameOfDeath.GameState.Playing)
 				HandleEscape();
             	// Fade to black only when black is not already nearly opaque, so that a screen
             	// that is already dark does not flash.
@@ -340,7 +340,7 @@ public partial class Cell: GDGame
             // pause, so the fade to black has time to finish first.
             if (Level.Name != "CellLevel00")
             {
-            	GameState = GameOfDeath.GameState.IntroScreen;
+            	GameState = GameOfDeath.GameState.Title;
 					SetSongTarget("PulseLoop", 3000);
             	
             }
@@ -391,7 +391,7 @@ public partial class Cell: GDGame
         levelLostScript.Add(new SEDelegator(delegate (Object o) {
             audioManager.PlayAndWatch("Voice/Global/g_nanitename");
         }));
-        levelLostScript.Add(new SEPauser(audioManager,"SoundStopped", "Voice/Global/g_nanitename"));
+        levelLostScript.Add(new SEPauser(audioManager,"SoundStopped", new object[] { "Voice/Global/g_nanitename" }));
         levelLostScript.Add(new SEPauser(1000));
         levelLostScript.Add(showBlack);
         levelLostScript.Add(new SEDelegator(delegate(object o)
@@ -409,7 +409,7 @@ public partial class Cell: GDGame
 			
         }));
         
-        levelLostScript.Add(new SEPauser(audioManager, "SoundStopped", "Voice/Global/g_deleted"));
+        levelLostScript.Add(new SEPauser(audioManager, "SoundStopped", new object[] { "Voice/Global/g_deleted" }));
         
         levelLostScript.Add(new SEPauser(500));
         levelLostScript.Add(new SEDelegator(delegate(Object o)
@@ -577,15 +577,15 @@ public partial class Cell: GDGame
         #endregion
 
         #region BuildIntroScript()
-        SEWidgetBox nli = new SEWidgetBox(spriteBatch, tex_NLI);
+        SEWidgetBox nli = new SEWidgetBox(spriteBatch, tex_QUAVEVEL);
         nli.Listeners.Add(this);
         // The logo is scaled and centered horizontally, and its bottom sits 10 px above one third
         // of the screen height.
         nli.Extent = new Rectangle(
-            screenCenter.X - (int)(scale*tex_NLI.Width / 2),
-            screenHeight / 3 - (int)(scale*tex_NLI.Height) - 10,
-            (int)(scale*tex_NLI.Width),
-            (int)(scale*tex_NLI.Height));
+            screenCenter.X - (int)(scale*tex_QUAVEVEL.Width / 2),
+            screenHeight / 3 - (int)(scale*tex_QUAVEVEL.Height) - 10,
+            (int)(scale*tex_QUAVEVEL.Width),
+            (int)(scale*tex_QUAVEVEL.Height));
 
         SEWidgetText inAssoc = new SEWidgetText(spriteBatch,uiFont);
         inAssoc.Listeners.Add(this);
@@ -1471,7 +1471,7 @@ public partial class Cell: GDGame
         }));
         introScript.Add(new SEDelegator(delegate(Object o)
         {
-            GameState = GameOfDeath.GameState.IntroScreen;
+            GameState = GameOfDeath.GameState.Title;
             screenCurrent = CellScreens.MainMenu;
         }));
         introScript.Add(new SEPauser(500));

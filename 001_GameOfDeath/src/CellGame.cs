@@ -38,7 +38,7 @@ public partial class Cell : GDGame
         // The instance count is set right after loading and before the volume call.
         audioManager.Sounds["FX_Antibody_Boost"].NumInstances = numI;
         audioManager.AdjustVolumes("FX_Antibody_Boost", saveGameData.Settings.AntibodyBoostVolume);
-        // Most effects are given DuckType.None. The few set to SEDuckType.B below are the large
+        // Most effects are given DuckType.None. The few set to SEDuckType.ShouldCauseDuck below are the large
         // explosions, the win/lose stingers, the radiation pulse and the moan voices.
         audioManager.Sounds["FX_Antibody_Boost"].DuckType = SEDuckType.None;
 
@@ -132,11 +132,11 @@ public partial class Cell : GDGame
         audioManager.Sounds["FX_BuckyBurst_07"].DuckType = SEDuckType.None;
 
         audioManager.LoadSound("FX_buckyconnect");
-        // Set to 5 instances and ducked with SEDuckType.B, unlike the bucky burst variants above
+        // Set to 5 instances and ducked with SEDuckType.ShouldCauseDuck, unlike the bucky burst variants above
         // it.
         audioManager.Sounds["FX_buckyconnect"].NumInstances = 5;
         audioManager.AdjustVolumes("FX_buckyconnect", saveGameData.Settings.BuckyConnectVolume);
-        audioManager.Sounds["FX_buckyconnect"].DuckType = SEDuckType.B;
+        audioManager.Sounds["FX_buckyconnect"].DuckType = SEDuckType.ShouldCauseDuck;
 
         // The burst variants are grouped only after the connect sound is loaded. The sequence uses
         // only the seven burst keys.
@@ -175,24 +175,24 @@ public partial class Cell : GDGame
         audioManager.Sounds["BurnStart06"].DuckType = SEDuckType.None;
         burnStartSounds = new GDSoundSequence(audioManager, 3, new string[] { "BurnStart01", "BurnStart02", "BurnStart03", "BurnStart04", "BurnStart05", "BurnStart06" });
 
-        // The electric booms use a single instance each and are all ducked with SEDuckType.B.
+        // The electric booms use a single instance each and are all ducked with SEDuckType.ShouldCauseDuck.
         audioManager.LoadSound("FX_electricboom_01");
         audioManager.Sounds["FX_electricboom_01"].NumInstances = 1;
         audioManager.AdjustVolumes("FX_electricboom_01", saveGameData.Settings.ElectricBoomVolume);
-        audioManager.Sounds["FX_electricboom_01"].DuckType = SEDuckType.B;
+        audioManager.Sounds["FX_electricboom_01"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("FX_electricboom_02");
         audioManager.Sounds["FX_electricboom_02"].NumInstances = 1;
         audioManager.AdjustVolumes("FX_electricboom_02", saveGameData.Settings.ElectricBoomVolume);
-        audioManager.Sounds["FX_electricboom_02"].DuckType = SEDuckType.B;
+        audioManager.Sounds["FX_electricboom_02"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("FX_electricboom_03");
         audioManager.Sounds["FX_electricboom_03"].NumInstances = 1;
-        audioManager.Sounds["FX_electricboom_03"].DuckType = SEDuckType.B;
+        audioManager.Sounds["FX_electricboom_03"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("FX_electricboom_04");
         audioManager.Sounds["FX_electricboom_04"].NumInstances = 1;
-        audioManager.Sounds["FX_electricboom_04"].DuckType = SEDuckType.B;
+        audioManager.Sounds["FX_electricboom_04"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("FX_electricboom_05");
         audioManager.Sounds["FX_electricboom_05"].NumInstances = 1;
-        audioManager.Sounds["FX_electricboom_05"].DuckType = SEDuckType.B;
+        audioManager.Sounds["FX_electricboom_05"].DuckType = SEDuckType.ShouldCauseDuck;
 
         audioManager.LoadSound("FX_ElectricBurnLoop");
         // Only Instances[0] is marked as looping. Any other instance of this sound keeps the
@@ -489,7 +489,7 @@ public partial class Cell : GDGame
         audioManager.LoadSound("SeedBoom");
         audioManager.Sounds["SeedBoom"].NumInstances = 5;
         audioManager.AdjustVolumes("SeedBoom", saveGameData.Settings.SeedBoomVolume);
-        audioManager.Sounds["SeedBoom"].DuckType = SEDuckType.B;
+        audioManager.Sounds["SeedBoom"].DuckType = SEDuckType.ShouldCauseDuck;
 
         // The three loop-start variants share BuckyLoopVolume, which is a different setting from
         // BuckyfiberDrawVolume used by FX_BuckyLoop.
@@ -510,7 +510,7 @@ public partial class Cell : GDGame
         audioManager.LoadSound("FX_stereo_explosion1");
         audioManager.Sounds["FX_stereo_explosion1"].NumInstances = 5;
         audioManager.AdjustVolumes("FX_stereo_explosion1", saveGameData.Settings.BuckyBoomVolume);
-        audioManager.Sounds["FX_stereo_explosion1"].DuckType = SEDuckType.B;
+        audioManager.Sounds["FX_stereo_explosion1"].DuckType = SEDuckType.ShouldCauseDuck;
 
         audioManager.LoadSound("seedsplat1");
         audioManager.AdjustVolumes("seedsplat1", saveGameData.Settings.SeedSplatVolume);
@@ -620,16 +620,16 @@ public partial class Cell : GDGame
         audioManager.LoadSound("RadiationPulse");
         audioManager.Sounds["RadiationPulse"].NumInstances = 2;
         audioManager.AdjustVolumes("RadiationPulse", saveGameData.Settings.RadiationPulseVolume);
-        audioManager.Sounds["RadiationPulse"].DuckType = SEDuckType.B;
+        audioManager.Sounds["RadiationPulse"].DuckType = SEDuckType.ShouldCauseDuck;
 
         audioManager.LoadSound("HUD_won");
         audioManager.Sounds["HUD_won"].NumInstances = 1;
         audioManager.AdjustVolumes("HUD_won", saveGameData.Settings.HUDWinVolume);
-        audioManager.Sounds["HUD_won"].DuckType = SEDuckType.B;
+        audioManager.Sounds["HUD_won"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("HUD_lose");
         audioManager.Sounds["HUD_lose"].NumInstances = 1;
         audioManager.AdjustVolumes("HUD_lose", saveGameData.Settings.HUDLoseVolume);
-        audioManager.Sounds["HUD_lose"].DuckType = SEDuckType.B;
+        audioManager.Sounds["HUD_lose"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("FX_UI_change");
         audioManager.Sounds["FX_UI_change"].NumInstances = 2;
         audioManager.AdjustVolumes("FX_UI_change", saveGameData.Settings.HUDButtonVolume);
@@ -650,63 +650,63 @@ public partial class Cell : GDGame
         audioManager.LoadSound("Voice/Global/MOAN_P1_1");
         // The moan voices use AdjustVolume (singular), where the effects above use AdjustVolumes.
         audioManager.AdjustVolume("Voice/Global/MOAN_P1_1", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P1_1"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P1_1"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P1_2");
         audioManager.AdjustVolume("Voice/Global/MOAN_P1_2", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P1_2"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P1_2"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P1_3");
         audioManager.AdjustVolume("Voice/Global/MOAN_P1_3", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P1_3"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P1_3"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P1_4");
         audioManager.AdjustVolume("Voice/Global/MOAN_P1_4", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P1_4"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P1_4"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P1_5");
         audioManager.AdjustVolume("Voice/Global/MOAN_P1_5", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P1_5"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P1_5"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P1_6");
         audioManager.AdjustVolume("Voice/Global/MOAN_P1_6", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P1_6"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P1_6"].DuckType = SEDuckType.ShouldCauseDuck;
 
 
 
 
         audioManager.LoadSound("Voice/Global/MOAN_P2_1");
         audioManager.AdjustVolume("Voice/Global/MOAN_P2_1", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P2_1"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P2_1"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P2_2");
         audioManager.AdjustVolume("Voice/Global/MOAN_P2_2", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P2_2"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P2_2"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P2_3");
         audioManager.AdjustVolume("Voice/Global/MOAN_P2_3", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P2_3"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P2_3"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P2_4");
         audioManager.AdjustVolume("Voice/Global/MOAN_P2_4", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P2_4"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P2_4"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P2_5");
         audioManager.AdjustVolume("Voice/Global/MOAN_P2_5", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P2_5"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P2_5"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P2_6");
         audioManager.AdjustVolume("Voice/Global/MOAN_P2_6", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P2_6"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P2_6"].DuckType = SEDuckType.ShouldCauseDuck;
 
         audioManager.LoadSound("Voice/Global/MOAN_P3_1");
         audioManager.AdjustVolume("Voice/Global/MOAN_P3_1", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P3_1"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P3_1"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P3_2");
         audioManager.AdjustVolume("Voice/Global/MOAN_P3_2", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P3_2"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P3_2"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P3_3");
         audioManager.AdjustVolume("Voice/Global/MOAN_P3_3", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P3_3"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P3_3"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P3_4");
         audioManager.AdjustVolume("Voice/Global/MOAN_P3_4", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P3_4"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P3_4"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P3_5");
         audioManager.AdjustVolume("Voice/Global/MOAN_P3_5", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P3_5"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P3_5"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("Voice/Global/MOAN_P3_6");
         audioManager.AdjustVolume("Voice/Global/MOAN_P3_6", saveGameData.Settings.MoanVolume);
-        audioManager.Sounds["Voice/Global/MOAN_P3_6"].DuckType = SEDuckType.B;
+        audioManager.Sounds["Voice/Global/MOAN_P3_6"].DuckType = SEDuckType.ShouldCauseDuck;
 
         // Loaded under its full path, which is also its key.
         audioManager.LoadSound("Voice/CS14/CS14");

@@ -206,7 +206,7 @@ public class CellLevel01 : CellLevel
 		// The seed loss limit counts type 8 cells that are not dormant in cytosol, plus a margin
 		// of 10. With 25 glowing seeds the limit and the start value are both 35.
 		seedThresholdLose = ((Cell)game).gameReactor.model.CountCellsOfType(8) -
-			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, ((Cell)game).ColorEnemyDormantInCytosol)
+			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, (int)CellColors.DudSeedStart)
 			+ 10;
 		seedThresholdStart = seedThresholdLose;
 		seedThresholdWin = 5;
@@ -228,11 +228,11 @@ public class CellLevel01 : CellLevel
 		((Cell)game).hasBullets = true;
 		((Cell)game).hasCutter = false;
 		((Cell)game).EnemySeedCount =
-			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, ((Cell)game).ColorRedSeed) +
-			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, ((Cell)game).ColorGreenSeed) +
-			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, ((Cell)game).ColorBlueSeed) +
-			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, ((Cell)game).ColorPinkSeed) +
-			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, ((Cell)game).ColorEnemyDormantInCytosol);
+			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, (int)CellColors.JumpingStartSlowly) +
+			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, (int)CellColors.JumpingStartVerySlowly) +
+			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, (int)CellColors.JumpingStart) +
+			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, (int)CellColors.JumpingStartQuickly) +
+			((Cell)game).gameReactor.model.CountCellsOfTypeAndState(8, (int)CellColors.DudSeedStart);
 	}
 
 	public override void StartMusic ()
@@ -268,7 +268,7 @@ public class CellLevel01 : CellLevel
 		((Cell)game).LoadScreenMove(0.3f);
 
 		int[] boardSize = game.BoardSize;
-		GDCell[] cells = ((GDBrushModel)game.gameReactor.model).BrushData.fastCells;
+		GDCell[][][] cells = ((GDBrushModel)game.gameReactor.model).BrushData.fastCells;
 		int startX = game.gameReactor.reactor.ReactionAreaStart.X;
 		int startY = game.gameReactor.reactor.ReactionAreaStart.Y;
 		int startZ = game.gameReactor.reactor.ReactionAreaStart.Z;
@@ -499,16 +499,16 @@ public class CellLevel01 : CellLevel
 		if (random < chanceOfGlow)
 		{
 			cell.cellType = 8;
-			cell.cellState = ((Cell)game).ColorBlueSeed;
+			cell.cellState = (int)CellColors.JumpingStart;
 			cell.cellModifier = unchecked((int)0xFFFF00FF);
-			cell.voxel.color = ((Cell)game).ColorBlueSeed;
+			cell.voxel.color = (int)CellColors.JumpingStart;
 		}
 		else
 		{
 			cell.cellType = 8;
-			cell.cellState = ((Cell)game).ColorEnemyDormantInCytosol;
+			cell.cellState = (int)CellColors.DudSeedStart;
 			cell.cellModifier = unchecked((int)0xFF000000);
-			cell.voxel.color = ((Cell)game).ColorEnemyDormantInCytosol;
+			cell.voxel.color = (int)CellColors.DudSeedStart;
 		}
 	}
 

@@ -3,10 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using GameOfDeath;
 using SimpleEngine;
-using SimpleEngine.DataStructures;
 using CellGame.Resources;
-using Microsoft.Xna.Framework.Xact;
-using Microsoft.Xna.Framework.Storage;
 
 public class CellLevel02 : CellLevel 
 {
@@ -217,7 +214,7 @@ public class CellLevel02 : CellLevel
         hudSeedUseManualCount = true;
 
         /*Set the number of membrane cells we have at the beginning*/
-        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)GDCells.MEMBRANE);
+        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
 
         /*Force membrane to win at this number*/
         membraneThresholdWin = membraneThresholdStart;
@@ -292,7 +289,7 @@ public class CellLevel02 : CellLevel
         ((Cell)game).LoadScreenMove(0.3f);
         
 		int[] boardDim = game.BoardSize;
-        GDCell[,,] flatBoard = game.gameReactor.model.BrushData.fastCells;
+        GDCell[][][] flatBoard = game.gameReactor.model.BrushData.fastCells;
     int xMin = game.gameReactor.reactor.ReactionAreaStart.X;
             int yMin = game.gameReactor.reactor.ReactionAreaStart.Y;
             int zMin = game.gameReactor.reactor.ReactionAreaStart.Z;
@@ -398,8 +395,8 @@ public class CellLevel02 : CellLevel
         // carries this alpha.
         color.A = 32;
         
-        cell.cellType = (int)GDCells.MEMBRANE;
-        cell.cellState = (int)GDCellMembraneState.Free;
+        cell.cellType = (int)CellTypes.Membrane;
+        cell.cellState = (int)MembraneStates.Normal;
         cell.cellModifier = (int)color.PackedValue;
         cell.voxel.color = (int)color.PackedValue;
     }
@@ -415,7 +412,7 @@ public class CellLevel02 : CellLevel
         
         // With no membrane key at all the level counts as lost at once, before the cancer default
         // is added and before the threshold comparison indexes the dictionary.
-        if (!counts.ContainsKey((int)GDCells.MEMBRANE))
+        if (!counts.ContainsKey((int)CellTypes.Membrane))
         {
     		DoneMessage = "LevelLost";
         	CallData = CellLevelLostReason.MembraneFailed;
@@ -425,12 +422,12 @@ public class CellLevel02 : CellLevel
 
         //Lose if the cell is too
         //small (membrane score)
-        if (!counts.ContainsKey((int)GDCells.CANCER))
-            counts.Add((int)GDCells.CANCER, 0);
+        if (!counts.ContainsKey((int)CellTypes.JumpingCancer))
+            counts.Add((int)CellTypes.JumpingCancer, 0);
         
         // The membrane starts at membraneThresholdStart and the level is lost once the count falls
         // to 8000 or below, so a tube built smaller than 8000 cells is lost on its first check.
-        if (counts[(int)GDCells.MEMBRANE] <= membraneThresholdLose)
+        if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose)
         {
     		DoneMessage = "LevelLost";
         	CallData = CellLevelLostReason.MembraneFailed;
@@ -440,7 +437,7 @@ public class CellLevel02 : CellLevel
 
         //Lose if cancer has
         //overgrown the level
-        if (counts[(int)GDCells.CANCER] >= cancerThresholdLose)
+        if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)
         {
             DoneMessage = "LevelLost";
         	CallData = CellLevelLostReason.CancerOverrun;
@@ -450,7 +447,7 @@ public class CellLevel02 : CellLevel
         
         // Winning needs both conditions at once: seeds at 25 or fewer and cancer at 1000 or fewer,
         // so only running down the spawner is not enough.
-        if (((Cell)game).EnemySeedCount <= seedThresholdWin && counts[(int)GDCells.CANCER] <= cancerThresholdWin)
+        if (((Cell)game).EnemySeedCount <= seedThresholdWin && counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin)
         {
             DoneMessage = "LevelWon";
             CallData = CellLevelWonReason.Lev2Done;

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Storage;
 using GameOfDeath;
 using SimpleEngine;
 using CellGame.Resources;
@@ -154,7 +153,7 @@ public class CellLevel03 : CellLevel
         // The lose threshold is every seed that is not dormant, plus 10, counted once the board is
         // built. For example, 30 seeds with 8 dormant gives 22 + 10 = 32. The start value is set
         // to match, so the seed bar begins at its lose line.
-        seedThresholdLose = game.gameReactor.model.CountCellsOfType(CellTypes.Seed) - game.gameReactor.model.CountCellsOfTypeAndState(CellTypes.Seed, CellStates.Dormant) + 10;
+        seedThresholdLose = game.gameReactor.model.CountCellsOfType((int)CellTypes.Seed) - game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, (int)CellColors.DudSeedStart) + 10;
         seedThresholdStart = seedThresholdLose;
         seedThresholdWin = 25;
         seedThresholdLosingRegion = 0;
@@ -164,7 +163,7 @@ public class CellLevel03 : CellLevel
         // The win mark is the membrane count at start, so it can only be met by holding every
         // membrane cell. The lose mark of 30000 assumes the built board holds more membrane than
         // that.
-        membraneThresholdStart = game.gameReactor.model.CountCellsOfType(CellTypes.Membrane);
+        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
         membraneThresholdWin = membraneThresholdStart;
         membraneThresholdWinningRegion = 0;
         hudMembraneDraw = true;
@@ -190,7 +189,7 @@ public class CellLevel03 : CellLevel
         // until the intro hands control back.
         game.GameState = GameState.Help;
         ((Cell)game).screenCurrent = CellScreens.Help;
-        ((Cell)game).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState(CellTypes.Seed, CellStates.Immature) + game.gameReactor.model.CountCellsOfTypeAndState(CellTypes.Seed, CellStates.Dormant);
+        ((Cell)game).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, (int)CellColors.GreenSeedStart) + game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, (int)CellColors.DudSeedStart);
 
     }
 
@@ -224,18 +223,18 @@ public class CellLevel03 : CellLevel
 
             SEWidgetBox p01_01 = new SEWidgetBox(game.spriteBatch, tex_01_01);
             p01_01.Listeners.Add(game);
-            p01_01.Layer = GALayers.MenuUI + 1;
+            p01_01.Layer = 1001;
             int x = screenCenter.X - (int)(scale * tex_01_01.Width) / 2;
             p01_01.Extent = new Rectangle(x, dHeight - (int)((scale * tex_01_01.Height)), (int)(scale * tex_01_01.Width), (int)(scale * tex_01_01.Height));
 
             SEWidgetBox p01_02 = new SEWidgetBox(game.spriteBatch, tex_01_02);
             p01_02.Listeners.Add(game);
-            p01_02.Layer = GALayers.MenuUI + 2;
+            p01_02.Layer = 1002;
             p01_02.Extent = new Rectangle(x, dHeight, (int)(scale * tex_01_02.Width), (int)(scale * tex_01_02.Height));
 
             SEWidgetBox p01_03 = new SEWidgetBox(game.spriteBatch, tex_01_03);
             p01_03.Listeners.Add(game);
-            p01_03.Layer = GALayers.MenuUI + 3;
+            p01_03.Layer = 1003;
             // Panel 3 sits directly to the right of panel 2, on the same top edge.
             p01_03.Extent = new Rectangle((int)(x + (scale*tex_01_02.Width)), dHeight, (int)(scale*tex_01_03.Width), (int)(scale*tex_01_03.Height));
 
@@ -293,16 +292,16 @@ public class CellLevel03 : CellLevel
 
         ((Cell)game).LoadScreenMove(0.5f);
 
-        GDBrushModel buckyField = GDUtils.GetBallModel(5, GameColors.LimePale);
+        GDBrushModel buckyField = GDUtils.GetBallModel(5, (int)CellColors.BuckyfiberMature);
         for (int bodyPartIndex = 0; bodyPartIndex < buckyField.BrushData.lengthX; bodyPartIndex++)
         {
             for (int k = 0; k < buckyField.BrushData.lengthY; k++)
             {
                 for (int z = 0; z < buckyField.BrushData.lengthZ; z++)
                 {
-                    if (buckyField.BrushData.fastCells[bodyPartIndex][k][z].voxel.color == GameColors.LimePale)
+                    if (buckyField.BrushData.fastCells[bodyPartIndex][k][z].voxel.color == (int)CellColors.BuckyfiberMature)
                     {
-                        buckyField.BrushData.fastCells[bodyPartIndex][k][z].cellType = CellTypes.BuckyFiber;
+                        buckyField.BrushData.fastCells[bodyPartIndex][k][z].cellType = (int)CellTypes.Buckyfiber;
                         buckyField.BrushData.fastCells[bodyPartIndex][k][z].cellState = 2;
                     }
                 }
@@ -310,16 +309,16 @@ public class CellLevel03 : CellLevel
         }
 
 
-        GDBrushModel buckyField1= GDUtils.GetBallModel(5, GameColors.LimePale);
+        GDBrushModel buckyField1= GDUtils.GetBallModel(5, (int)CellColors.BuckyfiberMature);
         for (int bodyPartIndex = 0; bodyPartIndex < buckyField1.BrushData.lengthX; bodyPartIndex++)
         {
             for (int k = 0; k < buckyField1.BrushData.lengthY; k++)
             {
                 for (int z = 0; z < buckyField1.BrushData.lengthZ; z++)
                 {
-                    if (buckyField1.BrushData.fastCells[bodyPartIndex][k][z].voxel.color == GameColors.LimePale)
+                    if (buckyField1.BrushData.fastCells[bodyPartIndex][k][z].voxel.color == (int)CellColors.BuckyfiberMature)
                     {
-                        buckyField1.BrushData.fastCells[bodyPartIndex][k][z].cellType = CellTypes.BuckyFiber;
+                        buckyField1.BrushData.fastCells[bodyPartIndex][k][z].cellType = (int)CellTypes.Buckyfiber;
                         buckyField1.BrushData.fastCells[bodyPartIndex][k][z].cellState = 2;
                     }
                 }
@@ -327,16 +326,16 @@ public class CellLevel03 : CellLevel
         }
 
 
-        GDBrushModel buckyField2 = GDUtils.GetBallModel(5, GameColors.LimePale);
+        GDBrushModel buckyField2 = GDUtils.GetBallModel(5, (int)CellColors.BuckyfiberMature);
         for (int bodyPartIndex = 0; bodyPartIndex < buckyField2.BrushData.lengthX; bodyPartIndex++)
         {
             for (int k = 0; k < buckyField2.BrushData.lengthY; k++)
             {
                 for (int z = 0; z < buckyField2.BrushData.lengthZ; z++)
                 {
-                    if (buckyField2.BrushData.fastCells[bodyPartIndex][k][z].voxel.color == GameColors.LimePale)
+                    if (buckyField2.BrushData.fastCells[bodyPartIndex][k][z].voxel.color == (int)CellColors.BuckyfiberMature)
                     {
-                        buckyField2.BrushData.fastCells[bodyPartIndex][k][z].cellType = CellTypes.BuckyFiber;
+                        buckyField2.BrushData.fastCells[bodyPartIndex][k][z].cellType = (int)CellTypes.Buckyfiber;
                         buckyField2.BrushData.fastCells[bodyPartIndex][k][z].cellState = 2;
                     }
                 }
@@ -345,23 +344,23 @@ public class CellLevel03 : CellLevel
 
         // The middle of the front and back faces is marked as tubing, so lines drawn with this
         // brush carry tubing ends.
-        buckyField2.BrushData.fastCells[buckyField2.BrushData.lengthX / 2][buckyField2.BrushData.lengthY / 2][buckyField2.BrushData.lengthZ - 1].cellState = CellStates.Tubing;
-        buckyField2.BrushData.fastCells[buckyField2.BrushData.lengthX / 2][buckyField2.BrushData.lengthY / 2][buckyField2.BrushData.lengthZ - 1].voxel.color = CellColors.Tubing;
+        buckyField2.BrushData.fastCells[buckyField2.BrushData.lengthX / 2][buckyField2.BrushData.lengthY / 2][buckyField2.BrushData.lengthZ - 1].cellState = (int)BuckyfiberStates.Charged;
+        buckyField2.BrushData.fastCells[buckyField2.BrushData.lengthX / 2][buckyField2.BrushData.lengthY / 2][buckyField2.BrushData.lengthZ - 1].voxel.color = Buckyfiber.GetChargeColor(0);
 
-        buckyField2.BrushData.fastCells[buckyField2.BrushData.lengthX / 2][buckyField2.BrushData.lengthY / 2][0].cellState = CellStates.Tubing;
-        buckyField2.BrushData.fastCells[buckyField2.BrushData.lengthX / 2][buckyField2.BrushData.lengthY / 2][0].voxel.color = CellColors.Tubing;
+        buckyField2.BrushData.fastCells[buckyField2.BrushData.lengthX / 2][buckyField2.BrushData.lengthY / 2][0].cellState = (int)BuckyfiberStates.Charged;
+        buckyField2.BrushData.fastCells[buckyField2.BrushData.lengthX / 2][buckyField2.BrushData.lengthY / 2][0].voxel.color = Buckyfiber.GetChargeColor(0);
 
-        GDBrushModel membranePillar = GDUtils.GetBallModel(5, GameColors.LimePale);
+        GDBrushModel membranePillar = GDUtils.GetBallModel(5, (int)CellColors.BuckyfiberMature);
         for (int bodyPartIndex = 0; bodyPartIndex < membranePillar.BrushData.lengthX; bodyPartIndex++)
         {
             for (int k = 0; k < membranePillar.BrushData.lengthY; k++)
             {
                 for (int z = 0; z < membranePillar.BrushData.lengthZ; z++)
                 {
-                    if (membranePillar.BrushData.fastCells[bodyPartIndex][k][z].voxel.color == GameColors.LimePale)
+                    if (membranePillar.BrushData.fastCells[bodyPartIndex][k][z].voxel.color == (int)CellColors.BuckyfiberMature)
                     {
-                        membranePillar.BrushData.fastCells[bodyPartIndex][k][z].cellType = CellTypes.BuckyFiber;
-                        membranePillar.BrushData.fastCells[bodyPartIndex][k][z].cellState = CellStates.Growing;
+                        membranePillar.BrushData.fastCells[bodyPartIndex][k][z].cellType = (int)CellTypes.Buckyfiber;
+                        membranePillar.BrushData.fastCells[bodyPartIndex][k][z].cellState = (int)BuckyfiberStates.Growing;
                         membranePillar.BrushData.fastCells[bodyPartIndex][k][z].cellModifier = 0xFF;
                     }
                 }
@@ -369,17 +368,17 @@ public class CellLevel03 : CellLevel
         }
 
 
-        GDBrushModel membraneTopper = GDUtils.GetBallModel(5, GameColors.LimePale);
+        GDBrushModel membraneTopper = GDUtils.GetBallModel(5, (int)CellColors.BuckyfiberMature);
         for (int bodyPartIndex = 0; bodyPartIndex < membraneTopper.BrushData.lengthX; bodyPartIndex++)
         {
             for (int k = 0; k < membraneTopper.BrushData.lengthY; k++)
             {
                 for (int z = 0; z < membraneTopper.BrushData.lengthZ; z++)
                 {
-                    if (membraneTopper.BrushData.fastCells[bodyPartIndex][k][z].voxel.color == GameColors.LimePale)
+                    if (membraneTopper.BrushData.fastCells[bodyPartIndex][k][z].voxel.color == (int)CellColors.BuckyfiberMature)
                     {
-                        membraneTopper.BrushData.fastCells[bodyPartIndex][k][z].cellType = CellTypes.BuckyFiber;
-                        membraneTopper.BrushData.fastCells[bodyPartIndex][k][z].cellState = CellStates.Growing;
+                        membraneTopper.BrushData.fastCells[bodyPartIndex][k][z].cellType = (int)CellTypes.Buckyfiber;
+                        membraneTopper.BrushData.fastCells[bodyPartIndex][k][z].cellState = (int)BuckyfiberStates.Growing;
                         membraneTopper.BrushData.fastCells[bodyPartIndex][k][z].cellModifier = 140;
                     }
                 }
@@ -592,7 +591,7 @@ public class CellLevel03 : CellLevel
                     // colour. That covers membraneTopper (modifier 140) and membranePillar
                     // (modifier 0xFF), but not the plain bucky fields, whose state is 2 and whose
                     // modifier is left as set.
-                    if (cellControl[k][z][w].cellType == CellTypes.BuckyFiber && cellControl[k][z][w].cellState == CellStates.Growing && cellControl[k][z][w].cellModifier > 130)
+                    if (cellControl[k][z][w].cellType == (int)CellTypes.Buckyfiber && cellControl[k][z][w].cellState == (int)BuckyfiberStates.Growing && cellControl[k][z][w].cellModifier > 130)
                     {
                         cellControl[k][z][w].voxel.color = GetRandomPulseColor();
                     }
@@ -634,13 +633,13 @@ public class CellLevel03 : CellLevel
         LSystemRange.X = (game.gameReactor.reactor.ReactionAreaEnd.X - LSystemStart.X - LSystemRadius) / (LSystemRadius * 2 - 2) + 2;
         LSystemRange.Y = (game.gameReactor.reactor.ReactionAreaEnd.Y - LSystemStart.Y - LSystemRadius) / (LSystemRadius * 2 - 2) + 2;
         LSystemRange.Z = (game.gameReactor.reactor.ReactionAreaEnd.Z - LSystemStart.Z - LSystemRadius) / (LSystemRadius * 2 - 2) + 2;
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Left] = 50;
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Right] = 50;
+        LSystemProbabilityVector[0] = 50;
+        LSystemProbabilityVector[1] = 50;
         // Up is set to 0 and Down to 80, so these first vines only hang downward.
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Up] = 0;
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Down] = 80;
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Front] = 50;
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Back] = 50;
+        LSystemProbabilityVector[3] = 0;
+        LSystemProbabilityVector[2] = 80;
+        LSystemProbabilityVector[5] = 50;
+        LSystemProbabilityVector[4] = 50;
         LSystemDrawFunction = DrawMarrow;
         LSystemTransform = Matrix.CreateFromAxisAngle(new Vector3(-1, 0, -1), 0.2f);
 
@@ -654,12 +653,12 @@ public class CellLevel03 : CellLevel
         LSystemGrowVine(LSystemRange.X / 5, 0, LSystemRange.Z * 4 / 7, 6);
 
         // The second batch is weighted evenly in every direction so that it branches freely.
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Left] = 40;
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Right] = 40;
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Up] = 40;
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Down] = 40;
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Front] = 40;
-        LSystemProbabilityVector[(int)DirectionsOrder.Directions.Back] = 40;
+        LSystemProbabilityVector[0] = 40;
+        LSystemProbabilityVector[1] = 40;
+        LSystemProbabilityVector[3] = 40;
+        LSystemProbabilityVector[2] = 40;
+        LSystemProbabilityVector[5] = 40;
+        LSystemProbabilityVector[4] = 40;
 
         LSystemGrowVine(0, LSystemRange.Y, 3, 5);
         LSystemGrowVine(0, 0, 0, 4);
@@ -678,18 +677,18 @@ public class CellLevel03 : CellLevel
 
     public override void FillMembrane(GDCell cell)
     {
-        cell.cellType = CellTypes.Membrane;
-        cell.cellState = CellStates.Idling;
-        cell.cellModifier = CellColors.Membrane;
-        cell.voxel.color = CellColors.Membrane;
+        cell.cellType = (int)CellTypes.Membrane;
+        cell.cellState = (int)CellStates.Null;
+        cell.cellModifier = (int)CellColors.Membrane;
+        cell.voxel.color = (int)CellColors.Membrane;
     }
 
     public void FillBucky(GDCell cell)
     {
-        cell.cellType = CellTypes.BuckyFiber;
-        cell.cellState = CellStates.Idling;
+        cell.cellType = (int)CellTypes.Buckyfiber;
+        cell.cellState = (int)CellStates.Null;
         cell.cellModifier = 0;
-        cell.voxel.color = GameColors.LimePale;
+        cell.voxel.color = (int)CellColors.BuckyfiberMature;
     }
 
     public void FillInert(GDCell cell)
@@ -698,23 +697,23 @@ public class CellLevel03 : CellLevel
         // bonePixels. This needs a texture at least as wide and tall as the painted area, and
         // Preload must have filled bonePixels before BuildLevel calls this.
         Color bg = bonePixels[cell.voxel.Y * boneTexture.Width + cell.voxel.X];
-        cell.cellType = CellTypes.Damaged;
-        cell.cellState = CellStates.Idling;
+        cell.cellType = (int)CellTypes.Inert;
+        cell.cellState = (int)CellStates.Null;
         cell.cellModifier = 0;
         cell.voxel.color = (int)bg.PackedValue;
     }
 
     public void FillCircuitSeed(GDVector3Int pos)
     {
-        GDUtils.gameReactor.model.WriteCellInstant(pos, CellTypes.Blocked, 128, 0, CellColors.Virus);
+        GDUtils.gameReactor.model.WriteCellInstant(pos, (int)CellTypes.Circuit, 128, 0, (int)CellColors.CircuitSeedStart);
     }
 
     public void FillSmoulder(GDCell cell)
     {
-        if (cell.cellType == CellTypes.Blocked)
+        if (cell.cellType == (int)CellTypes.Circuit)
         {
-            cell.cellState = CellStates.SeedSmoulder;
-            cell.voxel.color = GameColors.RedDimmed;
+            cell.cellState = (int)CircuitStates.Smouldering;
+            cell.voxel.color = (int)CellColors.CircuitSmouldering;
             cell.cellModifier = 0;
         }
     }
@@ -741,15 +740,15 @@ public class CellLevel03 : CellLevel
         int colorChance = GDUtils.Random();
         if (colorChance < BlackChance)
         {
-            cell.cellType = CellTypes.Seed;
-            cell.cellState = CellStates.Immature;
+            cell.cellType = (int)CellTypes.Seed;
+            cell.cellState = (int)CellColors.GreenSeedStart;
             cell.cellModifier = -65536;
             cell.voxel.color = -16777216;
         }
         else
         {
-            cell.cellType = CellTypes.Seed;
-            cell.cellState = CellStates.Dormant;
+            cell.cellType = (int)CellTypes.Seed;
+            cell.cellState = (int)CellColors.DudSeedStart;
             cell.cellModifier = -16777216;
             cell.voxel.color = -15658735;
         }
@@ -775,15 +774,15 @@ public class CellLevel03 : CellLevel
         int colorChance = GDUtils.Random();
         if (colorChance < BlackChance)
         {
-            cell.cellType = CellTypes.Seed;
-            cell.cellState = CellStates.CulledSeed;
+            cell.cellType = (int)CellTypes.Seed;
+            cell.cellState = (int)CellColors.JumpingStart;
             cell.cellModifier = -65281;
             cell.voxel.color = -12320700;
         }
         else
         {
-            cell.cellType = CellTypes.Seed;
-            cell.cellState = CellStates.Dormant;
+            cell.cellType = (int)CellTypes.Seed;
+            cell.cellState = (int)CellColors.DudSeedStart;
             cell.cellModifier = -16777216;
             cell.voxel.color = -15658735;
         }
@@ -807,15 +806,15 @@ public class CellLevel03 : CellLevel
         int colorChance = GDUtils.Random();
         if (colorChance < BlackChance)
         {
-            cell.cellType = CellTypes.Seed;
-            cell.cellState = CellStates.CulledSeed;
+            cell.cellType = (int)CellTypes.Seed;
+            cell.cellState = (int)CellColors.JumpingStart;
             cell.cellModifier = -65281;
             cell.voxel.color = -12320700;
         }
         else
         {
-            cell.cellType = CellTypes.Seed;
-            cell.cellState = CellStates.Dormant;
+            cell.cellType = (int)CellTypes.Seed;
+            cell.cellState = (int)CellColors.DudSeedStart;
             cell.cellModifier = -16777216;
             cell.voxel.color = -15658735;
         }
@@ -832,42 +831,42 @@ public class CellLevel03 : CellLevel
         }
         // If no membrane cells are counted at all, that is treated as a membrane loss before any
         // index below is read.
-        if (!counts.ContainsKey(CellTypes.Membrane))
+        if (!counts.ContainsKey((int)CellTypes.Membrane))
         {
-            DoneMessage = Messages.LevelLost;
+            DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.MembraneFailed;
             End();
             return;
         }
         // Missing cancer or seed entries are added as zero, so the lookups below cannot throw.
         // With no cancer and no seeds left, the level is won.
-        if (!counts.ContainsKey(CellTypes.Cancer))
+        if (!counts.ContainsKey((int)CellTypes.JumpingCancer))
         {
-            counts.Add(CellTypes.Cancer, 0);
+            counts.Add((int)CellTypes.JumpingCancer, 0);
         }
-        if (!counts.ContainsKey(CellTypes.Seed))
+        if (!counts.ContainsKey((int)CellTypes.Seed))
         {
-            counts.Add(CellTypes.Seed, 0);
+            counts.Add((int)CellTypes.Seed, 0);
         }
 
         // Losses are checked before the win, so a frame that meets both ends as lost.
-        if (counts[CellTypes.Membrane] <= membraneThresholdLose)
+        if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose)
         {
-            DoneMessage = Messages.LevelLost;
+            DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.MembraneFailed;
             End();
             return;
         }
-        if (counts[CellTypes.Cancer] >= cancerThresholdLose)
+        if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)
         {
-            DoneMessage = Messages.LevelLost;
+            DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.CancerOverrun;
             End();
             return;
         }
-        if (counts[CellTypes.Seed] <= seedThresholdWin && counts[CellTypes.Cancer] <= cancerThresholdWin)
+        if (counts[(int)CellTypes.Seed] <= seedThresholdWin && counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin)
         {
-            DoneMessage = Messages.LevelWon;
+            DoneMessage = "LevelWon";
             CallData = CellLevelWonReason.ContainedAdequately;
             End();
         }

@@ -137,7 +137,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 			// Allows 10 more seeds than the start count of Seed cells that are not in the
 			// 0xFF111111 state. For example, 60 seeds with 20 in that state gives a limit of 50.
-			seedThresholdLose            = game.gameReactor.model.CountCellsOfType(CellCellTypes.Seed) - game.gameReactor.model.CountCellsOfTypeAndState(CellCellTypes.Seed, unchecked((int)0xFF111111)) + 10;
+			seedThresholdLose            = game.gameReactor.model.CountCellsOfType((int)CellTypes.Seed) - game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, unchecked((int)0xFF111111)) + 10;
 			
 			// The seed bar starts full at the lose limit.
 			seedThresholdStart = seedThresholdLose;
@@ -149,7 +149,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 			// Counted when the HUD is set up, so BuildLevel must already have placed the membrane.
 			// The win level then equals the full starting membrane.
-			membraneThresholdStart		 = game.gameReactor.model.CountCellsOfType(CellConstants.cellIDCell);
+			membraneThresholdStart		 = game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
 			membraneThresholdWin         = membraneThresholdStart;
 
 			hudMembraneDraw = true;
@@ -189,8 +189,8 @@ using Microsoft.Xna.Framework.Graphics;
 
 		
 
-			((Cell)game).EnemySeedCount = (game.gameReactor.model.CountCellsOfTypeAndState(CellCellTypes.Seed, unchecked((int)0xFF000000))
-				+ game.gameReactor.model.CountCellsOfTypeAndState(CellCellTypes.Seed, unchecked((int)0xFF111111)));
+			((Cell)game).EnemySeedCount = (game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, unchecked((int)0xFF000000))
+				+ game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, unchecked((int)0xFF111111)));
 
 
 		}
@@ -463,7 +463,7 @@ using Microsoft.Xna.Framework.Graphics;
 			int randChance = GDUtils.Random();
 			if(randChance < rand)
 			 {
-			    cell.cellType = CellConstants.cellIDSeed;
+			    cell.cellType = (int)CellTypes.Seed;
 				cell.cellState = unchecked((int)0xFF000000);
 				cell.cellModifier = unchecked((int)0xFFFF0000);
 				cell.voxel.color = unchecked((int)0xFF000000);
@@ -471,7 +471,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 			else
 			{
-				cell.cellType = CellConstants.cellIDSeed;
+				cell.cellType = (int)CellTypes.Seed;
 				cell.cellState = unchecked((int)0xFF111111);
 				cell.cellModifier = unchecked((int)0xFF000000);
 				cell.voxel.color = unchecked((int)0xFF111111);
@@ -503,7 +503,7 @@ using Microsoft.Xna.Framework.Graphics;
 			int randChance = GDUtils.Random();
 			if (randChance < rand)
 			{
-				cell.cellType = CellConstants.cellIDSeed;
+				cell.cellType = (int)CellTypes.Seed;
 				cell.cellState = unchecked((int)0xFF000000);
 				cell.cellModifier = unchecked((int)0xFFFF0000);
 				cell.voxel.color = unchecked((int)0xFF000000);
@@ -511,7 +511,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 			else
 			{
-				cell.cellType = CellConstants.cellIDSeed;
+				cell.cellType = (int)CellTypes.Seed;
 				cell.cellState = unchecked((int)0xFF111111);
 				cell.cellModifier = unchecked((int)0xFF000000);
 				cell.voxel.color = unchecked((int)0xFF111111);
@@ -566,7 +566,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 		public override void FillMembrane(GDCell cell)
 		{
-			cell.cellType = CellConstants.cellIDCell;
+			cell.cellType = (int)CellTypes.Membrane;
 			cell.cellState = 0;
 			// The same value is used for colour and modifier, so membrane voxels keep their
 			// modifier matched to their colour.
@@ -582,7 +582,7 @@ using Microsoft.Xna.Framework.Graphics;
 			// Samples the bone texture at (X, Y). This needs Preload to have run, and X and Y have
 			// to fall inside the texture's width and height.
 			Color myColor = bonePixels[cell.voxel.Y * boneTexture.Width + cell.voxel.X];
-			cell.cellType = CellCellTypes.Bone;
+			cell.cellType = (int)CellTypes.Inert;
 			cell.cellState = 0;
 			cell.cellModifier = 0;
 			cell.voxel.color = (int)myColor.PackedValue;
@@ -599,7 +599,7 @@ using Microsoft.Xna.Framework.Graphics;
 			}
 			// Having no membrane entry at all means every membrane cell is gone, so the level is
 			// lost at once.
-			if (!counts.ContainsKey(CellConstants.cellIDCell))
+			if (!counts.ContainsKey((int)CellTypes.Membrane))
 			{
 				DoneMessage = "LevelLost";
 				CallData = CellLevelLostReason.MembraneFailed;
@@ -607,27 +607,27 @@ using Microsoft.Xna.Framework.Graphics;
 				return;
 			}
 			// Missing counts are taken as zero, so the indexers below never throw.
-			if (!counts.ContainsKey(CellConstants.cellIDCanc))
+			if (!counts.ContainsKey((int)CellTypes.JumpingCancer))
 			{
-				counts.Add(CellConstants.cellIDCanc, 0);
+				counts.Add((int)CellTypes.JumpingCancer, 0);
 			}	
-			if (!counts.ContainsKey(CellConstants.cellIDSeed))
+			if (!counts.ContainsKey((int)CellTypes.Seed))
 			{
-				counts.Add(CellConstants.cellIDSeed, 0);
+				counts.Add((int)CellTypes.Seed, 0);
 			}		
-			if (!updateFailureSongs && counts[CellConstants.cellIDCanc] <= cancerThresholdOvergrown)
+			if (!updateFailureSongs && counts[(int)CellTypes.JumpingCancer] <= cancerThresholdOvergrown)
 			{
 				updateFailureSongs = true;
 			}
 			// No return here, so a win check later in the same tick can still call End a second
 			// time.
-			if (counts[CellConstants.cellIDCell] <= membraneThresholdLose)
+			if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose)
 			{
 				DoneMessage = "LevelLost";
 				CallData = CellLevelLostReason.MembraneFailed;
 				End();
 			}
-			if (counts[CellConstants.cellIDCanc] >= cancerThresholdLose)
+			if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)
 			{
 				DoneMessage = "LevelLost";
 				CallData = CellLevelLostReason.CancerOverrun;
@@ -636,8 +636,8 @@ using Microsoft.Xna.Framework.Graphics;
 			}
 			// A win needs all three conditions together: cancer at or below 4000, membrane at or
 			// above the lose limit, and seeds at or below 25.
-			if (counts[CellConstants.cellIDCanc] <= cancerThresholdWin && counts[CellConstants.cellIDCell] >= membraneThresholdLose
-				&& counts[CellConstants.cellIDSeed] <= seedThresholdWin)
+			if (counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin && counts[(int)CellTypes.Membrane] >= membraneThresholdLose
+				&& counts[(int)CellTypes.Seed] <= seedThresholdWin)
 			{
 				DoneMessage = "LevelWon";
 				CallData = CellLevelWonReason.Lev5Done;

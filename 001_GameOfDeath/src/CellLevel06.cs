@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 
 using GameOfDeath;
 using SimpleEngine;
@@ -96,14 +95,14 @@ public class CellLevel06 : CellLevel {
 
         // Counts the turf that is not grey filler, plus a margin of 10, so the seed gauge starts
         // just above the live seeds laid in BuildLevel.
-        seedThresholdLose = game.gameReactor.model.CountCellsOfType((int)GDCell.CellType.Turf) -
-            game.gameReactor.model.CountCellsOfTypeAndState((int)GDCell.CellType.Turf, (int)new Color(17, 17, 17, 255).PackedValue) + 10;
+        seedThresholdLose = game.gameReactor.model.CountCellsOfType((int)CellTypes.Seed) -
+            game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, (int)new Color(17, 17, 17, 255).PackedValue) + 10;
         seedThresholdStart = seedThresholdLose;
         seedThresholdWin = 5;
         seedThresholdLosingRegion = 0;
         hudSeedDraw = true;
 
-        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)GDCell.CellType.Membrane);
+        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
         // Winning needs the whole membrane, so the win mark equals the starting count taken after
         // BuildLevel drew the tubes.
         membraneThresholdWin = membraneThresholdStart;
@@ -135,13 +134,13 @@ public class CellLevel06 : CellLevel {
 		game.GameState = GameState.Paused;
 		((Cell)game).screenCurrent = CellScreens.Help;
 
-		((Cell)game).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState((int)GDCell.CellType.Turf, (int)Color.Black.PackedValue) +
-			game.gameReactor.model.CountCellsOfTypeAndState((int)GDCell.CellType.Turf, (int)new Color(0, 0, 17, 255).PackedValue) +
-			game.gameReactor.model.CountCellsOfTypeAndState((int)GDCell.CellType.Turf, (int)new Color(0, 0, 34, 255).PackedValue) +
-			game.gameReactor.model.CountCellsOfTypeAndState((int)GDCell.CellType.Turf, (int)new Color(0, 0, 51, 255).PackedValue);
+		((Cell)game).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, (int)Color.Black.PackedValue) +
+			game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, (int)new Color(0, 0, 17, 255).PackedValue) +
+			game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, (int)new Color(0, 0, 34, 255).PackedValue) +
+			game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, (int)new Color(0, 0, 51, 255).PackedValue);
 
 		// Counts the grey filler; the value is computed here and not stored.
-		int remover = game.gameReactor.model.CountCellsOfTypeAndState((int)GDCell.CellType.Turf, (int)new Color(17, 17, 17, 255).PackedValue);
+		int remover = game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, (int)new Color(17, 17, 17, 255).PackedValue);
 	}
 
 	public override void StartMusic() {
@@ -222,14 +221,14 @@ public class CellLevel06 : CellLevel {
 
 		GDCell[][][] cells = ((GDBrushModel)game.gameReactor.model).BrushData.fastCells;
 
-		MyCompositionDelegates.budChange.cellType = 32;
-		MyCompositionDelegates.budChange.cellTypeChanged = true;
-		MyCompositionDelegates.budChange.colorChanged = true;
-		MyCompositionDelegates.budChange.color = JumpingCancer.GetBudColor(300);
-		MyCompositionDelegates.budChange.cellState = 2;
-		MyCompositionDelegates.budChange.cellStateChanged = true;
-		MyCompositionDelegates.budChange.cellModifierChanged = true;
-		MyCompositionDelegates.budChange.cellModifier = 300;
+		ac.cellType = 32;
+		ac.cellTypeChanged = true;
+		ac.colorChanged = true;
+		ac.color = JumpingCancer.GetBudColor(300);
+		ac.cellState = 2;
+		ac.cellStateChanged = true;
+		ac.cellModifierChanged = true;
+		ac.cellModifier = 300;
 
 		startX = game.gameReactor.reactor.ReactionAreaStart.X;
 		startY = game.gameReactor.reactor.ReactionAreaStart.Y;
@@ -285,20 +284,20 @@ public class CellLevel06 : CellLevel {
 							// leaves out.
 							if(distToLight == 2) {
 								if(GDUtils.Random2() < 25) {
-									cells[x][y][z].cellType = (int)GDCell.CellType.Turf;
+									cells[x][y][z].cellType = (int)CellTypes.Seed;
 									cells[x][y][z].cellState = (int)new Color(238,238,238,255).PackedValue;
 									cells[x][y][z].cellModifier = (int)new Color(255,0,255,255).PackedValue;
 									cells[x][y][z].voxel.color = (int)new Color(238,238,238,255).PackedValue;										
 								}
 								else {
-									cells[x][y][z].cellType = (int)GDCell.CellType.Turf;
+									cells[x][y][z].cellType = (int)CellTypes.Seed;
 									cells[x][y][z].cellState = (int)new Color(17,17,17,255).PackedValue;
 									cells[x][y][z].cellModifier = (int)Color.Black.PackedValue;
 									cells[x][y][z].voxel.color = (int)new Color(17,17,17,255).PackedValue;								
 								}
 							}
 							else {
-								cells[x][y][z].cellType = (int)GDCell.CellType.Turf;
+								cells[x][y][z].cellType = (int)CellTypes.Seed;
 								cells[x][y][z].cellModifier = (int)Color.Blue.PackedValue;
 								// Random2()/25 + 0.5 rounded picks 1 to 4, e.g. 60/25 + 0.5 = 2.9
 								// gives 3; a roll that rounds outside that range sets no state or
@@ -325,7 +324,7 @@ public class CellLevel06 : CellLevel {
 							}
 						}
 						else {
-							cells[x][y][z].cellType = (int)GDCell.CellType.Turf;
+							cells[x][y][z].cellType = (int)CellTypes.Seed;
 							cells[x][y][z].cellState = (int)new Color(17,17,17,255).PackedValue;
 							cells[x][y][z].cellModifier = (int)Color.Black.PackedValue;
 							cells[x][y][z].voxel.color = (int)new Color(17,17,17,255).PackedValue;
@@ -415,7 +414,7 @@ public class CellLevel06 : CellLevel {
 		c.A = 32;
 		c.G = 255;
 
-		cell.cellType = (int)GDCell.CellType.Membrane;
+		cell.cellType = (int)CellTypes.Membrane;
 		cell.cellState = 0;
 		cell.cellModifier = (int)c.PackedValue;
 		cell.voxel.color = (int)c.PackedValue;
@@ -430,15 +429,15 @@ public class CellLevel06 : CellLevel {
 		
 		// No membrane entry at all counts as the membrane being wiped out; the check has to come
 		// first because the threshold test reads that entry.
-		if (!counts.ContainsKey( (int)GDCell.CellType.Membrane ) ){
+		if (!counts.ContainsKey( (int)CellTypes.Membrane ) ){
 			DoneMessage = "LevelLost";
 			CallData = CellLevelLostReason.MembraneFailed;
 			End();
 			return;
 		}
 
-		if (!playedHelpLine && counts.ContainsKey((int)GDCell.CellType.Cutter) &&
-			counts[(int)GDCell.CellType.Cutter] > 1000) {
+		if (!playedHelpLine && counts.ContainsKey((int)CellTypes.DaisyCutter) &&
+			counts[(int)CellTypes.DaisyCutter] > 1000) {
 				cutterCount++;
 				if (cutterCount > 20) {
 					playedHelpLine = true;
@@ -448,23 +447,23 @@ public class CellLevel06 : CellLevel {
 		
 		// Missing cancer or turf entries are treated as zero, so a board cleared of both can still
 		// meet the win test.
-		if (!counts.ContainsKey((int)GDCell.CellType.Cancer)) { counts.Add((int)GDCell.CellType.Cancer,0); }
-		if (!counts.ContainsKey((int)GDCell.CellType.Turf)) { counts.Add((int)GDCell.CellType.Turf, 0); }
+		if (!counts.ContainsKey((int)CellTypes.JumpingCancer)) { counts.Add((int)CellTypes.JumpingCancer,0); }
+		if (!counts.ContainsKey((int)CellTypes.Seed)) { counts.Add((int)CellTypes.Seed, 0); }
 		// Loss is tested before the win, so a board that meets both ends as lost.
-		if (counts[(int)GDCell.CellType.Membrane] <= membraneThresholdLose)  {
+		if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose)  {
 			DoneMessage = "LevelLost";
 			CallData = CellLevelLostReason.MembraneFailed;
 			End();
 			return;
 		}
-		else if (counts[(int)GDCell.CellType.Cancer] >= cancerThresholdLose)  {
+		else if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)  {
 			DoneMessage = "LevelLost";
 			CallData = CellLevelLostReason.CancerOverrun;
 			End();
 			return;
 		}
-		else if (counts[(int)GDCell.CellType.Turf] <= seedThresholdWin && 
-			counts[(int)GDCell.CellType.Cancer] <= cancerThresholdWin) {
+		else if (counts[(int)CellTypes.Seed] <= seedThresholdWin && 
+			counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin) {
 			DoneMessage = "LevelWon";
 			CallData = CellLevelWonReason.Lev6Done;
 			End();

@@ -196,7 +196,7 @@ public class CellLevel08 : CellLevel
 
         // Losing is measured against the circuit count at build time plus 10, so a small growth of
         // open circuits already ends the level.
-        circuitThresholdLose = game.gameReactor.model.CountCellsOfType(GDCell.Circuit_Open) + 10;
+        circuitThresholdLose = game.gameReactor.model.CountCellsOfType((int)CellTypes.Circuit) + 10;
         circuitThresholdWin = 6500;
         circuitThresholdNearlyGone = 7000;
 
@@ -210,7 +210,7 @@ public class CellLevel08 : CellLevel
         circuitThresholdWinningRegion = 400;
 
         // seed display
-        seedThresholdLose = game.gameReactor.model.CountCellsOfType(GDCell.Cancer_Seed) - game.gameReactor.model.CountCellsOfTypeAndState(GDCell.Cancer_Seed, -15658735) + 10;
+        seedThresholdLose = game.gameReactor.model.CountCellsOfType((int)CellTypes.Seed) - game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, -15658735) + 10;
         // The seed bar starts at the lose threshold, so it begins full and shrinks as live seeds
         // are destroyed.
         seedThresholdStart = seedThresholdLose;
@@ -219,7 +219,7 @@ public class CellLevel08 : CellLevel
         hudSeedDraw = true;
 
         // membrane display
-        membraneThresholdStart = game.gameReactor.model.CountCellsOfType(GDCell.Membrane);
+        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
         // Win equals start, so the membrane bar counts as winning from the first frame and only
         // falls from there.
         membraneThresholdWin = membraneThresholdStart;
@@ -252,7 +252,7 @@ public class CellLevel08 : CellLevel
 
         hudCancerState = HUDState.Won;
 
-        ((Cell)game).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState(GDCell.Cancer_Seed, -16777216) + game.gameReactor.model.CountCellsOfTypeAndState(GDCell.Cancer_Seed, -15658735);
+        ((Cell)game).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, -16777216) + game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, -15658735);
     }
 
     public override void StartMusic()
@@ -655,7 +655,7 @@ public class CellLevel08 : CellLevel
         // between membrane cells.
         color.A = (byte)(32);
         color.G = (byte)(255);
-        cell.cellType = GDCell.Membrane;
+        cell.cellType = (int)CellTypes.Membrane;
         cell.cellState = 0;
         cell.cellModifier = (int)color.PackedValue;
         cell.voxel.color = (int)color.PackedValue;
@@ -683,14 +683,14 @@ public class CellLevel08 : CellLevel
         // voxels of that shell.
         if (percent < chance)
         {
-            cell.cellType = GDCell.Cancer_Seed;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = -12320700;
             cell.cellModifier = -65281;
             cell.voxel.color = -12320700;
         }
         else
         {
-            cell.cellType = GDCell.Cancer_Seed;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = -15658735;
             cell.cellModifier = -16777216;
             cell.voxel.color = -15658735;
@@ -715,14 +715,14 @@ public class CellLevel08 : CellLevel
         int percent = GDUtils.Random();
         if (percent < chance)
         {
-            cell.cellType = GDCell.Cancer_Seed;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = -16777216;
             cell.cellModifier = -65536;
             cell.voxel.color = -16777216;
         }
         else
         {
-            cell.cellType = GDCell.Cancer_Seed;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = -15658735;
             cell.cellModifier = -16777216;
             cell.voxel.color = -15658735;
@@ -742,7 +742,7 @@ public class CellLevel08 : CellLevel
 
         // A missing membrane key means no membrane cells were counted at all, which is treated as
         // a loss before the count lookups below can throw.
-        if (!counts.ContainsKey(GDCell.Membrane))
+        if (!counts.ContainsKey((int)CellTypes.Membrane))
         {
             DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.MembraneFailed;
@@ -753,17 +753,17 @@ public class CellLevel08 : CellLevel
 
         // Cancer and seed keys are added as zero because the checks below index them directly and
         // a count with no cells is left out of the dictionary.
-        if (!counts.ContainsKey(GDCell.Cancer))
+        if (!counts.ContainsKey((int)CellTypes.JumpingCancer))
         {
-            counts.Add(GDCell.Cancer, 0);
+            counts.Add((int)CellTypes.JumpingCancer, 0);
         }
 
-        if (!counts.ContainsKey(GDCell.Cancer_Seed))
+        if (!counts.ContainsKey((int)CellTypes.Seed))
         {
-            counts.Add(GDCell.Cancer_Seed, 0);
+            counts.Add((int)CellTypes.Seed, 0);
         }
 
-        if ((counts[GDCell.Membrane] <= membraneThresholdLose))
+        if ((counts[(int)CellTypes.Membrane] <= membraneThresholdLose))
         {
             DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.MembraneFailed;
@@ -772,7 +772,7 @@ public class CellLevel08 : CellLevel
             return;
         }
 
-        if (counts[GDCell.Cancer] >= cancerThresholdLose)
+        if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)
         {
             DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.CancerOverrun;
@@ -783,9 +783,9 @@ public class CellLevel08 : CellLevel
 
         // All three must be low at once to win; losses are checked first, so a frame that meets
         // both ends as a loss.
-        if ( (counts[GDCell.Cancer_Seed] <= seedThresholdWin) &&
-             (counts[GDCell.Cancer] <= cancerThresholdWin) &&
-             (counts[GDCell.Circuit_Open] <= circuitThresholdWin))
+        if ( (counts[(int)CellTypes.Seed] <= seedThresholdWin) &&
+             (counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin) &&
+             (counts[(int)CellTypes.Circuit] <= circuitThresholdWin))
         {
             DoneMessage = "LevelWon";
             CallData = CellLevelWonReason.Lev8Done;

@@ -184,15 +184,15 @@ public class CellLevel10 : CellLevel
         hudCircuitDrivesDynamicMusic = false;
 
         //seed hud
-        seedThresholdLose = (game.gameReactor.model.CountCellsOfType(CellTypes.SEED) -
-                            game.gameReactor.model.CountCellsOfTypeAndState(CellTypes.SEED, -15658735)) + 10;
+        seedThresholdLose = (game.gameReactor.model.CountCellsOfType((int)CellTypes.Seed) -
+                            game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, -15658735)) + 10;
         seedThresholdStart = seedThresholdLose;
         seedThresholdWin = 20;
         seedThresholdLosingRegion = 0;
         hudSeedDraw = true;
 
         //membrane hud
-        membraneThresholdStart = game.gameReactor.model.CountCellsOfType(CellTypes.MEMBRANE);
+        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
         membraneThresholdWin = membraneThresholdStart + 5;
         membraneThresholdWinningRegion = 0;
 
@@ -479,7 +479,7 @@ public class CellLevel10 : CellLevel
         GDVector3Int membranePlaneDirection = new GDVector3Int((int)(size[0] * 0.4f), (int)(size[1] * 0.49f), 0);
         GDVector3Int membranePlaneEdge = new GDVector3Int(0, 0, size[2]);
         GDVector3Int membranePlaneAnchor2 = new GDVector3Int((int)(size[0] * -0.1f), 0, 0);
-        GDUtils.FillPlaneVariableRadius(memFiller, memWidth, membranePlaneAnchor, membranePlaneDirection, membranePlaneEdge, membranePlaneAnchor2,
+        GDUtils.FillPlane(memFiller, memWidth, membranePlaneAnchor, membranePlaneDirection, membranePlaneEdge, membranePlaneAnchor2,
             new float[] { 0, 2.0f, 0, 0.5f },
             new float[] { 0.5f, 3.0f, 7.0f, 4 },
             new float[] { 0, 1.0f, 0, 0.5f },
@@ -494,7 +494,7 @@ public class CellLevel10 : CellLevel
         membranePlaneDirection = new GDVector3Int((int)(size[0] * 0.39f), (int)(size[1] * 0.49f), 0);
         GDVector3Int membranePlaneAnchor3 = new GDVector3Int((int)(size[0] * 0.55f), 0, (int)size[2]);
         GDVector3Int membranePlaneEdge2 = new GDVector3Int((int)(size[0] * 0.35f), 0, 0);
-        GDUtils.FillPlaneVariableRadius(memFiller, memWidth, membranePlaneAnchor, membranePlaneDirection, membranePlaneAnchor3, membranePlaneEdge2,
+        GDUtils.FillPlane(memFiller, memWidth, membranePlaneAnchor, membranePlaneDirection, membranePlaneAnchor3, membranePlaneEdge2,
             new float[] { 0, 2.0f, 0, 0.5f },
             new float[] { 0.5f, 3.0f, 7.0f, 4 },
             new float[] { 0, -2.0f, 0, 0.5f },
@@ -510,7 +510,7 @@ public class CellLevel10 : CellLevel
         GDVector3Int membranePlaneCorner3 = new GDVector3Int((int)(size[0] * 0.20f), (int)(size[1] * 0.75f), size[2]);
         GDVector3Int membranePlaneCorner4 = new GDVector3Int((int)(size[0] * 0.40f), (int)(size[1] * 0.45f), 0);
 
-        GDUtils.FillPlaneVariableRadius(memFiller, memWidth, membranePlaneCorner1, membranePlaneCorner2, membranePlaneCorner3, membranePlaneCorner4,
+        GDUtils.FillPlane(memFiller, memWidth, membranePlaneCorner1, membranePlaneCorner2, membranePlaneCorner3, membranePlaneCorner4,
             new float[] { 0, 2.0f, 0, 0.5f },
             new float[] { 0.5f, 3.0f, 7.0f, 4 },
             new float[] { 0, 1.0f, 0, 0.5f },
@@ -608,7 +608,7 @@ public class CellLevel10 : CellLevel
         // that alpha and not the texture's own.
         col.A = (byte)34;
 
-        cell.cellType = CellTypes.MEMBRANE;
+        cell.cellType = (int)CellTypes.Membrane;
         cell.cellState = 0;
         cell.cellModifier = (int)col.PackedValue;
         cell.voxel.color = (int)col.PackedValue;
@@ -621,7 +621,7 @@ public class CellLevel10 : CellLevel
         Color col = membranePixels[cell.voxel.Z, 100 - cell.voxel.Y];
         col.A = (byte)34;
 
-        cell.cellType = CellTypes.MEMBRANE;
+        cell.cellType = (int)CellTypes.Membrane;
         cell.cellState = 0;
         cell.cellModifier = (int)col.PackedValue;
         cell.voxel.color = (int)col.PackedValue;
@@ -668,16 +668,16 @@ public class CellLevel10 : CellLevel
             // of becoming a seed pod cell instead of a plain seed cell.
             if (dist < 5 && GDUtils.Random2() < 2 && GDUtils.Random3() < 50)
             {
-                cell.cellType = CellTypes.SEED;
+                cell.cellType = (int)CellTypes.Seed;
                 cell.cellState = -16711680;
-                cell.cellModifier = CellModifiers.SEEDPOD;
+                cell.cellModifier = (int)CellColors.JumpingEnd;
                 cell.voxel.color = -16711680;
             }
             else
             {
-                cell.cellType = CellTypes.SEED;
+                cell.cellType = (int)CellTypes.Seed;
                 cell.cellState = -16777216;
-                cell.cellModifier = CellModifiers.SEEDCELL;
+                cell.cellModifier = (int)CellColors.GreenSeedEnd;
                 cell.voxel.color = -16777216;
             }
         }
@@ -685,7 +685,7 @@ public class CellLevel10 : CellLevel
         {
             // Every other cell in the ellipsoid is still written as SEED, but in the filler state
             // that InitializeHUD leaves out of the losing seed count.
-            cell.cellType = CellTypes.SEED;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = -15658735;
             cell.cellModifier = -16777216;
             cell.voxel.color = -15658735;
@@ -715,7 +715,7 @@ public class CellLevel10 : CellLevel
 
         // A missing membrane key means no membrane cells remain, which is treated as the same loss
         // as falling under membraneThresholdLose.
-        if (!counts.ContainsKey(CellTypes.MEMBRANE))
+        if (!counts.ContainsKey((int)CellTypes.Membrane))
         {
             DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.MembraneFailed;
@@ -725,17 +725,17 @@ public class CellLevel10 : CellLevel
 
         // Cancer and seed entries are added as zero when absent, so the indexers below cannot
         // throw and a board with none of them counts as fully cleared.
-        if (!counts.ContainsKey(CellTypes.CANCER))
+        if (!counts.ContainsKey((int)CellTypes.JumpingCancer))
         {
-            counts.Add(CellTypes.CANCER, 0);
+            counts.Add((int)CellTypes.JumpingCancer, 0);
         }
 
-        if (!counts.ContainsKey(CellTypes.SEED))
+        if (!counts.ContainsKey((int)CellTypes.Seed))
         {
-            counts.Add(CellTypes.SEED, 0);
+            counts.Add((int)CellTypes.Seed, 0);
         }
 
-        if (counts[CellTypes.MEMBRANE] <= membraneThresholdLose)
+        if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose)
         {
             DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.MembraneFailed;
@@ -743,7 +743,7 @@ public class CellLevel10 : CellLevel
             return;
         }
 
-        if (counts[CellTypes.CANCER] >= cancerThresholdLose)
+        if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)
         {
             DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.CancerOverrun;
@@ -754,7 +754,7 @@ public class CellLevel10 : CellLevel
         // Win needs all three at once: seeds at or below seedThresholdWin, cancer at or below
         // cancerThresholdWin, and cells of type 1024 at or below circuitThresholdWin. The same
         // 1024 type is the one RadiateWorld rewrites.
-        if (counts[CellTypes.SEED] <= seedThresholdWin && counts[CellTypes.CANCER] <= cancerThresholdWin && counts[1024] <= circuitThresholdWin)
+        if (counts[(int)CellTypes.Seed] <= seedThresholdWin && counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin && counts[1024] <= circuitThresholdWin)
         {
             DoneMessage = "LevelWon";
             CallData = CellLevelWonReason.Lev10Done;

@@ -61,7 +61,7 @@ public class CellLevel11 : CellLevel {
                     // The next voice line is held back for 5 seconds after gameplay starts.
                     voiceLastFinishTime = SECore.now + 5000;
                     game.GameState = GameState.Playing;
-                    game.screenCurrent = CellScreens.Playing;
+                    ((Cell)game).screenCurrent = CellScreens.Playing;
                     SetDefaultSong();
                 }
             )
@@ -136,7 +136,7 @@ public class CellLevel11 : CellLevel {
         hudCancerDraw = true;
 
         // membrane tracker vars
-        membraneThresholdStart = game.gameReactor.model.CountCellsOfType(Gene.Membrane);
+        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
         // Winning needs two more membrane cells than the count taken when the HUD starts. This is
         // read after BuildLevel has placed the three planes.
         membraneThresholdWin = membraneThresholdStart + 2;
@@ -149,7 +149,7 @@ public class CellLevel11 : CellLevel {
         hudMembraneDraw = true;
 
         // DNA tracker vars
-        seedThresholdLose = game.gameReactor.model.CountCellsOfType(Gene.DNA) - game.gameReactor.model.CountCellsOfTypeAndState(Gene.DNA, (int)CellColor.PodDNADead) + 10;
+        seedThresholdLose = game.gameReactor.model.CountCellsOfType((int)CellTypes.Seed) - game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, (int)CellColors.DudSeedStart) + 10;
         seedThresholdStart = seedThresholdLose;
         seedThresholdWin = 25;
         seedThresholdLosingRegion = 0;
@@ -165,11 +165,11 @@ public class CellLevel11 : CellLevel {
     public override void Start(long now) {
         base.Start(now);
 
-        game.hasBuckyfiber = false;
-        game.hasBullets = false;
-        game.hasCutter = true;
+        ((Cell)game).hasBuckyfiber = false;
+        ((Cell)game).hasBullets = false;
+        ((Cell)game).hasCutter = true;
         // charge spikes to start
-        game.spikeChargeCoeff = 60;
+        ((Cell)game).spikeChargeCoeff = 60;
 
         playedDestroyComment = false;
         hudCancerState = HUDState.Won;
@@ -183,9 +183,9 @@ public class CellLevel11 : CellLevel {
         int[] size = game.BoardSize;
         CellLib.EnemyNaniteJigArgs args = new CellLib.EnemyNaniteJigArgs();
         args.spikeOnWire1Location = 0.4f;
-        args.spikeOnWire1Direction = GDDirection.SouthEast;
+        args.spikeOnWire1Direction = GDDirection.Back;
         args.spikeOnWire2Location = 0.6f;
-        args.spikeOnWire2Direction = GDDirection.SouthEast;
+        args.spikeOnWire2Direction = GDDirection.Back;
         // Three enemy wires start at the top of the board. For each wire, the start point steps 5
         // cells in -X, and the turn point steps 5 cells in -X and 5 cells in +Y.
         Vector3 currStart = new Vector3(size[0] * 0.25f, size[1], size[2] * 0.46f);
@@ -201,7 +201,7 @@ public class CellLevel11 : CellLevel {
         for (int i = 0; i < 3; i++) {
             args.turnPosition = endStart;
             args.startPos = currStart;
-            CellLib.CellEnemyNanite jig = game.GetEnemyNanite();
+            CellLib.CellEnemyNanite jig = ((Cell)game).GetEnemyNanite();
             jig.DrawAJig(args, true);
             jig.Show();
             currStart += startIncrement;
@@ -278,7 +278,7 @@ public class CellLevel11 : CellLevel {
                 new SEDelegator(
                 delegate {
                     game.GameState = GameState.Cutscene;
-                    game.screenCurrent = CellScreens.CS09;
+                    ((Cell)game).screenCurrent = CellScreens.CS09;
                     game.audioManager.Play("Voice/CS09/CS09");
                     voicePlaying = true;
                 }
@@ -293,7 +293,7 @@ public class CellLevel11 : CellLevel {
             CS09.Add(
                 new SEDelegator(
                 delegate {
-                    game.ShowSubtitle(CellGame.Resources.Strings.CS09A, 8000);
+                    ((Cell)game).ShowSubtitle(CellGame.Resources.Strings.CS09A, 8000);
                 }
                 )
             );
@@ -356,7 +356,7 @@ public class CellLevel11 : CellLevel {
         ambientThrobColor = new Vector3(0.1f, 0.2f, 0.2f);
         whiteThrobColor = new Vector3(0.15f, 0.15f, 0.15f);
 
-        game.LoadScreenMove(0.300f);
+        ((Cell)game).LoadScreenMove(0.300f);
         int[] size = game.BoardSize;
         GDBrushData brushdata = game.gameReactor.model.BrushData;
         int startX = game.gameReactor.reactor.ReactionAreaStart.X;
@@ -403,7 +403,7 @@ public class CellLevel11 : CellLevel {
             });
 
         {
-            game.LoadScreenMove(0.500f);
+            ((Cell)game).LoadScreenMove(0.500f);
             // plane 2
             GDUtils.FillPlane(new GDDelegateCell(FillMembrane), 2, new GDVector3Int((int)(size[0] * 0.8f), 0.75f * size[1], (int)(-0.2f * size[2])), new GDVector3Int((int)(1.2f * size[0]), 0.75f * size[1], (int)(0.2f * size[2])),
                 new GDVector3Int((int)(size[0] * 0.35f), 0, 0), new GDVector3Int(size[0], 0, (int)(size[2] * 0.65f)),
@@ -441,7 +441,7 @@ public class CellLevel11 : CellLevel {
         }
 
         {
-            game.LoadScreenMove(0.700f);
+            ((Cell)game).LoadScreenMove(0.700f);
             // plane 3
             GDUtils.FillPlane(new GDDelegateCell(FillMembrane), 2, new GDVector3Int((int)(size[0] * 0.8f), 0.5f * size[1], (int)(-0.2f * size[2])), new GDVector3Int((int)(1.2f * size[0]), 0.5f * size[1], (int)(0.2f * size[2])),
                 new GDVector3Int((int)(size[0] * 0.55f), 0, 0), new GDVector3Int(size[0], 0, (int)(size[2] * 0.45f)),
@@ -481,7 +481,7 @@ public class CellLevel11 : CellLevel {
         {
             // These are the pod centers, given as fractions of the board size. Pod 3 has a radius
             // of 11, while the other pods have radii of 8, 8 and 5.
-            game.LoadScreenMove(0.900f);
+            ((Cell)game).LoadScreenMove(0.900f);
             // seed pods
             seedPodCenter1 = new GDVector3Int((int)(size[0] * 0.15f), (int)(size[1] * 0.3f), (int)(size[2] * 0.7f));
             seedPodCenter2 = new GDVector3Int((int)(size[0] * 0.55f), (int)(size[1] * 0.85f), (int)(size[2] * 0.8f));
@@ -491,7 +491,7 @@ public class CellLevel11 : CellLevel {
             GDUtils.FillEllipsoid(new GDDelegateCell(FillSeedPod2), seedPodCenter2, 8, 8, 8);
             GDUtils.FillEllipsoid(new GDDelegateCell(FillSeedPod3), seedPodCenter3, 11, 11, 11);
             GDUtils.FillEllipsoid(new GDDelegateCell(FillSeedPod4), seedPodCenter4, 5, 5, 5);
-            game.LoadScreenMove(1.000f);
+            ((Cell)game).LoadScreenMove(1.000f);
         }
     }
     public void BuildScripts() {
@@ -510,7 +510,7 @@ public class CellLevel11 : CellLevel {
         // The alpha is forced to 17 before packing, so every membrane cell keeps the texture's RGB
         // and carries this same alpha in its modifier and color.
         pixel.A = 17;
-        cell.cellType = Gene.Membrane;
+        cell.cellType = (int)CellTypes.Membrane;
         cell.cellState = 0;
         cell.cellModifier = (int)pixel.PackedValue;
         cell.voxel.color = (int)pixel.PackedValue;
@@ -552,16 +552,16 @@ public class CellLevel11 : CellLevel {
 
         int d100 = GDUtils.Random();
         if (d100 < odds) {
-            cell.cellType = Gene.DNA;
-            cell.cellState = (int)CellColor.PodDNA;
-            cell.cellModifier = (int)CellColor.NucleusMembrane;
-            cell.voxel.color = (int)CellColor.PodDNA;
+            cell.cellType = (int)CellTypes.Seed;
+            cell.cellState = (int)CellColors.GreenSeedStart;
+            cell.cellModifier = (int)CellColors.GreenSeedEnd;
+            cell.voxel.color = (int)CellColors.GreenSeedStart;
         }
         else {
-            cell.cellType = Gene.DNA;
-            cell.cellState = (int)CellColor.PodDNADead;
-            cell.cellModifier = (int)CellColor.PodMembrane;
-            cell.voxel.color = (int)CellColor.PodDNADead;
+            cell.cellType = (int)CellTypes.Seed;
+            cell.cellState = (int)CellColors.DudSeedStart;
+            cell.cellModifier = (int)CellColors.DudSeedEnd;
+            cell.voxel.color = (int)CellColors.DudSeedStart;
         }
         
     }
@@ -574,7 +574,7 @@ public class CellLevel11 : CellLevel {
             return;
         // If there is no membrane key in the counts at all, the membrane has been wiped out. In
         // that case the level is lost before any of the lookups below can throw.
-        if (!counts.ContainsKey(Gene.Membrane)) {
+        if (!counts.ContainsKey((int)CellTypes.Membrane)) {
             DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.MembraneFailed;
             End();
@@ -582,19 +582,19 @@ public class CellLevel11 : CellLevel {
         }
         // Missing cancer and DNA keys stand for zero cells. They are added here so the indexers
         // below do not throw on an empty count.
-        if (!counts.ContainsKey(Gene.Cancer)) {
-            counts.Add(Gene.Cancer, 0);
+        if (!counts.ContainsKey((int)CellTypes.JumpingCancer)) {
+            counts.Add((int)CellTypes.JumpingCancer, 0);
         }
-        if (!counts.ContainsKey(Gene.DNA)) {
-            counts.Add(Gene.DNA, 0);
+        if (!counts.ContainsKey((int)CellTypes.Seed)) {
+            counts.Add((int)CellTypes.Seed, 0);
         }
-        if (counts[Gene.Membrane] <= membraneThresholdLose) {
+        if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose) {
             DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.MembraneFailed;
             End();
             return;
         }
-        if (counts[Gene.Cancer] >= cancerThresholdLose) {
+        if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose) {
             DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.CancerOverrun;
             End();
@@ -602,8 +602,8 @@ public class CellLevel11 : CellLevel {
         }
         // The win check comes after both loss checks. A frame that meets a loss condition ends as
         // lost even when the win condition also holds.
-        if (counts[Gene.DNA] <= seedThresholdWin
-            && counts[Gene.Cancer] <= cancerThresholdWin) {
+        if (counts[(int)CellTypes.Seed] <= seedThresholdWin
+            && counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin) {
             DoneMessage = "LevelWon";
             CallData = CellLevelWonReason.Lev11Done;
             End();
@@ -641,7 +641,7 @@ public class CellLevel11 : CellLevel {
         base.MessageReceived(message);
         switch (message.name) {
             case "Glitch":
-                game.RunGlitchScript();
+                ((Cell)game).RunGlitchScript();
                 SECore.SendMessageDelayed("FinishGlitch", this);
                 break;
             case "FinishGlitch":
@@ -662,7 +662,7 @@ public class CellLevel11 : CellLevel {
         int z = GDUtils.Random(game.gameReactor.reactor.ReactionAreaEnd.Z - game.gameReactor.reactor.ReactionAreaStart.Z) + game.gameReactor.reactor.ReactionAreaStart.Z;
         int x = GDUtils.Random(game.gameReactor.reactor.ReactionAreaEnd.X - game.gameReactor.reactor.ReactionAreaStart.X) + game.gameReactor.reactor.ReactionAreaStart.X;
         Vector3 voxel = new Vector3(x, game.gameReactor.reactor.ReactionAreaStart.Y + 1, z);
-        game.SpawnGerm(voxel, new Vector3(GDUtils.Random(7) - 3, 8, GDUtils.Random(7) - 3));
+        ((Cell)game).SpawnGerm(voxel, new Vector3(GDUtils.Random(7) - 3, 8, GDUtils.Random(7) - 3));
     }
 
     #region Comments

@@ -49,11 +49,11 @@ public class CellLevel12 : CellLevel
         // Raises the chance of bud formation for this level over the base setting.
         budFormationChance2 = 45;
 
-        budChanges.cellType = GDConstants.CANCERBUD;
+        budChanges.cellType = (int)CellTypes.JumpingCancer;
         budChanges.cellTypeChanged = true;
         budChanges.colorChanged = true;
         budChanges.color = JumpingCancer.GetBudColor(GDConstants.CANCERBUDJUMPFRAMES);
-        budChanges.cellState = GDConstants.CANCERBUDNORMALSTATE;
+        budChanges.cellState = (int)JumpingCancerStates.Budding;
         budChanges.cellStateChanged = true;
         budChanges.cellModifierChanged = true;
         budChanges.cellModifier = GDConstants.CANCERBUDJUMPFRAMES;
@@ -129,7 +129,7 @@ public class CellLevel12 : CellLevel
 
         // The win threshold sits two cells above the starting membrane count; since membrane is
         // not regrown here, this keeps the membrane path from ever producing a win.
-        membraneThresholdStart = game.gameReactor.model.CountCellsOfType(GDConstants.MEMBRANE);
+        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
         membraneThresholdWin = membraneThresholdStart + 2;
         membraneThresholdLose = 17000;
         membraneThresholdFine = 41000;
@@ -335,8 +335,8 @@ public class CellLevel12 : CellLevel
         // A low alpha is baked into the packed color, which is also stored as the modifier.
         color.A = 17;
 
-        cell.cellType = GDConstants.MEMBRANE;
-        cell.cellState = GDConstants.NORMALSTATE;
+        cell.cellType = (int)CellTypes.Membrane;
+        cell.cellState = (int)MembraneStates.Normal;
         cell.cellModifier = (int)color.PackedValue;
         cell.voxel.color = (int)color.PackedValue;
 
@@ -344,9 +344,9 @@ public class CellLevel12 : CellLevel
 
     public void FillBud(GDCell cell)
     {
-        // Buds are laid down as TYPEFOUR with one of four state and color pairs; a random value
+        // Buds are laid down as Seed (type 8) with one of four state and color pairs; a random value
         // under 10, 40 or 70 selects the first three, anything else the last.
-        cell.cellType = GDConstants.TYPEFOUR;
+        cell.cellType = (int)CellTypes.Seed;
         cell.cellModifier = -65281;
         int fuzz = GDUtils.Random();
         if (fuzz < 10)
@@ -387,39 +387,39 @@ public class CellLevel12 : CellLevel
 
         // No membrane entry means every wall cell is gone, which loses at once; a missing bud
         // entry is filled with zero so later lookups cannot throw.
-        if (!counts.ContainsKey(GDConstants.MEMBRANE))
+        if (!counts.ContainsKey((int)CellTypes.Membrane))
         {
             this.DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.MembraneFailed;
             End();
             return;
         }
-        else if (!counts.ContainsKey(GDConstants.CANCERBUD))
+        else if (!counts.ContainsKey((int)CellTypes.JumpingCancer))
         {
-            counts.Add(GDConstants.CANCERBUD, 0);
+            counts.Add((int)CellTypes.JumpingCancer, 0);
         }
 
         // Plays the level 17 line once per start, when buds pass ten thousand cells.
-        if (!playedDestroyComment && counts[GDConstants.CANCERBUD] > 10000)
+        if (!playedDestroyComment && counts[(int)CellTypes.JumpingCancer] > 10000)
         {
             playedDestroyComment = true;
             PlayScriptedLine("Voice/Level17/17_intro");
         }
 
         // Lose criteria
-        if (counts[GDConstants.MEMBRANE] <= membraneThresholdLose)
+        if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose)
         {
             this.DoneMessage = "LevelLost";
             this.CallData = CellLevelLostReason.MembraneFailed;
             End();
         }
-        else if (counts[GDConstants.CANCERBUD] >= cancerThresholdLose)
+        else if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)
         {
             this.DoneMessage = "LevelLost";
             this.CallData = CellLevelLostReason.CancerOverrun;
             End();
         }
-        else if (((Cell)game).EnemySeedCount <= seedThresholdWin && counts[GDConstants.CANCERBUD] <= cancerThresholdWin)
+        else if (((Cell)game).EnemySeedCount <= seedThresholdWin && counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin)
         {
             this.DoneMessage = "LevelWon";
             this.CallData = CellLevelWonReason.Lev12Done;

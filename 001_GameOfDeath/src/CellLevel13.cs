@@ -194,11 +194,11 @@ if (Strings.Presents == "präsentiert")
         circuitThresholdWinningRegion = 1000;
         // Taken after BuildLevel has run, so it counts the circuits present at level start. The
         // success voice line compares against this count.
-        circuitInitialCount = game.gameReactor.model.CountCellsOfType((int)GDBrushType.Circuit);
+        circuitInitialCount = game.gameReactor.model.CountCellsOfType((int)CellTypes.Circuit);
 
         // Seed loss threshold = seed cells minus those still in the dormant 0xFF111111 state, plus
         // 10. For example, 40 seeds with 30 dormant gives 40 - 30 + 10 = 20.
-        seedThresholdLose = game.gameReactor.model.CountCellsOfType((int)GDBrushType.Seed) -game.gameReactor.model.CountCellsOfTypeAndState((int)GDBrushType.Seed, unchecked((int)0xFF111111)) + 10;
+        seedThresholdLose = game.gameReactor.model.CountCellsOfType((int)CellTypes.Seed) -game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, unchecked((int)0xFF111111)) + 10;
         seedThresholdStart = seedThresholdLose;
         seedThresholdWin = 25;
         seedThresholdLosingRegion = 0;
@@ -208,7 +208,7 @@ if (Strings.Presents == "präsentiert")
         hudSeedShowLosing = false;
 
         // Membrane win threshold equals the starting count, and the winning region is 0.
-        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)GDBrushType.Membrane);
+        membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
         membraneThresholdWin = membraneThresholdStart;
         membraneThresholdWinningRegion = 0;
         membraneThresholdLose = 30000;
@@ -410,7 +410,7 @@ if (Strings.Presents == "präsentiert")
         ((Cell)game).LoadScreenMove(0.3f);
         
         int[] boardSize = game.BoardSize;
-        List<GDCell>[] fastCells = ((GDBrushModel)game.gameReactor.model).BrushData.fastCells;
+        GDCell[][][] fastCells = ((GDBrushModel)game.gameReactor.model).BrushData.fastCells;
 
         //--- FLIPPERS ---
 
@@ -545,7 +545,7 @@ if (Strings.Presents == "präsentiert")
             if (newVal < lower) newVal = lower;
             pixel.B = (byte)(newVal);
             pixel.A = (byte)34;
-            cell.cellType = (int)GDBrushType.Membrane;
+            cell.cellType = (int)CellTypes.Membrane;
             cell.cellState = 0;
             cell.cellModifier = (int)pixel.PackedValue;
             cell.voxel.color = (int)pixel.PackedValue;
@@ -571,7 +571,7 @@ if (Strings.Presents == "präsentiert")
             if (newVal < lower) newVal = lower;
             pixel.B = (byte)(newVal);
             pixel.A = (byte)34;
-            cell.cellType = (int)GDBrushType.Membrane;
+            cell.cellType = (int)CellTypes.Membrane;
             cell.cellState = 0;
             cell.cellModifier = (int)pixel.PackedValue;
             cell.voxel.color = (int)pixel.PackedValue;
@@ -599,14 +599,14 @@ if (Strings.Presents == "präsentiert")
         int random = GDUtils.Random();
         if (random < chance)
         {
-            cell.cellType = (int)GDBrushType.Seed;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = unchecked((int)0xFF000000);
             cell.cellModifier = unchecked((int)0xFFFF0000);
             cell.voxel.color = cell.cellState;
             return;
         }
 
-        cell.cellType = (int)GDBrushType.Seed;
+        cell.cellType = (int)CellTypes.Seed;
         // This dormant state is the one InitializeHUD subtracts when it sets the seed loss
         // threshold.
         cell.cellState = unchecked((int)0xFF111111);
@@ -634,14 +634,14 @@ if (Strings.Presents == "präsentiert")
         int random = GDUtils.Random();
         if (random < chance)
         {
-            cell.cellType = (int)GDBrushType.Seed;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = unchecked((int)0xFF000000);
             cell.cellModifier = unchecked((int)0xFFFF0000);
             cell.voxel.color = cell.cellState;
             return;
         }
 
-        cell.cellType = (int)GDBrushType.Seed;
+        cell.cellType = (int)CellTypes.Seed;
         cell.cellState = unchecked((int)0xFF111111);
         cell.cellModifier = unchecked((int)0xFF000000);
         cell.voxel.color = cell.cellState;
@@ -667,14 +667,14 @@ if (Strings.Presents == "präsentiert")
         int random = GDUtils.Random();
         if (random < chance)
         {
-            cell.cellType = (int)GDBrushType.Seed;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = unchecked((int)0xFF000000);
             cell.cellModifier = unchecked((int)0xFFFF0000);
             cell.voxel.color = cell.cellState;
             return;
         }
 
-        cell.cellType = (int)GDBrushType.Seed;
+        cell.cellType = (int)CellTypes.Seed;
         cell.cellState = unchecked((int)0xFF111111);
         cell.cellModifier = unchecked((int)0xFF000000);
         cell.voxel.color = cell.cellState;
@@ -691,7 +691,7 @@ if (Strings.Presents == "präsentiert")
         }
         // A missing Membrane key means no membrane is left at all, which is a loss. The other keys
         // are defaulted to 0 below so the threshold checks can index them.
-        if (!counts.ContainsKey((int)GDBrushType.Membrane))
+        if (!counts.ContainsKey((int)CellTypes.Membrane))
         {
             DoneMessage = "LevelLost";
             CallData = CellLevelLostReason.MembraneFailed;
@@ -699,45 +699,45 @@ if (Strings.Presents == "präsentiert")
         }
         else
         {
-            if (!counts.ContainsKey((int)GDBrushType.Cancer))
+            if (!counts.ContainsKey((int)CellTypes.JumpingCancer))
             {
-                counts.Add((int)GDBrushType.Cancer, 0);
+                counts.Add((int)CellTypes.JumpingCancer, 0);
             }
-            if (!counts.ContainsKey((int)GDBrushType.Seed))
+            if (!counts.ContainsKey((int)CellTypes.Seed))
             {
-                counts.Add((int)GDBrushType.Seed, 0);
+                counts.Add((int)CellTypes.Seed, 0);
             }
-            if (!counts.ContainsKey((int)GDBrushType.Circuit))
+            if (!counts.ContainsKey((int)CellTypes.Circuit))
             {
-                counts.Add((int)GDBrushType.Circuit, 0);
+                counts.Add((int)CellTypes.Circuit, 0);
             }
             // The success line plays once, when the circuit count drops more than 1000 below its
             // level at HUD setup.
-            if (!successLinePlayed && counts[(int)GDBrushType.Circuit] < circuitInitialCount - 1000)
+            if (!successLinePlayed && counts[(int)CellTypes.Circuit] < circuitInitialCount - 1000)
             {
                 successLinePlayed = true;
                 PlayScriptedLine("Voice/Level06/06_info1");                
             }
             // Loss checks come before the win check, so a tick that meets both counts as a loss.
-            if (counts[(int)GDBrushType.Membrane] <= membraneThresholdLose)
+            if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose)
             {
                 DoneMessage = "LevelLost";
                 CallData = CellLevelLostReason.MembraneFailed;
                 End();
             }
-            else if (counts[(int)GDBrushType.Cancer] >= cancerThresholdLose)
+            else if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)
             {
                 DoneMessage = "LevelLost";
                 CallData = CellLevelLostReason.CancerOverrun;
                 End();
             }
-            else if (counts[(int)GDBrushType.Circuit] >= circuitThresholdLose)
+            else if (counts[(int)CellTypes.Circuit] >= circuitThresholdLose)
             {
                 DoneMessage = "LevelLost";
                 CallData = CellLevelLostReason.CircuitOverrun;
                 End();
             }
-            else if (counts[(int)GDBrushType.Seed] <= seedThresholdWin && counts[(int)GDBrushType.Cancer] <= cancerThresholdWin && counts[(int)GDBrushType.Circuit] <= circuitThresholdWin)
+            else if (counts[(int)CellTypes.Seed] <= seedThresholdWin && counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin && counts[(int)CellTypes.Circuit] <= circuitThresholdWin)
             {
                 DoneMessage = "LevelWon";
                 CallData =  CellLevelWonReason.Lev13Done;

@@ -197,7 +197,7 @@ public class CellLevel15 : CellLevel
         hudSeedDraw=true;
 
         // Counted from the live model, so this must run after BuildLevel has drawn the funnel.
-        membraneThresholdStart      = this.game.gameReactor.model.CountCellsOfType(CellLib.CELL_TYPE_MEMBRANE);
+        membraneThresholdStart      = this.game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
         // Set one above the starting membrane count.
         membraneThresholdWin        = membraneThresholdStart+1;
 
@@ -410,9 +410,9 @@ public class CellLevel15 : CellLevel
 
         // "spikes on wire"
         eArgs.spikeOnWire1Location = 0.4f;
-        eArgs.spikeOnWire1Direction = GDDirection.WEST_EAST;
+        eArgs.spikeOnWire1Direction = GDDirection.Right;
         eArgs.spikeOnWire2Location = 0.4f;
-        eArgs.spikeOnWire2Direction = GDDirection.WEST_EAST;
+        eArgs.spikeOnWire2Direction = GDDirection.Right;
 
         enemy = ((Cell)game).GetEnemyNanite();
         // On a 200-cube board this starts at (40, 200, 40), turns at Y 80, and runs 20 cells along
@@ -426,8 +426,8 @@ public class CellLevel15 : CellLevel
         enemy.DrawAJig(eArgs, true);
         enemy.Show();
 
-        eArgs.spikeOnWire1Direction = GDDirection.SOUTH_NORTH;
-        eArgs.spikeOnWire2Direction = GDDirection.SOUTH_NORTH;
+        eArgs.spikeOnWire1Direction = GDDirection.Front;
+        eArgs.spikeOnWire2Direction = GDDirection.Front;
 
         enemy                        = ((Cell)game).GetEnemyNanite();
         eArgs.startPos               = new Vector3(0                , board[1] * 0.35f, board[2] * 0.2f);
@@ -439,8 +439,8 @@ public class CellLevel15 : CellLevel
         enemy.DrawAJig(eArgs, true);
         enemy.Show();
 
-        eArgs.spikeOnWire1Direction = GDDirection.UP_DOWN;
-        eArgs.spikeOnWire2Direction = GDDirection.UP_DOWN;
+        eArgs.spikeOnWire1Direction = GDDirection.Down;
+        eArgs.spikeOnWire2Direction = GDDirection.Down;
 
         enemy                        = ((Cell)game).GetEnemyNanite();
         eArgs.startPos               = new Vector3(0                , board[1] * 0.3f, board[2] * 0.3f);
@@ -840,9 +840,9 @@ public class CellLevel15 : CellLevel
             for (int j = 0; j < template1.GetLength(1); j++)
                 for (int k = 0; k < template1.GetLength(2); k++)
                 {
-                    wallBrush1.BrushData.fastCells[i][j][k].cellType = CellLib.CELL_TYPE_PALETTE_ONLY;
+                    wallBrush1.BrushData.fastCells[i][j][k].cellType = (int)CellTypes.Seed;
                     wallBrush1.BrushData.fastCells[i][j][k].cellState = -1862270977;
-                    wallBrush1.BrushData.fastCells[i][j][k].cellModifier = (int)PaletteMaps.GoldFrame;
+                    wallBrush1.BrushData.fastCells[i][j][k].cellModifier = (int)CellColors.CircuitSeedEnd;
                     wallBrush1.BrushData.fastCells[i][j][k].voxel.color = -1862270977;
                 }
         wallBrush1.BrushData.Center = new GDVector3Int(0, 0, 0);
@@ -854,9 +854,9 @@ public class CellLevel15 : CellLevel
             for (int j = 0; j < template2.GetLength(1); j++)
                 for (int k = 0; k < template2.GetLength(2); k++)
                 {
-                    wallBrush2.BrushData.fastCells[i][j][k].cellType = CellLib.CELL_TYPE_PALETTE_ONLY;
+                    wallBrush2.BrushData.fastCells[i][j][k].cellType = (int)CellTypes.Seed;
                     wallBrush2.BrushData.fastCells[i][j][k].cellState = -1862270977;
-                    wallBrush2.BrushData.fastCells[i][j][k].cellModifier = (int)PaletteMaps.GoldFrame;
+                    wallBrush2.BrushData.fastCells[i][j][k].cellModifier = (int)CellColors.CircuitSeedEnd;
                     wallBrush2.BrushData.fastCells[i][j][k].voxel.color = -1862270977;
                 }
         wallBrush2.BrushData.Center = new GDVector3Int(0, 0, 0);
@@ -868,9 +868,9 @@ public class CellLevel15 : CellLevel
             for (int j = 0; j < template3.GetLength(1); j++)
                 for (int k = 0; k < template3.GetLength(2); k++)
                 {
-                    wallBrush3.BrushData.fastCells[i][j][k].cellType = CellLib.CELL_TYPE_PALETTE_ONLY;
+                    wallBrush3.BrushData.fastCells[i][j][k].cellType = (int)CellTypes.Seed;
                     wallBrush3.BrushData.fastCells[i][j][k].cellState = -1862270977;
-                    wallBrush3.BrushData.fastCells[i][j][k].cellModifier = (int)PaletteMaps.GoldFrame;
+                    wallBrush3.BrushData.fastCells[i][j][k].cellModifier = (int)CellColors.CircuitSeedEnd;
                     wallBrush3.BrushData.fastCells[i][j][k].voxel.color = -1862270977;
                 }
         wallBrush3.BrushData.Center = new GDVector3Int(0, 0, 0);
@@ -913,7 +913,7 @@ public class CellLevel15 : CellLevel
         Color pixel = membranePixels[cell.voxel.X + funnelShift.X, cell.voxel.Y + funnelShift.Y];
         pixel.A = 34;
 
-        cell.cellType    = CellLib.CELL_TYPE_MEMBRANE;
+        cell.cellType    = (int)CellTypes.Membrane;
         cell.cellState = 0;
         cell.cellModifier = (int)pixel.PackedValue;
         cell.voxel.color = (int)pixel.PackedValue;
@@ -938,14 +938,14 @@ public class CellLevel15 : CellLevel
         // A cell gets the coloured fill only when GDUtils.Random() comes out below the likelihood.
         if (rgen < likelihood)
         {
-            cell.cellType = CellLib.CELL_TYPE_PALETTE_ONLY;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = unchecked((int)0xff440044);
             cell.cellModifier = unchecked((int)0xffff00ff);
             cell.voxel.color = cell.cellState;
         }
         else
         {
-            cell.cellType = CellLib.CELL_TYPE_PALETTE_ONLY;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = unchecked((int)0xff111111); // dk dk gray
             cell.cellModifier = unchecked((int)0xff000000);
             cell.voxel.color = cell.cellState;
@@ -968,14 +968,14 @@ public class CellLevel15 : CellLevel
         int rgen = GDUtils.Random();
         if (rgen < likelihood)
         {
-            cell.cellType = CellLib.CELL_TYPE_PALETTE_ONLY;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = unchecked((int)0xff000000);
             cell.cellModifier = unchecked((int)0xffff0000);
             cell.voxel.color = cell.cellState;
         }
         else
         {
-            cell.cellType = CellLib.CELL_TYPE_PALETTE_ONLY;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = unchecked((int)0xff111111); // dk dk gray
             cell.cellModifier = unchecked((int)0xff000000);
             cell.voxel.color = cell.cellState;
@@ -997,7 +997,7 @@ public class CellLevel15 : CellLevel
         if (game.GameState == GameOfDeath.GameState.Help) return;
 
         // No membrane entry in counts at all means the membrane is gone, so this counts as lost.
-        if (!counts.ContainsKey(CellLib.CELL_TYPE_MEMBRANE))
+        if (!counts.ContainsKey((int)CellTypes.Membrane))
         {
             DoneMessage  = "LevelLost";
             this.CallData = CellLevelLostReason.MembraneFailed;
@@ -1007,22 +1007,22 @@ public class CellLevel15 : CellLevel
 
         // Missing entries mean a count of zero. Adding them keeps the indexer lookups below from
         // throwing.
-        if (!counts.ContainsKey(CellLib.CELL_TYPE_CANCER_INITIATED))
+        if (!counts.ContainsKey((int)CellTypes.JumpingCancer))
         {
-            counts.Add(CellLib.CELL_TYPE_CANCER_INITIATED, 0);
+            counts.Add((int)CellTypes.JumpingCancer, 0);
         }
-        if (!counts.ContainsKey(CellLib.CELL_TYPE_CIRCUIT))
+        if (!counts.ContainsKey((int)CellTypes.Circuit))
         {
-            counts.Add(CellLib.CELL_TYPE_CIRCUIT, 0);
+            counts.Add((int)CellTypes.Circuit, 0);
         }
-        if (!counts.ContainsKey(CellLib.CELL_TYPE_GERM))
+        if (!counts.ContainsKey((int)CellTypes.Seed))
         {
-            counts.Add(CellLib.CELL_TYPE_GERM, 0);
+            counts.Add((int)CellTypes.Seed, 0);
         }
 
         // Lose checks come before the win check, so a frame that meets both conditions ends as
         // lost.
-        if (counts[CellLib.CELL_TYPE_MEMBRANE] <= membraneThresholdLose) //Membrane lose
+        if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose) //Membrane lose
         {
             DoneMessage             = "LevelLost";
             this.CallData = CellLevelLostReason.MembraneFailed;
@@ -1030,7 +1030,7 @@ public class CellLevel15 : CellLevel
             return;
         }
 
-        if (counts[CellLib.CELL_TYPE_CANCER_INITIATED] >= cancerThresholdLose) //Cancer lose
+        if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose) //Cancer lose
         {
             DoneMessage              = "LevelLost";
             this.CallData = CellLevelLostReason.CancerOverrun;
@@ -1038,7 +1038,7 @@ public class CellLevel15 : CellLevel
             return;
         }
 
-        if (counts[CellLib.CELL_TYPE_CIRCUIT] >= circuitThresholdLose) //Circuit lose
+        if (counts[(int)CellTypes.Circuit] >= circuitThresholdLose) //Circuit lose
         {
             DoneMessage              = "LevelLost";
             this.CallData = CellLevelLostReason.CircuitOverrun;
@@ -1048,9 +1048,9 @@ public class CellLevel15 : CellLevel
 
         // Winning needs all three at once: germs at or below seedThresholdWin, cancer at or below
         // 3000, and circuits at or below 2500.
-        if (counts[CellLib.CELL_TYPE_GERM] <= seedThresholdWin
-         && counts[CellLib.CELL_TYPE_CANCER_INITIATED] <= cancerThresholdWin
-         && counts[CellLib.CELL_TYPE_CIRCUIT] <= circuitThresholdWin) //Win level
+        if (counts[(int)CellTypes.Seed] <= seedThresholdWin
+         && counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin
+         && counts[(int)CellTypes.Circuit] <= circuitThresholdWin) //Win level
         {
             DoneMessage = "LevelWon";
             this.CallData = CellLevelWonReason.Lev15Done;

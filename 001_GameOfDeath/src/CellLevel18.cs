@@ -228,8 +228,8 @@ public class CellLevel18 : CellLevel
         game.GameState = GameState.Cutscene;
         ((Cell)game).screenCurrent = CellScreens.Help;
 
-        ((Cell)game).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState((int)GameOfDeath.CellType.Circuit, unchecked((int)0xff000000))
-                                    + game.gameReactor.model.CountCellsOfTypeAndState((int)GameOfDeath.CellType.Circuit, unchecked((int)0xff111111));
+        ((Cell)game).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, unchecked((int)0xff000000))
+                                    + game.gameReactor.model.CountCellsOfTypeAndState((int)CellTypes.Seed, unchecked((int)0xff111111));
 	}
 
     public override void StartMusic()
@@ -559,7 +559,7 @@ public class CellLevel18 : CellLevel
 			{
 				for (int pz = 0;  pz < cellsWall.GetLength(2);  ++pz)
 				{
-					wallBrush.BrushData.fastCells[px][py][pz].cellType = (int)CellType.Circuit;
+					wallBrush.BrushData.fastCells[px][py][pz].cellType = (int)CellTypes.Seed;
 					wallBrush.BrushData.fastCells[px][py][pz].cellState = unchecked((int)0x90ffffff);
 					wallBrush.BrushData.fastCells[px][py][pz].cellModifier = unchecked((int)0x08ff0088);
 					wallBrush.BrushData.fastCells[px][py][pz].voxel.color = unchecked((int)0x90ffffff);
@@ -578,7 +578,7 @@ public class CellLevel18 : CellLevel
 			for(int py = 0; py < sizeY; py++)
 				for(int pz = 0; pz < sizeZ; pz++)
 				{
-                    cells[px, py, pz] = (int)CellType.Empty;
+                    cells[px, py, pz] = (int)CellTypes.Null;
 				}
 		
 		GDBrushData data = new GDBrushData( cells );
@@ -588,40 +588,40 @@ public class CellLevel18 : CellLevel
             for (int py = 0; py < sizeY; py++)
                 for (int pz = 0; pz < sizeZ; pz++)
                 {
-                    coreBrush.BrushData.fastCells[px][py][pz].cellType = (int)CellType.Empty;
-                    coreBrush.BrushData.fastCells[px][py][pz].cellState = (int)GDCellState.CellState0;
-                    coreBrush.BrushData.fastCells[px][py][pz].cellModifier = (int)GDCellState.CellState0;
+                    coreBrush.BrushData.fastCells[px][py][pz].cellType = (int)CellTypes.Null;
+                    coreBrush.BrushData.fastCells[px][py][pz].cellState = (int)CellStates.Null;
+                    coreBrush.BrushData.fastCells[px][py][pz].cellModifier = (int)CellStates.Null;
                 }
 
         GDDelegateCoordinate filler0 = delegate(GDVector3Int pos)
         {
             GDCell cell = coreBrush.BrushData.fastCells[pos.X][pos.Y][pos.Z];
-            // Core body cells are Compost. This is the type CheckCores counts to tell whether a
+            // Core body cells are Circuit (0x400). This is the type CheckCores counts to tell whether a
             // core still stands.
-            cell.cellType = (int)CellType.Compost;
-            cell.cellState = (int)CellType.Circuit;
-            cell.cellModifier = (int)GDCellState.CellState0;
+            cell.cellType = (int)CellTypes.Circuit;
+            cell.cellState = (int)CircuitStates.Structure;
+            cell.cellModifier = (int)CellStates.Null;
             cell.voxel.color = unchecked((int)0x08ff0088);
         };
         GDDelegateCoordinate filler1 = delegate(GDVector3Int pos)
         {
             GDCell cell = coreBrush.BrushData.fastCells[pos.X][pos.Y][pos.Z];
-            cell.cellType = (int)CellType.Compost;
-            cell.cellState = (int)CellType.Tumor;
-            cell.cellModifier = (int)GDCellState.CellState0;
+            cell.cellType = (int)CellTypes.Circuit;
+            cell.cellState = (int)CircuitStates.Normal;
+            cell.cellModifier = (int)CellStates.Null;
             cell.voxel.color = unchecked((int)0x40ff0000);
         };
         GDDelegateCoordinate remover = delegate(GDVector3Int pos)
         {
             GDCell cell = coreBrush.BrushData.fastCells[pos.X][pos.Y][pos.Z];
-            cell.cellType = (int)CellType.Empty;
-            cell.cellState = (int)CellType.Empty;
-            cell.cellModifier = (int)CellType.Empty;
-            cell.voxel.color = (int)GDCellState.CellState0;
+            cell.cellType = (int)CellTypes.Null;
+            cell.cellState = (int)CellTypes.Null;
+            cell.cellModifier = (int)CellTypes.Null;
+            cell.voxel.color = (int)CellStates.Null;
         };
 
         // These boxes carve the core shape inside the 15-cell brush. The first three fill the
-        // body, the remover cuts a notch in the bottom, and the filler1 lines run Tumor-state
+        // body, the remover cuts a notch in the bottom, and the filler1 lines run Normal-state
         // strips through the middle.
         GDUtils.FillBox(filler0, new GDVector3Int(0, 2, 1), new GDVector3Int(14, 10, 13));
         GDUtils.FillBox(filler0, new GDVector3Int(0, 11, 1), new GDVector3Int(3, 12, 13));
@@ -637,10 +637,10 @@ public class CellLevel18 : CellLevel
 		
 		// Each pair gives a forward vector and an up vector. The second of each pair flips up to
 		// -Y, so the upper core of each stack is drawn upside down relative to the lower one.
-		Vector3[] o1 = GDUtils.Orientations[GDDirection.ANT], o2 = new Vector3[]{new Vector3(0,0,-1),new Vector3(0,-1,0)};
-		Vector3[] o3 = GDUtils.Orientations[GDDirection.POST], o4 = new Vector3[]{new Vector3(0,0,1),new Vector3(0,-1,0)};
-        Vector3[] o5 = GDUtils.Orientations[GDDirection.LEFT], o6 = new Vector3[] { new Vector3(1, 0, 0), new Vector3(0, -1, 0) };
-        Vector3[] o7 = GDUtils.Orientations[GDDirection.RIGHT], o8 = new Vector3[] { new Vector3(-1, 0, 0), new Vector3(0, -1, 0) };
+		Vector3[] o1 = GDUtils.Orientations[GDDirection.Front], o2 = new Vector3[]{new Vector3(0,0,-1),new Vector3(0,-1,0)};
+		Vector3[] o3 = GDUtils.Orientations[GDDirection.Back], o4 = new Vector3[]{new Vector3(0,0,1),new Vector3(0,-1,0)};
+        Vector3[] o5 = GDUtils.Orientations[GDDirection.Left], o6 = new Vector3[] { new Vector3(1, 0, 0), new Vector3(0, -1, 0) };
+        Vector3[] o7 = GDUtils.Orientations[GDDirection.Right], o8 = new Vector3[] { new Vector3(-1, 0, 0), new Vector3(0, -1, 0) };
 		
 		// Cores lie on a 3 x 2 x 3 grid spaced 17 apart. The start point is offset by -17 in X and
 		// Z and by -17/2 = -8 in Y, so the two Y layers straddle the board centre.
@@ -804,9 +804,9 @@ public class CellLevel18 : CellLevel
 		GDDelegateCoordinate wallFiller = delegate(GDVector3Int pos)
 		{
 			GDCell cell = ((GDBrushModel)game.gameReactor.model).BrushData.fastCells[pos.X][pos.Y][pos.Z];
-			cell.cellType = (int)CellType.Compost;
-			cell.cellState = (int)CellType.Circuit;
-			cell.cellModifier = (int)GDCellState.CellState0;
+			cell.cellType = (int)CellTypes.Circuit;
+			cell.cellState = (int)CircuitStates.Structure;
+			cell.cellModifier = (int)CellStates.Null;
             cell.voxel.color = unchecked((int)0x08ff0088);
 		};
 		// Only walls 2 and 3 are built into the level at load. The others appear through
@@ -844,7 +844,7 @@ public class CellLevel18 : CellLevel
     {
         coreBrush.Position = (Vector3)gridCurrent;
         coreBrush.Orientation = orientation;
-        game.gameReactor.model.CompositeBrushImmediateNoCheck(coreBrush, GDUtils.cellChangeListAll, GDRenderOperation.Default, false, (GDVector3Int)GDUtils.gameReactor.reactor.ReactionAreaStart, (GDVector3Int)GDUtils.gameReactor.reactor.ReactionAreaEnd);
+        game.gameReactor.model.CompositeBrushImmediateNoCheck(coreBrush, GDUtils.cellChangeListAll, GDRenderOperation.Copy, false, (GDVector3Int)GDUtils.gameReactor.reactor.ReactionAreaStart, (GDVector3Int)GDUtils.gameReactor.reactor.ReactionAreaEnd);
     }
 
     public void StartGameplay() 
@@ -895,62 +895,62 @@ public class CellLevel18 : CellLevel
 		jigArgs[0].startOrientation = new Vector3(0,1,0);
 		jigArgs[0].turnPosition = new Vector3(wallCenters[0].X, wallStarts[0].Y-2, wallCenters[0].Z - 1);
 		jigArgs[0].turnOrientation = new Vector3(1,0,0);
-		jigArgs[0].spikeOnWire1Direction = GDDirection.RIGHT;
-		jigArgs[0].spikeOnWire2Direction = GDDirection.RIGHT;
+		jigArgs[0].spikeOnWire1Direction = GDDirection.Right;
+		jigArgs[0].spikeOnWire2Direction = GDDirection.Right;
 		jigArgs[1] = baseArgs;
 		jigArgs[1].startPos = new Vector3(wallCenters[0].X, game.gameReactor.reactor.ReactionAreaEnd.Y, wallCenters[0].Z - 1);
 		jigArgs[1].startOrientation = new Vector3(0,-1,0);
 		jigArgs[1].turnPosition = new Vector3(wallCenters[0].X, wallEnds[0].Y+2, wallCenters[0].Z - 1);
 		jigArgs[1].turnOrientation = new Vector3(-1,0,0);
-		jigArgs[1].spikeOnWire1Direction = GDDirection.LEFT;
-		jigArgs[1].spikeOnWire2Direction = GDDirection.LEFT;
+		jigArgs[1].spikeOnWire1Direction = GDDirection.Left;
+		jigArgs[1].spikeOnWire2Direction = GDDirection.Left;
 
 		jigArgs[2] = baseArgs;
 		jigArgs[2].startPos = new Vector3(wallCenters[1].X, game.gameReactor.reactor.ReactionAreaStart.Y, wallCenters[1].Z - 1);
 		jigArgs[2].startOrientation = new Vector3(0,1,0);
 		jigArgs[2].turnPosition = new Vector3(wallCenters[1].X, wallStarts[1].Y-2, wallCenters[1].Z - 1);
 		jigArgs[2].turnOrientation = new Vector3(1,0,0);
-		jigArgs[2].spikeOnWire1Direction = GDDirection.RIGHT;
-		jigArgs[2].spikeOnWire2Direction = GDDirection.RIGHT;
+		jigArgs[2].spikeOnWire1Direction = GDDirection.Right;
+		jigArgs[2].spikeOnWire2Direction = GDDirection.Right;
 		jigArgs[3] = baseArgs;
 		jigArgs[3].startPos = new Vector3(wallCenters[1].X, game.gameReactor.reactor.ReactionAreaEnd.Y, wallCenters[1].Z - 1);
 		jigArgs[3].startOrientation = new Vector3(0,-1,0);
 		jigArgs[3].turnPosition = new Vector3(wallCenters[1].X, wallEnds[1].Y+2, wallCenters[1].Z - 1);
 		jigArgs[3].turnOrientation = new Vector3(-1,0,0);
-		jigArgs[3].spikeOnWire1Direction = GDDirection.LEFT;
-		jigArgs[3].spikeOnWire2Direction = GDDirection.LEFT;
+		jigArgs[3].spikeOnWire1Direction = GDDirection.Left;
+		jigArgs[3].spikeOnWire2Direction = GDDirection.Left;
 
 		jigArgs[4] = baseArgs;
 		jigArgs[4].startPos = new Vector3(wallCenters[2].X, game.gameReactor.reactor.ReactionAreaStart.Y, wallCenters[2].Z - 1);
 		jigArgs[4].startOrientation = new Vector3(0,1,0);
 		jigArgs[4].turnPosition = new Vector3(wallCenters[2].X, wallStarts[2].Y-2, wallCenters[2].Z - 1);
 		jigArgs[4].turnOrientation = new Vector3(1,0,0);
-		jigArgs[4].spikeOnWire1Direction = GDDirection.RIGHT;
-		jigArgs[4].spikeOnWire2Direction = GDDirection.RIGHT;
+		jigArgs[4].spikeOnWire1Direction = GDDirection.Right;
+		jigArgs[4].spikeOnWire2Direction = GDDirection.Right;
 		jigArgs[5] = baseArgs;
 		jigArgs[5].startPos = new Vector3(wallCenters[2].X, game.gameReactor.reactor.ReactionAreaEnd.Y, wallCenters[2].Z - 1);
 		jigArgs[5].startOrientation = new Vector3(0,-1,0);
 		jigArgs[5].turnPosition = new Vector3(wallCenters[2].X, wallEnds[2].Y+2, wallCenters[2].Z - 1);
 		jigArgs[5].turnOrientation = new Vector3(-1,0,0);
-		jigArgs[5].spikeOnWire1Direction = GDDirection.LEFT;
-		jigArgs[5].spikeOnWire2Direction = GDDirection.LEFT;
+		jigArgs[5].spikeOnWire1Direction = GDDirection.Left;
+		jigArgs[5].spikeOnWire2Direction = GDDirection.Left;
 
 		jigArgs[6] = baseArgs;
 		// Walls 3 and 4 are thin along X, so their jigs sit one cell off in X, not Z, and spike
-		// along ANT/POST.
+		// along Front/Back.
 		jigArgs[6].startPos = new Vector3(wallCenters[3].X - 1, game.gameReactor.reactor.ReactionAreaStart.Y, wallCenters[3].Z);
 		jigArgs[6].startOrientation = new Vector3(0,1,0);
 		jigArgs[6].turnPosition = new Vector3(wallCenters[3].X - 1, wallStarts[3].Y-2, wallCenters[3].Z);
 		jigArgs[6].turnOrientation = new Vector3(0,0,1);
-		jigArgs[6].spikeOnWire1Direction = GDDirection.ANT;
-		jigArgs[6].spikeOnWire2Direction = GDDirection.ANT;
+		jigArgs[6].spikeOnWire1Direction = GDDirection.Front;
+		jigArgs[6].spikeOnWire2Direction = GDDirection.Front;
 		jigArgs[7] = baseArgs;
 		jigArgs[7].startPos = new Vector3(wallCenters[3].X - 1, game.gameReactor.reactor.ReactionAreaEnd.Y, wallCenters[3].Z);
 		jigArgs[7].startOrientation = new Vector3(0,-1,0);
 		jigArgs[7].turnPosition = new Vector3(wallCenters[3].X - 1, wallEnds[3].Y+2, wallCenters[3].Z);
 		jigArgs[7].turnOrientation = new Vector3(0,0,-1);
-		jigArgs[7].spikeOnWire1Direction = GDDirection.POST;
-		jigArgs[7].spikeOnWire2Direction = GDDirection.POST;
+		jigArgs[7].spikeOnWire1Direction = GDDirection.Back;
+		jigArgs[7].spikeOnWire2Direction = GDDirection.Back;
 
 		// Entries 8 and 9 start from 7 and 6, but every per-jig field is reassigned below, so the
 		// result does not depend on what those entries held.
@@ -961,59 +961,59 @@ public class CellLevel18 : CellLevel
 		jigArgs[8].startOrientation = new Vector3(0,1,0);
 		jigArgs[8].turnPosition = new Vector3(wallCenters[4].X + 1, wallStarts[4].Y-2, wallCenters[4].Z);
 		jigArgs[8].turnOrientation = new Vector3(0,0,1);
-		jigArgs[8].spikeOnWire1Direction = GDDirection.POST;
-		jigArgs[8].spikeOnWire2Direction = GDDirection.POST;
+		jigArgs[8].spikeOnWire1Direction = GDDirection.Back;
+		jigArgs[8].spikeOnWire2Direction = GDDirection.Back;
 		jigArgs[9].startPos = new Vector3(wallCenters[4].X + 1, game.gameReactor.reactor.ReactionAreaEnd.Y, wallCenters[4].Z);
 		jigArgs[9].startOrientation = new Vector3(0,-1,0);
 		jigArgs[9].turnPosition = new Vector3(wallCenters[4].X + 1, wallEnds[4].Y+2, wallCenters[4].Z);
 		jigArgs[9].turnOrientation = new Vector3(0,0,-1);
-		jigArgs[9].spikeOnWire1Direction = GDDirection.ANT;
-		jigArgs[9].spikeOnWire2Direction = GDDirection.ANT;
+		jigArgs[9].spikeOnWire1Direction = GDDirection.Front;
+		jigArgs[9].spikeOnWire2Direction = GDDirection.Front;
 
 		jigArgs[10] = baseArgs;
 		jigArgs[10].startPos = new Vector3(wallCenters[5].X, game.gameReactor.reactor.ReactionAreaStart.Y, wallCenters[5].Z + 1);
 		jigArgs[10].startOrientation = new Vector3(0,1,0);
 		jigArgs[10].turnPosition = new Vector3(wallCenters[5].X, wallStarts[5].Y-2, wallCenters[5].Z + 1);
 		jigArgs[10].turnOrientation = new Vector3(1,0,0);
-		jigArgs[10].spikeOnWire1Direction = GDDirection.RIGHT;
-		jigArgs[10].spikeOnWire2Direction = GDDirection.RIGHT;
+		jigArgs[10].spikeOnWire1Direction = GDDirection.Right;
+		jigArgs[10].spikeOnWire2Direction = GDDirection.Right;
 		jigArgs[11] = baseArgs;
 		jigArgs[11].startPos = new Vector3(wallCenters[5].X, game.gameReactor.reactor.ReactionAreaEnd.Y, wallCenters[5].Z + 1);
 		jigArgs[11].startOrientation = new Vector3(0,-1,0);
 		jigArgs[11].turnPosition = new Vector3(wallCenters[5].X, wallEnds[5].Y+2, wallCenters[5].Z + 1);
 		jigArgs[11].turnOrientation = new Vector3(-1,0,0);
-		jigArgs[11].spikeOnWire1Direction = GDDirection.LEFT;
-		jigArgs[11].spikeOnWire2Direction = GDDirection.LEFT;
+		jigArgs[11].spikeOnWire1Direction = GDDirection.Left;
+		jigArgs[11].spikeOnWire2Direction = GDDirection.Left;
 
 		jigArgs[12] = baseArgs;
 		jigArgs[12].startPos = new Vector3(wallCenters[6].X, game.gameReactor.reactor.ReactionAreaStart.Y, wallCenters[6].Z + 1);
 		jigArgs[12].startOrientation = new Vector3(0,1,0);
 		jigArgs[12].turnPosition = new Vector3(wallCenters[6].X, wallStarts[6].Y-2, wallCenters[6].Z + 1);
 		jigArgs[12].turnOrientation = new Vector3(1,0,0);
-		jigArgs[12].spikeOnWire1Direction = GDDirection.RIGHT;
-		jigArgs[12].spikeOnWire2Direction = GDDirection.RIGHT;
+		jigArgs[12].spikeOnWire1Direction = GDDirection.Right;
+		jigArgs[12].spikeOnWire2Direction = GDDirection.Right;
 		jigArgs[13] = baseArgs;
 		jigArgs[13].startPos = new Vector3(wallCenters[6].X, game.gameReactor.reactor.ReactionAreaEnd.Y, wallCenters[6].Z + 1);
 		jigArgs[13].startOrientation = new Vector3(0,-1,0);
 		jigArgs[13].turnPosition = new Vector3(wallCenters[6].X, wallEnds[6].Y+2, wallCenters[6].Z + 1);
 		jigArgs[13].turnOrientation = new Vector3(-1,0,0);
-		jigArgs[13].spikeOnWire1Direction = GDDirection.LEFT;
-		jigArgs[13].spikeOnWire2Direction = GDDirection.LEFT;
+		jigArgs[13].spikeOnWire1Direction = GDDirection.Left;
+		jigArgs[13].spikeOnWire2Direction = GDDirection.Left;
 
 		jigArgs[14] = baseArgs;
 		jigArgs[14].startPos = new Vector3(wallCenters[7].X, game.gameReactor.reactor.ReactionAreaStart.Y, wallCenters[7].Z + 1);
 		jigArgs[14].startOrientation = new Vector3(0,1,0);
 		jigArgs[14].turnPosition = new Vector3(wallCenters[7].X, wallStarts[7].Y-2, wallCenters[7].Z + 1);
 		jigArgs[14].turnOrientation = new Vector3(1,0,0);
-		jigArgs[14].spikeOnWire1Direction = GDDirection.RIGHT;
-		jigArgs[14].spikeOnWire2Direction = GDDirection.RIGHT;
+		jigArgs[14].spikeOnWire1Direction = GDDirection.Right;
+		jigArgs[14].spikeOnWire2Direction = GDDirection.Right;
 		jigArgs[15] = baseArgs;
 		jigArgs[15].startPos = new Vector3(wallCenters[7].X, game.gameReactor.reactor.ReactionAreaEnd.Y, wallCenters[7].Z + 1);
 		jigArgs[15].startOrientation = new Vector3(0,-1,0);
 		jigArgs[15].turnPosition = new Vector3(wallCenters[7].X, wallEnds[7].Y+2, wallCenters[7].Z + 1);
 		jigArgs[15].turnOrientation = new Vector3(-1,0,0);
-		jigArgs[15].spikeOnWire1Direction = GDDirection.LEFT;
-		jigArgs[15].spikeOnWire2Direction = GDDirection.LEFT;
+		jigArgs[15].spikeOnWire1Direction = GDDirection.Left;
+		jigArgs[15].spikeOnWire2Direction = GDDirection.Left;
 
 
 		for (int i = 0;  i < 16;  ++i)
@@ -1199,7 +1199,7 @@ public class CellLevel18 : CellLevel
     {
         GDPulsar pulsar = new GDPulsar(game, pulsarCells, game.gameReactor.model, game.gameReactor.view);
         // The pulsar draws through OverwriteMasked. The streakers use OverwriteMaskedOver.
-        pulsar.view.RenderOperation = GDRenderOperation.OverwriteMasked;
+        pulsar.view.RenderOperation = GDRenderOperation.Copy;
         pulsar.Name = index + "";
         pulsar.DoneMessage = "PulsarDone";
         pulsar.Listeners.Add( this );
@@ -1213,19 +1213,19 @@ public class CellLevel18 : CellLevel
     public GDColliderStreaker CreateCthuluStreaker()
     {
         GDColliderStreaker streaker = new GDColliderStreaker(game, cthuluCells, game.gameReactor.model, game.gameReactor.view);
-        streaker.view.RenderOperation = GDRenderOperation.OverwriteMaskedOver;
+        streaker.view.RenderOperation = GDRenderOperation.Copy;
         streaker.collider.Listeners.Add( this );
 		// Mask 0 for the streaker collider.
 		streaker.collider.CollisionMask = 0;
 		streaker.collider.CollideMessage = "CthuluCollided";
         streaker.collider.DoneMessage = "CthuluDone";
         streaker.collider.CallData = streaker;
-        streaker.streaker.CellType = (int)CellType.Circuit;
+        streaker.streaker.CellType = (int)CellTypes.Seed;
 		streaker.streaker.CellState = unchecked((int)0x217777aa);
 		streaker.streaker.CellModifier = unchecked((int)0x207777aa);
 		streaker.streaker.Color = unchecked((int)0x217777aa);
 
-		// Streakers write Circuit cells and are clipped to the reaction area.
+		// Streakers write Seed cells and are clipped to the reaction area.
 		streaker.streaker.ShouldClipToReactionArea = true;
 		streaker.streaker.OverwriteCells = true;
         streaker.streaker.OverwriteMask = 950;
@@ -1240,14 +1240,14 @@ public class CellLevel18 : CellLevel
 
     public void FillCircuitSeed(GDVector3Int pos)
     {
-        // Wire cells are written as Compost in Growing state with the same colour as the core
+        // Wire cells are written as Circuit in Structure state with the same colour as the core
         // body.
-        GDUtils.gameReactor.model.WriteCellInstant(pos, (int)CellType.Compost, (int)CellState.Growing, 0, unchecked((int)0x08ff0088));
+        GDUtils.gameReactor.model.WriteCellInstant(pos, (int)CellTypes.Circuit, (int)CircuitStates.Structure, 0, unchecked((int)0x08ff0088));
     }
 
     public override void FillMembrane(GDCell cell)
     {
-        cell.cellType = (int)CellType.Membrane;
+        cell.cellType = (int)CellTypes.Membrane;
 		cell.cellState = 0;
 		cell.cellModifier = unchecked((int)0x40404040);
 		cell.voxel.color = unchecked((int)0x40404040);
@@ -1379,18 +1379,18 @@ public class CellLevel18 : CellLevel
 
         // counts may lack these keys before any such cell has been tallied. Adding zeros keeps the
         // indexing below from throwing.
-        if (!counts.ContainsKey((int)CellType.Tumor))
+        if (!counts.ContainsKey((int)CellTypes.JumpingCancer))
         {
-            counts.Add((int)CellType.Tumor, 0);
+            counts.Add((int)CellTypes.JumpingCancer, 0);
         }
-        if (!counts.ContainsKey((int)CellType.Circuit))
+        if (!counts.ContainsKey((int)CellTypes.Seed))
         {
-            counts.Add((int)CellType.Circuit, 0);
+            counts.Add((int)CellTypes.Seed, 0);
         }
 
         // The cancer loss is checked before the win. If both hold on the same update, the level is
         // lost.
-        if (counts[(int)CellType.Tumor] >= cancerThresholdLose)
+        if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)
 		{
             this.DoneMessage = "LevelLost";
             this.CallData = CellLevelLostReason.CancerOverrun;
@@ -1438,7 +1438,7 @@ public class CellLevel18 : CellLevel
                 {
                     for (int z = start.Z; z < end.Z; ++z)
                     {
-                        if (cells[x][y][z].cellType == (int)CellType.Compost)
+                        if (cells[x][y][z].cellType == (int)CellTypes.Circuit)
                         {
 							++count;
 						}
@@ -1446,7 +1446,7 @@ public class CellLevel18 : CellLevel
 				}
 			}
 
-            // A core counts as destroyed once fewer than 1000 Compost cells remain in its box.
+            // A core counts as destroyed once fewer than 1000 Circuit cells remain in its box.
             // Nothing here sets the flag back to false; only BuildLevel clears it.
             if (count < 1000)
             {
@@ -1711,7 +1711,7 @@ public class CellLevel18 : CellLevel
             wallBrush.Position = (Vector3)(wallCenters[index] + pos);
             // Clipped to the reaction area shrunk by one cell on every side, so the wall never
             // writes onto the outermost layer.
-            GDUtils.gameReactor.model.CompositeBrushBufferedMaskedClipped(wallBrush, GDRenderOperation.Default, (int)GDCellState.CellState0, 0x00000400, false, (GDVector3Int)GDUtils.gameReactor.reactor.ReactionAreaStart + new GDVector3Int(1, 1, 1), (GDVector3Int)GDUtils.gameReactor.reactor.ReactionAreaEnd - new GDVector3Int(1, 1, 1));
+            GDUtils.gameReactor.model.CompositeBrushBufferedMaskedClipped(wallBrush, GDRenderOperation.Copy, (int)CellStates.Null, 0x00000400, false, (GDVector3Int)GDUtils.gameReactor.reactor.ReactionAreaStart + new GDVector3Int(1, 1, 1), (GDVector3Int)GDUtils.gameReactor.reactor.ReactionAreaEnd - new GDVector3Int(1, 1, 1));
             // Re-lays both wires for the wall's pair of cores, so the circuit links are restored
             // along with the wall.
             DrawWire(index * 2);

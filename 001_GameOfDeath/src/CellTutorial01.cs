@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 using SimpleEngine;
 
@@ -621,7 +620,7 @@ public class CellTutorial01 : CellLevel
 
 		((Cell)game).LoadScreenMove(0.3f);
 		int[] boardSize = game.BoardSize;
-		GDBrushLayerFast dirt =
+		GDCell[][][] dirt =
 			((GDBrushModel)game.gameReactor.model).BrushData.fastCells;
 
 		// 7 clusters of 4 ellipsoids each, so 28 fills in total.

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SimpleEngine;
 using GameOfDeath;
-using Cell = CellGame.Cell;
 
 /// <summary>
 /// Tutorial level where cancer seeded on one side of the board attacks a textured membrane plane;
@@ -73,11 +72,11 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 		okay.Center = new Vector2(screenCenter.X, widgetBox2.Extent.Bottom + 26);
 		okay.Alpha = 0;
 
-		SEWidgetText help1 = GetTutorialText(CellGame.Resources.Strings.Help_Visual_Tut01_Disease, GetMappedPoint(989, 463, widgetBox2.Extent, scale2), GDDirection.LEFT, widgetBox2.Extent);
-		SEWidgetText help2 = GetTutorialText(CellGame.Resources.Strings.Help_Visual_Tut02_Gauge_Membrane, GetMappedPoint(770, 77, widgetBox2.Extent, scale2), GDDirection.LEFT, widgetBox2.Extent);
-		SEWidgetText help3 = GetTutorialText(CellGame.Resources.Strings.Help_Visual_Tut02_Membrane_Dies, GetMappedPoint(770, 147, widgetBox2.Extent, scale2), GDDirection.LEFT, widgetBox2.Extent);
-		SEWidgetText help4 = GetTutorialText(CellGame.Resources.Strings.Help_Visual_Tut02_Membrane, GetMappedPoint(770, 283, widgetBox2.Extent, scale2), GDDirection.LEFT, widgetBox2.Extent);
-		SEWidgetText help5 = GetTutorialText(CellGame.Resources.Strings.Help_X3D, GetMappedPoint(640, 880, widgetBox2.Extent, scale2), GDDirection.DOWN, widgetBox2.Extent);
+		SEWidgetText help1 = GetTutorialText(CellGame.Resources.Strings.Help_Visual_Tut01_Disease, GetMappedPoint(989, 463, widgetBox2.Extent, scale2), GDDirection.Left, widgetBox2.Extent);
+		SEWidgetText help2 = GetTutorialText(CellGame.Resources.Strings.Help_Visual_Tut02_Gauge_Membrane, GetMappedPoint(770, 77, widgetBox2.Extent, scale2), GDDirection.Left, widgetBox2.Extent);
+		SEWidgetText help3 = GetTutorialText(CellGame.Resources.Strings.Help_Visual_Tut02_Membrane_Dies, GetMappedPoint(770, 147, widgetBox2.Extent, scale2), GDDirection.Left, widgetBox2.Extent);
+		SEWidgetText help4 = GetTutorialText(CellGame.Resources.Strings.Help_Visual_Tut02_Membrane, GetMappedPoint(770, 283, widgetBox2.Extent, scale2), GDDirection.Left, widgetBox2.Extent);
+		SEWidgetText help5 = GetTutorialText(CellGame.Resources.Strings.Help_X3D, GetMappedPoint(640, 880, widgetBox2.Extent, scale2), GDDirection.Down, widgetBox2.Extent);
 
 		int time = 500;
 		SEProcess seStartWidgets = new SEProcess();
@@ -234,7 +233,7 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 
 		// The membrane start count is measured from the built board, so BuildLevel must already
 		// have filled the membrane plane before the HUD is initialised.
-		membraneThresholdStart = game.gameReactor.model.CountCellsOfType(CellGame.Cell.MEMBRANE);
+		membraneThresholdStart = game.gameReactor.model.CountCellsOfType((int)CellTypes.Membrane);
 		membraneThresholdWinningRegion = 0;
 		membraneThresholdWin = 17000;
 		membraneThresholdLose = 10000;
@@ -290,7 +289,7 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 
 		int[] brs = game.BoardSize;
 		GDBrushData brushData = ((GDBrushModel)game.gameReactor.model).BrushData;
-		GDCell[] fastCells = brushData.fastCells;
+		GDCell[][][] fastCells = brushData.fastCells;
 
 		GDVector3Int jumpingCancerCenter = new GDVector3Int((int)(brs[0] * 0.3f), brs[1] / 2, brs[2] / 2);
 		GDVector3Int jumpingCancerSpan = new GDVector3Int((int)(brs[0] * 0.4f), (int)(brs[1] * 0.9f), (int)(0.9f * brs[2]));
@@ -366,7 +365,7 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 		// Alpha is forced to a fixed value before packing, so the stored modifier and colour carry
 		// it in their top byte.
 		c.A = 34;
-		cell.cellType = MEMBRANE;
+		cell.cellType = (int)CellTypes.Membrane;
 		cell.cellState = 0;
 		cell.cellModifier = (int)c.PackedValue;
 		cell.voxel.color = (int)c.PackedValue;
@@ -385,11 +384,11 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 		{
 			// A count with no cancer entry means zero cancer, which then falls through to the win
 			// check.
-			if (!counts.ContainsKey(CANCER)) { counts.Add(CANCER, 0); }
+			if (!counts.ContainsKey((int)CellTypes.JumpingCancer)) { counts.Add((int)CellTypes.JumpingCancer, 0); }
 
 			// A missing membrane entry means every membrane cell is gone, so the level is lost
 			// rather than read with a missing key.
-			if (!counts.ContainsKey(MEMBRANE))
+			if (!counts.ContainsKey((int)CellTypes.Membrane))
 			{
 				DoneMessage = "LevelLost";
 				CallData = CellLevelLostReason.MembraneFailed;
@@ -398,14 +397,14 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 			}
 
 			// Plays once, when 3000 membrane cells have been lost since the start count.
-			if (!cellWallLinePlayed && counts[MEMBRANE] < membraneThresholdStart - 3000)
+			if (!cellWallLinePlayed && counts[(int)CellTypes.Membrane] < membraneThresholdStart - 3000)
 			{
 				cellWallLinePlayed = true;
 				PlayScriptedLine("Voice/Tut02/tut02_help1");
 			}
 
 			// Loss checks come before the win check, so a tick that meets both ends as a loss.
-			if (counts[CANCER] >= cancerThresholdLose)
+			if (counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)
 			{
 				DoneMessage = "LevelLost";
 				CallData = CellLevelLostReason.CancerOverrun;
@@ -413,7 +412,7 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 				return;
 			}
 
-			if (counts[MEMBRANE] <= membraneThresholdLose)
+			if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose)
 			{
 				DoneMessage = "LevelLost";
 				CallData = CellLevelLostReason.MembraneFailed;
@@ -421,7 +420,7 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 				return;
 			}
 
-			if (counts[CANCER] <= cancerThresholdWin)
+			if (counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin)
 			{
 				DoneMessage = "LevelWon";
 				CallData = CellLevelWonReason.ContainedAdequately;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CellGame.Resources;
-using GDArrays;
 using GameOfDeath;
 using SimpleEngine;
 using Microsoft.Xna.Framework;

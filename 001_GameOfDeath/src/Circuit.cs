@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using GameOfDeath;
 using SimpleEngine;
-using Cell = CellGame.Cell;
 
 public partial class Circuit
 {
@@ -44,5 +43,70 @@ public partial class Circuit
 
 	public Circuit()
 	{
+	}
+
+	/// <summary>
+	/// A pulse (state Fading, written hot by a nanite) cools by chargeSpeed each pass back to a
+	/// plain wire at baseAlpha; while it is still above chargeThreshold it sets the singed wire
+	/// beside it melting. A melting cell passes the melt to each meltable circuit cell beside it
+	/// (StartMelting in 100) and is gone the next pass.
+	/// </summary>
+	public unsafe void ProcessCell(GDCell cell, GDCell[] neighbors, RuleRegisters* registers)
+	{
+		int alpha = (int)((uint)cell.voxel.color >> 24) - (int)CircuitConstants.chargeSpeed;
+		int i;
+		switch (cell.cellState)
+		{
+			case (int)CircuitStates.Fading:
+				if (alpha <= (int)CircuitConstants.baseAlpha)
+				{
+					SetChangeState((int)CircuitStates.Normal, registers->changes);
+					SetChangeColor((int)CellColors.CircuitNormal, registers->changes);
+					CommitChange(cell, registers->changes);
+					break;
+				}
+				if (alpha > (int)CircuitConstants.chargeThreshold)
+				{
+					for (i = 0; i < 6; i++)
+					{
+						if (neighbors[i].cellType == (int)CellTypes.Circuit && neighbors[i].cellState == (int)CircuitStates.Singed)
+							MeltCell(neighbors[i], registers);
+					}
+				}
+				SetChangeColor((alpha << 24) | (cell.voxel.color & 0xFFFFFF), registers->changes);
+				CommitChange(cell, registers->changes);
+				break;
+			case (int)CircuitStates.Melting:
+				for (i = 0; i < 6; i++)
+				{
+					if (neighbors[i].cellType == (int)CellTypes.Circuit && (neighbors[i].cellState & meltableMask) != 0
+						&& GDUtils.Random() <= (int)CircuitConstants.StartMelting)
+						MeltCell(neighbors[i], registers);
+				}
+				SetChangeType(0, registers->changes);
+				SetChangeState(0, registers->changes);
+				SetChangeModifier(0, registers->changes);
+				SetChangeColor(0, registers->changes);
+				CommitChange(cell, registers->changes);
+				break;
+		}
+	}
+
+	/// <summary>
+	/// Sets a circuit cell melting; the game plays the melt sound there, at most every 500 ms.
+	/// </summary>
+	private unsafe void MeltCell(GDCell cell, RuleRegisters* registers)
+	{
+		SetChangeState((int)CircuitStates.Melting, registers->changes);
+		SetChangeColor((int)CellColors.CircuitMelting, registers->changes);
+		CommitChange(cell, registers->changes);
+		if (SECore.stopwatch.ElapsedMilliseconds > lastCircuitMeltMessage + 500)
+		{
+			lastCircuitMeltMessage = SECore.stopwatch.ElapsedMilliseconds;
+			circuitMeltPosition = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
+			SEMessage msg = new SEMessage();
+			msg.name = "PlayCircuitMeltSound";
+			GDUtils.gameReactor.game.MessageReceived(msg);
+		}
 	}
 }

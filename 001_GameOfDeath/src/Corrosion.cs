@@ -1,7 +1,5 @@
 using System;
 using GameOfDeath;
-using GameOfDeath.Framework.Util;
-using GameOfDeath.Framework.Enum;
 
 public class Corrosion
 {
@@ -49,7 +47,7 @@ public class Corrosion
         // Modifier 4 or less is exhausted, since the next step subtracts 4. Six wall neighbours
         // means the cell is fully enclosed. Either way every field is zeroed and committed, which
         // clears the cell.
-        if (mod <= 4 || CountOrthoNeighbors(ref neighbors, 1 << (int)CellType.Wall) == 6)
+        if (mod <= 4 || CountOrthoNeighbors(ref neighbors, (int)CellTypes.Corrosion) == 6)
         {
             SetChangeColor(0, registers->changes);
             SetChangeType(0, registers->changes);
@@ -68,11 +66,11 @@ public class Corrosion
             // Neighbours are indexed 0 to 5, matching the six-neighbour enclosure test above.
             for (int n = 0; n < 6; ++n)
             {
-                if (neighbors[n].cellType == 1 << (int)CellType.Heart) 
+                if (neighbors[n].cellType == (int)CellTypes.JumpingCancer) 
                 {
                     // Each converted heart neighbour gets a modifier one below this cell's, so the
                     // spread weakens as it travels.
-                    SetChangeType(1 << (int)CellType.Wall, registers->changes);
+                    SetChangeType((int)CellTypes.Corrosion, registers->changes);
                     SetChangeModifier(mod - 1, registers->changes);
                     SetChangeColor(GetColor(mod - 1), registers->changes);
                     CommitChange(neighbors[n], registers->changes);
@@ -82,7 +80,7 @@ public class Corrosion
 
         // The shared changes register still holds the last neighbour's values, so all three fields
         // are set again before this cell is committed.
-        SetChangeType(1 << (int)CellType.Wall, registers->changes);
+        SetChangeType((int)CellTypes.Corrosion, registers->changes);
         SetChangeColor(GetColor(mod - 4), registers->changes);
         SetChangeModifier(mod - 4, registers->changes);
         CommitChange(cell, registers->changes);

@@ -294,6 +294,78 @@ public partial class JumpingCancer
         }
     }
 
+    /// <summary>
+    /// Cancer in open space grows only into empty cells: now and then (budFormationChance1 and
+    /// budFormationChance2) as a bud that counts down and jumps, otherwise as a grown cell in the
+    /// current grow colour.
+    /// </summary>
+    public unsafe void SpreadCancerToPixel(GameOfDeath.GDCell cell, GameOfDeath.GDCellChangeList** changes)
+    {
+        if (cell.cellType != 0)
+            return;
+        if (GDUtils.Random() < budFormationChance1 && GDUtils.Random3() < budFormationChance2)
+        {
+            budChanges.x = cell.voxel.X;
+            budChanges.y = cell.voxel.Y;
+            budChanges.z = cell.voxel.Z;
+            fixed (GameOfDeath.GDCellChangeList* bud = &budChanges)
+            {
+                GDUtils.gameReactor.model.WriteCell(bud, GDUtils.gameReactor.model.uberCells[cell.voxel.X][cell.voxel.Y][cell.voxel.Z],
+                    ((CellGameDef)((GDBrushModel)GDUtils.gameReactor.model).BrushData.GameDef).cancerBudAuto);
+            }
+            return;
+        }
+        SetChangeType(32, changes);
+        SetChangeState(1, changes);
+        SetChangeModifier(0, changes);
+        SetChangeColor(JumpingCancer.growColor, changes);
+        CommitChange(cell, changes);
+    }
+
+    /// <summary>
+    /// Cancer inside tissue reacts only with membrane and buckyfiber (reactionMask). An antibody
+    /// there turns into corrosion, which eats back into the cancer; plain tissue is eaten when it
+    /// gets past cancerInhibitionFactor and, one time in cancerSpeedInMembrane, becomes cancer. The
+    /// game plays the corrosion and eating sounds there, each at most every 500 ms.
+    /// </summary>
+    public unsafe void SpreadCancerToComplexPixel(GameOfDeath.GDCell cell, GameOfDeath.GDCellChangeList** changes)
+    {
+        if ((cell.cellType & reactionMask) == 0)
+            return;
+        long now = SimpleEngine.SECore.stopwatch.ElapsedMilliseconds;
+        SimpleEngine.SEMessage msg = new SimpleEngine.SEMessage();
+        if (cell.cellState == (int)MembraneStates.Antibody || cell.cellState == (int)BuckyfiberStates.Antibody)
+        {
+            SetChangeType((int)CellTypes.Corrosion, changes);
+            SetChangeState(0, changes);
+            SetChangeModifier(140, changes);
+            SetChangeColor((int)CellColors.Corrosion7, changes);
+            CommitChange(cell, changes);
+            if (now > lastCorrosionSound + 500)
+            {
+                lastCorrosionSound = now;
+                corrosionPosition = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
+                msg.name = "PlayCorrosionStartSound";
+                GDUtils.gameReactor.game.MessageReceived(msg);
+            }
+            return;
+        }
+        if (GDUtils.Random() <= cancerInhibitionFactor || GDUtils.Random(cancerSpeedInMembrane) != 0)
+            return;
+        SetChangeType(32, changes);
+        SetChangeState(1, changes);
+        SetChangeModifier(0, changes);
+        SetChangeColor(JumpingCancer.growColor, changes);
+        CommitChange(cell, changes);
+        if (now > lastEatTime + 500)
+        {
+            lastEatTime = now;
+            cancerEatPosition = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
+            msg.name = "PlayCancerEatSound";
+            GDUtils.gameReactor.game.MessageReceived(msg);
+        }
+    }
+
     public unsafe void SpreadFormationToPixel(GameOfDeath.GDCell cell, int modifier, int color, GameOfDeath.GDCellChangeList** changes)
     {
         // Formation never overwrites type 32 or 1024, and each neighbor has its own formSpeed2

@@ -34,6 +34,42 @@ public partial class Seed
     }
 
     /// <summary>
+    /// A seed keeps its kind in its state (its start colour) and its hatching colour in its
+    /// modifier. Each pass every colour byte moves one step towards the hatching colour; once there
+    /// the seed hatches: the game is sent "SeedHatched" with a copy of the cell, and the cell empties.
+    /// </summary>
+    public unsafe void ProcessCell(GDCell cell, GDCell[] neighbors, RuleRegisters* registers)
+    {
+        int color = cell.voxel.color;
+        if (color != cell.cellModifier)
+        {
+            int next = 0;
+            for (int shift = 0; shift < 32; shift += 8)
+            {
+                int c = (color >> shift) & 0xFF;
+                next |= (c + System.Math.Sign(((cell.cellModifier >> shift) & 0xFF) - c)) << shift;
+            }
+            SetChangeColor(next, registers->changes);
+            CommitChange(cell, registers->changes);
+            return;
+        }
+
+        SEMessage msg = new SEMessage();
+        msg.name = "SeedHatched";
+        msg.args = messages[curMessage];
+        msg.args[0] = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
+        msg.callData = new GDCell(cell);
+        curMessage = (curMessage + 1) % messages.Length;
+        GDUtils.gameReactor.game.MessageReceived(msg);
+
+        SetChangeType(0, registers->changes);
+        SetChangeState(0, registers->changes);
+        SetChangeModifier(0, registers->changes);
+        SetChangeColor(0, registers->changes);
+        CommitChange(cell, registers->changes);
+    }
+
+    /// <summary>
     /// These static fields are shared by all Seed instances and are bound once, when the type is
     /// initialised.
     /// </summary>

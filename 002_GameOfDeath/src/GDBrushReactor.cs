@@ -534,7 +534,7 @@ namespace GameOfDeath
 					{
 						// The address of each rule's first change is stored as a pointer-sized int
 						// so that a rule can advance its own cursor.
-						changesTemp[thread][j] = (nint)&(passedChanges[firstChanges[thread, j].index]);
+						changesTemp[thread][j] = (nint)(&passedChanges[firstChanges[thread, j].index]);
 					}
 
 					fixed (nint* changes = &changesTemp[thread][0])

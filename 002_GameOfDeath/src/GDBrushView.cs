@@ -812,6 +812,14 @@ namespace GameOfDeath
             }
         }
 
+        /// <summary>
+        /// Composites a child's cells onto this view, where they overlap it.
+        /// </summary>
+        public void WriteCells(GDBrushView child)
+        {
+            child.UpdateParentGraphics();
+        }
+
         public unsafe void WriteCell(GDCellValues _cellValues, GDCompositionArgs* _compositionArgs)
         {
             int x = _compositionArgs->coords.X;

@@ -1787,6 +1787,43 @@ namespace GameOfDeath
 
 
 
+        /// <summary>
+        /// The SetChange* methods fill the entry at the cursor and mark that field as changed;
+        /// CommitChange then stamps the cell's position and moves the cursor to the next entry.
+        /// WriteChangesCommon clears each flag once it has applied it.
+        /// </summary>
+        public static unsafe void SetChangeColor(int value, GDCellChangeList** lastChangePlusOne)
+        {
+            (**lastChangePlusOne).color = value;
+            (**lastChangePlusOne).colorChanged = true;
+        }
+
+        public static unsafe void SetChangeType(int value, GDCellChangeList** lastChangePlusOne)
+        {
+            (**lastChangePlusOne).cellType = value;
+            (**lastChangePlusOne).cellTypeChanged = true;
+        }
+
+        public static unsafe void SetChangeState(int value, GDCellChangeList** lastChangePlusOne)
+        {
+            (**lastChangePlusOne).cellState = value;
+            (**lastChangePlusOne).cellStateChanged = true;
+        }
+
+        public static unsafe void SetChangeModifier(int value, GDCellChangeList** lastChangePlusOne)
+        {
+            (**lastChangePlusOne).cellModifier = value;
+            (**lastChangePlusOne).cellModifierChanged = true;
+        }
+
+        public static unsafe void CommitChange(GDCell cell, GDCellChangeList** lastChangePlusOne)
+        {
+            (**lastChangePlusOne).x = cell.voxel.X;
+            (**lastChangePlusOne).y = cell.voxel.Y;
+            (**lastChangePlusOne).z = cell.voxel.Z;
+            (*lastChangePlusOne)++;
+        }
+
         // These are a bit faster for a tad bit additional space
         public unsafe static CompositeColorDelegate addColorToPixelOp = AddColorToPixel;
         public unsafe static CompositeColorDelegate subtractColorFromPixelOp = SubtractColorFromPixel;

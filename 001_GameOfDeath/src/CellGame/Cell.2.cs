@@ -9,10 +9,9 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using SimpleEngine;
+using CellGame;
 
-namespace CellGame {
     public partial class Cell : GDGame {
         #region Definitions
         [Serializable]
@@ -56,7 +55,7 @@ namespace CellGame {
                     SETweenerAudioEngine tweenerSongVolume = new SETweenerAudioEngine(audioEngine, songName);
                     tweenerSongVolume.DoneEvent = "MusicTweenerStaticDone";
                     tweenerSongVolume.Listeners.Add(GDUtils.game);
-                    tweenerSongVolume.Type = (int)SEProcess.SEProcessType.SERIAL;
+                    tweenerSongVolume.Type = SEProcessType.Series;
                     // The tweener name is registered as persistent on the game, and the game is
                     // added as a listener to receive "MusicTweenerStaticDone".
                     GDUtils.game.PersistentProcesses.Add(tweenerSongVolume.Name);
@@ -389,7 +388,7 @@ namespace CellGame {
                 // Serial script; each pauser holds the next step. The screen is set and the voice
                 // starts at t = 0, and the script ends by showing the intro menu from black.
                 CS14 = new SEProcess();
-                CS14.Type = (int)SEProcess.SEProcessType.SERIAL;
+                CS14.Type = SEProcessType.Series;
 
                 CS14.Add(new SEDelegator(o => {
                     screenCurrent = CellScreens.CS14;
@@ -404,7 +403,7 @@ namespace CellGame {
                 }));
                 CS14.Add(new SEPauser(2000));
                 CS14.Add(new SEDelegator(o => {
-                    ShowSubtitle(Resources.Strings.CS14A, 4000);
+                    ShowSubtitle(CellGame.Resources.Strings.CS14A, 4000);
                 }));
                 // Subtitles are given 4000 ms while the script waits 7000 ms, which leaves a gap
                 // before the next image.
@@ -416,7 +415,7 @@ namespace CellGame {
                 CS14.Add(new SEPauser(2000));
 
                 CS14.Add(new SEDelegator(o => {
-                    ShowSubtitle(Resources.Strings.CS14B, 6000);
+                    ShowSubtitle(CellGame.Resources.Strings.CS14B, 6000);
                 }));
                 CS14.Add(new SEPauser(9000));
 
@@ -427,7 +426,7 @@ namespace CellGame {
                 CS14.Add(new SEPauser(1000));
 
                 CS14.Add(new SEDelegator(o => {
-                    ShowSubtitle(Resources.Strings.CS14C, 6000);
+                    ShowSubtitle(CellGame.Resources.Strings.CS14C, 6000);
                 }));
                 CS14.Add(new SEPauser(10000));
                 CS14.Add(panel.GetFadeOutScript(3000));
@@ -469,7 +468,7 @@ namespace CellGame {
             black.Alpha = 0;
 
             screenCurrent = CellScreens.GameOver;
-            GameState = GameState.MessageBoxActive;
+            GameState = GameState.UI;
 
             // The failure overlay is added only if it is not already running. The waiting script
             // is ended first so the overlay starts just once.
@@ -482,7 +481,7 @@ namespace CellGame {
             }
 
             SEProcess seq = new SEProcess();
-            seq.Type = (int)SEProcess.SEProcessType.SERIAL;
+            seq.Type = SEProcessType.Series;
             // set pulse loop
             seq.Add(new SEDelegator(o => {
                 SetSongJumpTarget("PulseLoop", 1);
@@ -494,7 +493,7 @@ namespace CellGame {
                 audioManager.PlayAndWatch("Voice/Global/g_lose_generic_01");
             }));
             // wait for voice line to end
-            seq.Add(new SEPauser(audioManager, "SoundStopped", "Voice/Global/g_lose_generic_01"));
+            seq.Add(new SEPauser(audioManager, "SoundStopped", new object[] { "Voice/Global/g_lose_generic_01" }));
             seq.Add(new SEDelegator(delegate(object o) {
                 processHost.Add(levelLostScript);
             }));
@@ -513,14 +512,14 @@ namespace CellGame {
                 returnToMainScript.End();
 
             SEProcess seq = new SEProcess();
-            seq.Type = (int)SEProcess.SEProcessType.SERIAL;
+            seq.Type = SEProcessType.Series;
 
             seq.Add(new SEDelegator(delegate(object o) {
                 // do not render any on-screen stuff
                 ((CellLevel)this.Level).StopVoice();
                 black.Alpha = 0;
                 screenCurrent = CellScreens.LoadingLevel;
-                GameState = GameState.MessageBoxActive;
+                GameState = GameState.UI;
 
                 SetSongJumpTarget("PulseLoop", 1);
             }));
@@ -795,14 +794,6 @@ namespace CellGame {
             /// </summary>
             protected int bifurcationPeriod = 1000;
 
-            public enum GDSproutState {
-                DORMANT,
-                GERMINATING,
-                GROWING,
-                BIFURCATING
-            }
-
-
             private GDSproutState state;
 
             public SETweenerAlpha hatchAlphaTweener;
@@ -853,4 +844,3 @@ namespace CellGame {
             }
         }
     }
-}

@@ -2,22 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SimpleEngine;
-using SimpleEngineXNA;
 using GameOfDeath;
-using CTween;
 using CellLib;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using IXRANOCommon;
 
 #if ERROR_CHECKING
 #endif
 
-namespace CellGame
-{
 	public partial class Cell : GDGame
 	{
         public override unsafe void ProcessQueuedMessage(SEMessage message)
@@ -273,7 +268,7 @@ namespace CellGame
                         {
                             acidBrush.Position = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
                             CollideWithSprouts(acidBrush.Position);
-                            gameReactor.model.CompositeBrushBufferedMaskedClipped(acidBrush, GDRenderOperation.Replace, 0, bulletExclusionMask, false,
+                            gameReactor.model.CompositeBrushBufferedMaskedClipped(acidBrush, GDRenderOperation.Copy, 0, bulletExclusionMask, false,
                                 gameReactor.reactor.ReactionAreaStart + v, gameReactor.reactor.ReactionAreaEnd - v);
                             if (SimpleEngine.SECore.stopwatch.ElapsedMilliseconds - lastAcidTime > 1500)
                             {
@@ -301,14 +296,14 @@ namespace CellGame
                             if (charged)
                             {
                                 acidBrush.Position = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
-                                gameReactor.model.CompositeBrushBufferedMaskedClipped(acidBrush, GDRenderOperation.Replace, 0, buckyBulletExclusionMask, false,
+                                gameReactor.model.CompositeBrushBufferedMaskedClipped(acidBrush, GDRenderOperation.Copy, 0, buckyBulletExclusionMask, false,
                                     gameReactor.reactor.ReactionAreaStart + v, gameReactor.reactor.ReactionAreaEnd - v);
                                 buckyHitSounds.PlayRandom();
                             }
                             else
                             {
                                 nullBrush.Position = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
-                                gameReactor.model.CompositeBrushBufferedMaskedClipped(nullBrush, GDRenderOperation.Replace, 0, bulletExclusionMask, false,
+                                gameReactor.model.CompositeBrushBufferedMaskedClipped(nullBrush, GDRenderOperation.Copy, 0, bulletExclusionMask, false,
                                     gameReactor.reactor.ReactionAreaStart - v, gameReactor.reactor.ReactionAreaEnd + v);
                                 buckyHitSounds.PlayRandom();
                             }
@@ -380,13 +375,13 @@ namespace CellGame
                         if (GDUtils.Random() < chanceOfGermSpawn)
                         {
                             formBrushGerms.Position = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
-                            gameReactor.model.CompositeBrushBufferedMaskedClipped(formBrushGerms, GDRenderOperation.Replace, 0, formExclusionMask, false,
+                            gameReactor.model.CompositeBrushBufferedMaskedClipped(formBrushGerms, GDRenderOperation.Copy, 0, formExclusionMask, false,
                                 gameReactor.reactor.ReactionAreaStart + v, gameReactor.reactor.ReactionAreaEnd - v);
                         }
                         else
                         {
                             formBrush.Position = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
-                            gameReactor.model.CompositeBrushBufferedMaskedClipped(formBrush, GDRenderOperation.Replace, 0, formExclusionMask, false,
+                            gameReactor.model.CompositeBrushBufferedMaskedClipped(formBrush, GDRenderOperation.Copy, 0, formExclusionMask, false,
                                 gameReactor.reactor.ReactionAreaStart + v, gameReactor.reactor.ReactionAreaEnd - v);
                         }
                         seedSplatSounds.PlayRandom();
@@ -419,7 +414,7 @@ namespace CellGame
                         else if (cell.cellType == 32)
                         {
                             corrosionBrush.Position = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
-                            gameReactor.model.CompositeBrushBufferedMaskedClipped(corrosionBrush, GDRenderOperation.Replace, 0, formExclusionMask, false,
+                            gameReactor.model.CompositeBrushBufferedMaskedClipped(corrosionBrush, GDRenderOperation.Copy, 0, formExclusionMask, false,
                                 gameReactor.reactor.ReactionAreaStart + v, gameReactor.reactor.ReactionAreaEnd - v);
                             burnStartSounds.PlayRandom3D(corrosionBrush.Position, Vector3.Zero);
                         }
@@ -621,4 +616,3 @@ namespace CellGame
             }
         }
 	}
-}

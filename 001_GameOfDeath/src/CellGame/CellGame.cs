@@ -19,7 +19,7 @@ namespace CellGame
             SECore.stopwatch.Start();
             SECore.now = SECore.stopwatch.ElapsedMilliseconds;
             SECore.lastTime = SECore.now;
-            SECore.elapsedTime = 0L;
+            SECore.elapsedTime = 0;
 			// Under a debugger exceptions are left uncaught so they break where thrown.
 			if (Debugger.IsAttached)
 			{

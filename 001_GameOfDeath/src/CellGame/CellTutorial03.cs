@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using SimpleEngine;
 using GameOfDeath; 
 using CellGame.Resources;
@@ -47,7 +46,7 @@ namespace CellGame
             visualTutorialTextColor = new Color(1, 168, 1); // For contrast on light background.
             visualTutorialTextBackgroundColor = Color.White;
             
-            budChanges.cellType = (int)GDCellType.Philoctetes;
+            budChanges.cellType = (int)CellTypes.JumpingCancer;
             budChanges.cellTypeChanged = true;
             budChanges.colorChanged = true;
             budChanges.color = JumpingCancer.GetBudColor(300);
@@ -108,12 +107,12 @@ namespace CellGame
 
             // Hint anchors are given in the page texture's pixel coordinates and mapped onto the
             // scaled extent, so they only line up with this particular image.
-            SEWidgetText hint_x4 = GetTutorialText(Strings.Help_X4B, GetMappedPoint(778, 127, bgImage.Extent, scaleFactor), GDDirection.South, bgImage.Extent);
-            SEWidgetText hint_antibodies = GetTutorialText(Strings.Help_Visual_Tut03_Antibodies, GetMappedPoint(256, 348, bgImage.Extent, scaleFactor), GDDirection.South, bgImage.Extent);
-            SEWidgetText hint_prionGel = GetTutorialText(Strings.Help_Visual_Tut03_Prion_Gel, GetMappedPoint(857, 445, bgImage.Extent, scaleFactor), GDDirection.South, bgImage.Extent);
-            SEWidgetText hint_T_Cell = GetTutorialText(Strings.Help_Visual_Tut03_T_Cell, GetMappedPoint(207, 757, bgImage.Extent, scaleFactor), GDDirection.South, bgImage.Extent);
-            SEWidgetText hint_num_seeds = GetTutorialText(Strings.Help_Visual_Tut03_Num_Seeds, GetMappedPoint(996, 773, bgImage.Extent, scaleFactor), GDDirection.South, bgImage.Extent);
-            SEWidgetText hint_win_seeds = GetTutorialText(Strings.Help_Visual_Tut03_Win_Seeds, GetMappedPoint(1157, 661, bgImage.Extent, scaleFactor), GDDirection.South, bgImage.Extent);
+            SEWidgetText hint_x4 = GetTutorialText(Strings.Help_X4B, GetMappedPoint(778, 127, bgImage.Extent, scaleFactor), GDDirection.Down, bgImage.Extent);
+            SEWidgetText hint_antibodies = GetTutorialText(Strings.Help_Visual_Tut03_Antibodies, GetMappedPoint(256, 348, bgImage.Extent, scaleFactor), GDDirection.Down, bgImage.Extent);
+            SEWidgetText hint_prionGel = GetTutorialText(Strings.Help_Visual_Tut03_Prion_Gel, GetMappedPoint(857, 445, bgImage.Extent, scaleFactor), GDDirection.Down, bgImage.Extent);
+            SEWidgetText hint_T_Cell = GetTutorialText(Strings.Help_Visual_Tut03_T_Cell, GetMappedPoint(207, 757, bgImage.Extent, scaleFactor), GDDirection.Down, bgImage.Extent);
+            SEWidgetText hint_num_seeds = GetTutorialText(Strings.Help_Visual_Tut03_Num_Seeds, GetMappedPoint(996, 773, bgImage.Extent, scaleFactor), GDDirection.Down, bgImage.Extent);
+            SEWidgetText hint_win_seeds = GetTutorialText(Strings.Help_Visual_Tut03_Win_Seeds, GetMappedPoint(1157, 661, bgImage.Extent, scaleFactor), GDDirection.Down, bgImage.Extent);
 
             int visTutFadeTime = 500;
             SEProcess visTutFadeIn = new SEProcess();
@@ -260,11 +259,11 @@ namespace CellGame
             // Playing.
             game.GameState = GameOfDeath.GameState.GameWon;
             (game as Cell).screenCurrent = CellScreens.Help;
-            (game as Cell).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState(8,Cell.sCancerPhase1) +
-                game.gameReactor.model.CountCellsOfTypeAndState(8, Cell.sCancerPhase2) +
-                game.gameReactor.model.CountCellsOfTypeAndState(8, Cell.sCancerPhase3) +
-                game.gameReactor.model.CountCellsOfTypeAndState(8, Cell.sCancerPhase4) +
-                game.gameReactor.model.CountCellsOfTypeAndState(8, Cell.sCancerPhase5);
+            (game as Cell).EnemySeedCount = game.gameReactor.model.CountCellsOfTypeAndState(8,(int)CellColors.JumpingStartVerySlowly) +
+                game.gameReactor.model.CountCellsOfTypeAndState(8, (int)CellColors.JumpingStartSlowly) +
+                game.gameReactor.model.CountCellsOfTypeAndState(8, (int)CellColors.JumpingStart) +
+                game.gameReactor.model.CountCellsOfTypeAndState(8, (int)CellColors.JumpingStartQuickly) +
+                game.gameReactor.model.CountCellsOfTypeAndState(8, (int)CellColors.DudSeedStart);
         }
 
 
@@ -366,7 +365,7 @@ namespace CellGame
             
 
             int[] boardSize = game.BoardSize;
-            ushort[] boardData = (game.gameReactor.model as GDBrushModel).BrushData.fastCells;
+            GDCell[][][] boardData = (game.gameReactor.model as GDBrushModel).BrushData.fastCells;
             
 
             GDShapeFlipperArgs args = new GDShapeFlipperArgs();
@@ -438,7 +437,7 @@ namespace CellGame
             // Alpha is forced to 34 whatever the texture holds, so every membrane cell packs the
             // same alpha into cellModifier and voxel.color.
             color.A = 34;
-            cell.cellType = (int)GDCellType.Escheria;
+            cell.cellType = (int)CellTypes.Membrane;
             cell.cellState = 0;
             cell.cellModifier = (int)color.PackedValue;
             cell.voxel.color = (int)color.PackedValue;
@@ -473,17 +472,17 @@ namespace CellGame
             if (drawSeedChance1 < drawSeedChance)
             {
                 cell.cellType = 8;
-                cell.cellState = Cell.sCancerPhase3;
+                cell.cellState = (int)CellColors.JumpingStart;
                 // This modifier is one of the two that InitializeHUD counts for the seed total.
                 cell.cellModifier = -65281;
-                cell.voxel.color = Cell.sCancerPhase3;
+                cell.voxel.color = (int)CellColors.JumpingStart;
             }
             else
             {
                 cell.cellType = 8;
-                cell.cellState = Cell.sCancerPhase5;
+                cell.cellState = (int)CellColors.DudSeedStart;
                 cell.cellModifier = (int)Color.Black.PackedValue;
-                cell.voxel.color = Cell.sCancerPhase5;		              
+                cell.voxel.color = (int)CellColors.DudSeedStart;		              
 
             }
         }
@@ -500,9 +499,9 @@ namespace CellGame
             {
                 return;
             }
-            if (!counts.ContainsKey((int)GDCellType.Philoctetes))
+            if (!counts.ContainsKey((int)CellTypes.JumpingCancer))
             {
-                counts.Add((int)GDCellType.Philoctetes, 0);
+                counts.Add((int)CellTypes.JumpingCancer, 0);
             }
             if (!counts.ContainsKey(8))
             {
@@ -510,7 +509,7 @@ namespace CellGame
             }
             // If no membrane cells remain at all, the key is absent. This case is handled before
             // the threshold test below, because indexing a missing key would throw.
-            if (!counts.ContainsKey((int)GDCellType.Escheria))
+            if (!counts.ContainsKey((int)CellTypes.Membrane))
             {
                 DoneMessage = "LevelLost";
                 CallData = CellLevelLostReason.MembraneFailed;
@@ -520,7 +519,7 @@ namespace CellGame
             // A win needs both the Philoctetes count at or under 2000 and the type-8 count at or
             // under 25. Both counts were given a zero entry above, so a type that has disappeared
             // counts as zero rather than throwing.
-            if (counts[(int)GDCellType.Philoctetes] <= cancerThresholdWin && counts[8] <= seedThresholdWin)
+            if (counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin && counts[8] <= seedThresholdWin)
             {
                 DoneMessage = "LevelWon";
                 CallData = CellLevelWonReason.ContainedAdequately;
@@ -530,7 +529,7 @@ namespace CellGame
 
             // A loss is checked only after the win test, so a board that meets both conditions on
             // the same update counts as won.
-            if (counts[(int)GDCellType.Escheria] <= membraneThresholdLose || counts[(int)GDCellType.Philoctetes] >= cancerThresholdLose)
+            if (counts[(int)CellTypes.Membrane] <= membraneThresholdLose || counts[(int)CellTypes.JumpingCancer] >= cancerThresholdLose)
             {
                 DoneMessage = "LevelLost";
                 CallData = CellLevelLostReason.MembraneFailed;

@@ -16,6 +16,14 @@ namespace CellGame
         }
 
         /// <summary>
+        /// Tumour (type 1) grows white pixels into what borders it, with SpreadWhiteToPixel's odds.
+        /// </summary>
+        public static unsafe void ProcessCell(GDCell cell, GDCell[] neighbors, RuleRegisters* registers)
+        {
+            SpreadWhite(cell, GDUtils.gameReactor.model.BrushData.fastCells, registers->changes);
+        }
+
+        /// <summary>
         /// The six face neighbours are read without bounds checks, so i, j and k must each be at
         /// least one away from both edges.
         /// </summary>

@@ -5,9 +5,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SimpleEngine;
-using SETypeExtensions;
 using CellGame.Resources;
-using GDArrays;
 using GameOfDeath;
 using CellLib;
 

@@ -96,7 +96,7 @@ namespace CellLib
 
         public SEMessageSender[] jigDirectionMessages;
 
-        public GDDirection[] directions = { GDDirection.Forward, GDDirection.Backward, GDDirection.Left, GDDirection.Right, GDDirection.Up, GDDirection.Down };
+        public GDDirection[] directions = { GDDirection.Front, GDDirection.Back, GDDirection.Left, GDDirection.Right, GDDirection.Up, GDDirection.Down };
 
         private long nextTurnTime;
 
@@ -106,10 +106,10 @@ namespace CellLib
         private GDVector3Int[] positionsIntList = new GDVector3Int[120];
         private GDDirection[] directionList = new GDDirection[120];
         /// <summary>
-        /// Only Player cells in one of these states carry a pulse. Other states end the run in
+        /// Only circuit cells in one of these states carry a pulse. Other states end the run in
         /// NextPulse.
         /// </summary>
-        private int pulsableMask = GDCellState.InReactor | GDCellState.Frozen | GDCellState.Dying | GDCellState.Alive;
+        private int pulsableMask = (int)CircuitStates.Normal | (int)CircuitStates.Blocked | (int)CircuitStates.Melting | (int)CircuitStates.Fading;
 
         public SEDelegator populateJigDelegator;
 
@@ -140,8 +140,8 @@ namespace CellLib
         {
             base.Initialize(_parentModel);
 
-            view.RenderOperation = GDRenderOperation.Writer;
-            Direction = GDDirection.Forward;
+            view.RenderOperation = GDRenderOperation.Copy;
+            Direction = GDDirection.Front;
             nextTurnTime = SECore.now + DecisionDelay;
             State = CellEnemyNaniteState.Growing;
             AutoRemove = false;
@@ -151,14 +151,14 @@ namespace CellLib
             GDBrushColliderComplex col = game.CreateBrushColliderComplex(model, parentModel) as GDBrushColliderComplex;
             collider = col;
             collider.Listeners.Add(this);
-            col.CollisionMask = GDCollisionMask.Player;
+            col.CollisionMask = (int)CellTypes.Circuit;
             col.CollideWithState = true;
-            col.StateCollisionMask = GDCellState.Frozen | GDCellState.Dying;
+            col.StateCollisionMask = (int)CircuitStates.Blocked | (int)CircuitStates.Melting;
             col.CollideMessage = "EnemyNaniteCollided";
             col.AutoTerminate = false;
 
-            streaker.CellType = GDCellType.Player;
-            streaker.CellState = GDCellState.Alive;
+            streaker.CellType = (int)CellTypes.Circuit;
+            streaker.CellState = (int)CircuitStates.Fading;
             streaker.Color = PulseColor;
             streaker.ShouldClipToReactionArea = true;
             streaker.OverwriteCells = true;
@@ -185,7 +185,7 @@ namespace CellLib
             jigDirectionMessages = new SEMessageSender[10];
             for (int i = 0; i < 10; i++)
             {
-                jigDirectionMessages[i] = new SEMessageSender(this, "SetDirection", GDDirection.Forward);
+                jigDirectionMessages[i] = new SEMessageSender(this, "SetDirection", GDDirection.Front);
             }
             writeMarkerMessages = new SEMessageSender[10];
             for (int i = 0; i < 10; i++)
@@ -201,7 +201,7 @@ namespace CellLib
             {
                 writeSpikeMessages[i] = new SEMessageSender(this, "WriteSpike", i);
                 spikePositions[i] = Vector3.Zero;
-                spikeDirections[i] = GDDirection.Forward;
+                spikeDirections[i] = GDDirection.Front;
                 spikeOrientations[i] = new Vector3[2];
             }
 
@@ -216,8 +216,8 @@ namespace CellLib
 
             pulseScript.Add(jigTweeners[0]);
             facings = new Dictionary<GDDirection, Vector3>();
-            facings.Add(GDDirection.Forward, Vector3.UnitZ);
-            facings.Add(GDDirection.Backward, -Vector3.UnitZ);
+            facings.Add(GDDirection.Front, Vector3.UnitZ);
+            facings.Add(GDDirection.Back, -Vector3.UnitZ);
             facings.Add(GDDirection.Right, Vector3.UnitX);
             facings.Add(GDDirection.Left, -Vector3.UnitX);
             facings.Add(GDDirection.Up, Vector3.UnitY);
@@ -273,9 +273,9 @@ namespace CellLib
         {
             switch (d)
             {
-                case GDDirection.Forward:
+                case GDDirection.Front:
                     return new GDVector3Int(0, 0, 1);
-                case GDDirection.Backward:
+                case GDDirection.Back:
                     return new GDVector3Int(0, 0, -1);
                 case GDDirection.Right:
                     return new GDVector3Int(1, 0, 0);
@@ -292,15 +292,15 @@ namespace CellLib
 
         public void ConfigureStreakerForPulse()
         {
-            streaker.CellType = GDCellType.Player;
-            streaker.CellState = GDCellState.Alive;
+            streaker.CellType = (int)CellTypes.Circuit;
+            streaker.CellState = (int)CircuitStates.Fading;
             streaker.Color = PulseColor;
         }
 
         public void ConfigureStreakerForJig()
         {
-            streaker.CellType = GDCellType.Player;
-            streaker.CellState = GDCellState.Growing;
+            streaker.CellType = (int)CellTypes.Circuit;
+            streaker.CellState = (int)CircuitStates.Structure;
             streaker.Color = JigColor;
         }
 
@@ -358,13 +358,13 @@ namespace CellLib
                 // coordinates are random within the safe range.
                 switch (GetDirection(args.startOrientation))
                 {
-                    case GDDirection.Forward:
+                    case GDDirection.Front:
 
                         x = RAStart.X + args.jigLength + 2 + GDUtils.Random(widthi);
                         y = RAStart.Y + args.jigLength + 2 + GDUtils.Random(heighti);
                         z = RAStart.Z + 2;
                         break;
-                    case GDDirection.Backward:
+                    case GDDirection.Back:
 
                         x = RAStart.X + args.jigLength + 2 + GDUtils.Random(widthi);
                         y = RAStart.Y + args.jigLength + 2 + GDUtils.Random(heighti);
@@ -448,7 +448,7 @@ namespace CellLib
             jigScript.Add(jigTweeners[2]);
             jigScript.Add(writeMarkerMessages[3]);
             jigScript.Add(writeSpikeMessages[1]);
-            // The pause plus the rewrite of the corner markers makes the Populate markers stick
+            // The pause plus the rewrite of the corner markers makes the Joint markers stick
             // after the streaker has passed over them.
             jigScript.Add(new SEPauser(100));
             jigScript.Add(writeMarkerMessages[0]);
@@ -605,13 +605,13 @@ namespace CellLib
             DrawWire(args.startPos, turnPosition);
             DrawWire(turnPosition, finalTurnPosition);
             DrawWire(finalTurnPosition, finalDestination);
-            // The four corner cells are rewritten with the Populate modifier. NextPulse and
-            // BounceBack treat a Player cell whose modifier is at least OffWire as a stopping
+            // The four corner cells are rewritten with the Joint modifier. NextPulse and
+            // BounceBack treat a circuit cell whose modifier is at least Joint as a stopping
             // point.
-            GDUtils.gameReactor.model.WriteCellInstant(new GDVector3Int(finalDestination), GDCellType.Player, GDCellState.InReactor, GDCellModifier.Populate, JigColor);
-            GDUtils.gameReactor.model.WriteCellInstant(new GDVector3Int(finalTurnPosition), GDCellType.Player, GDCellState.InReactor, GDCellModifier.Populate, JigColor);
-            GDUtils.gameReactor.model.WriteCellInstant(new GDVector3Int(turnPosition), GDCellType.Player, GDCellState.InReactor, GDCellModifier.Populate, JigColor);
-            GDUtils.gameReactor.model.WriteCellInstant(new GDVector3Int(args.startPos), GDCellType.Player, GDCellState.InReactor, GDCellModifier.Populate, JigColor);
+            GDUtils.gameReactor.model.WriteCellInstant(new GDVector3Int(finalDestination), (int)CellTypes.Circuit, (int)CircuitStates.Normal, (int)CircuitModifiers.Joint, JigColor);
+            GDUtils.gameReactor.model.WriteCellInstant(new GDVector3Int(finalTurnPosition), (int)CellTypes.Circuit, (int)CircuitStates.Normal, (int)CircuitModifiers.Joint, JigColor);
+            GDUtils.gameReactor.model.WriteCellInstant(new GDVector3Int(turnPosition), (int)CellTypes.Circuit, (int)CircuitStates.Normal, (int)CircuitModifiers.Joint, JigColor);
+            GDUtils.gameReactor.model.WriteCellInstant(new GDVector3Int(args.startPos), (int)CellTypes.Circuit, (int)CircuitStates.Normal, (int)CircuitModifiers.Joint, JigColor);
             if (args.spikeOnWire1Location > 0)
             {
                 var distanceToTravel2 = (turnPosition - args.startPos).Length();
@@ -646,7 +646,7 @@ namespace CellLib
         /// <summary>
         /// The walk takes unit steps along the normalized direction until the rounded cursor equals
         /// the end cell. This only lands on the end when the wire is axis-aligned. The two end
-        /// cells are written last so they carry the Populate modifier.
+        /// cells are written last so they carry the Joint modifier.
         /// </summary>
         public void DrawWire(Vector3 start, Vector3 end)
         {
@@ -660,12 +660,12 @@ namespace CellLib
 
             while (intCursor != intEnd)
             {
-                GDUtils.gameReactor.model.WriteCellInstant(intCursor, GDCellType.Player, GDCellState.InReactor, 0, JigColor);
+                GDUtils.gameReactor.model.WriteCellInstant(intCursor, (int)CellTypes.Circuit, (int)CircuitStates.Normal, 0, JigColor);
                 cursor += piece;
                 intCursor = new GDVector3Int(cursor);
             }
-            GDUtils.gameReactor.model.WriteCellInstant(intStart, GDCellType.Player, GDCellState.InReactor, GDCellModifier.Populate, JigColor);
-            GDUtils.gameReactor.model.WriteCellInstant(intEnd, GDCellType.Player, GDCellState.InReactor, GDCellModifier.Populate, JigColor);
+            GDUtils.gameReactor.model.WriteCellInstant(intStart, (int)CellTypes.Circuit, (int)CircuitStates.Normal, (int)CircuitModifiers.Joint, JigColor);
+            GDUtils.gameReactor.model.WriteCellInstant(intEnd, (int)CellTypes.Circuit, (int)CircuitStates.Normal, (int)CircuitModifiers.Joint, JigColor);
         }
 
         public void PopulateJig()
@@ -707,7 +707,7 @@ namespace CellLib
 
         /// <summary>
         /// This looks in every direction except straight back along the current heading. In each
-        /// one it follows the run of pulsable Player cells. Every marker cell in the run is a
+        /// one it follows the run of pulsable circuit cells. Every marker cell in the run is a
         /// candidate, and so is the last cell of any run longer than 5. One candidate is picked at
         /// random. If there are none, the pulse reverses to the previous start.
         /// </summary>
@@ -730,15 +730,15 @@ namespace CellLib
                     GDVector3Int pos = new GDVector3Int((int)Math.Round(colliderPos.X), (int)Math.Round(colliderPos.Y), (int)Math.Round(colliderPos.Z)) + facing;
                     GDCell cell = m.CellAt(pos);
 
-                    if (cell.cellType == GDCellType.Player)
+                    if (cell.cellType == (int)CellTypes.Circuit)
                     {
                         int numJigsInDir = 0;
                         // cellList, positionsIntList and directionList hold 120 entries. posCount
                         // is not bounds-checked against that size.
-                        while (cell.cellType == GDCellType.Player && (cell.cellState & pulsableMask) != 0)
+                        while (cell.cellType == (int)CellTypes.Circuit && (cell.cellState & pulsableMask) != 0)
                         {
                             numJigsInDir++;
-                            if (cell.cellModifier >= GDCellModifier.OffWire)
+                            if (cell.cellModifier >= (int)CircuitModifiers.Joint)
                             {
                                 cellList[posCount] = cell;
                                 positionsIntList[posCount] = pos;
@@ -772,7 +772,7 @@ namespace CellLib
         }
 
         /// <summary>
-        /// This walks back opposite the current heading along Player cells. The first cell that is
+        /// This walks back opposite the current heading along circuit cells. The first cell that is
         /// not Dying becomes the collider's new position. The walk stops at the first marker cell,
         /// and the pulse is sent on to that cell. If no marker is found, the nanite hides.
         /// </summary>
@@ -790,16 +790,16 @@ namespace CellLib
             GDVector3Int pos = new GDVector3Int((int)Math.Round(colliderPos.X), (int)Math.Round(colliderPos.Y), (int)Math.Round(colliderPos.Z)) + facing;
             GDCell cell = m.CellAt(pos);
 
-            if (cell.cellType == GDCellType.Player)
+            if (cell.cellType == (int)CellTypes.Circuit)
             {
-                while (cell.cellType == GDCellType.Player)
+                while (cell.cellType == (int)CellTypes.Circuit)
                 {
-                    if (!foundPlug && cell.cellState != GDCellState.Dying)
+                    if (!foundPlug && cell.cellState != (int)CircuitStates.Melting)
                     {
                         foundPlug = true;
                         destPos = pos;
                     }
-                    if (cell.cellModifier >= GDCellModifier.OffWire)
+                    if (cell.cellModifier >= (int)CircuitModifiers.Joint)
                     {
                         dest = cell;
                         break;
@@ -866,7 +866,7 @@ namespace CellLib
                 nextPulsePending = false;
                 // The streaker is switched back to pulse settings only when no jig is drawing.
                 // Otherwise the jig settings stay in use.
-                if (streaker.CellState != GDCellState.Alive && !SECore.ProcessHost.Processables.Contains(jigScript))
+                if (streaker.CellState != (int)CircuitStates.Fading && !SECore.ProcessHost.Processables.Contains(jigScript))
                 {
                     ConfigureStreakerForPulse();
                 }
@@ -952,7 +952,7 @@ namespace CellLib
         }
 
         /// <summary>
-        /// The first non-zero axis wins, in X, Y, Z order, and a zero vector maps to Forward.
+        /// The first non-zero axis wins, in X, Y, Z order, and a zero vector maps to Front.
         /// Diagonal vectors are reduced to their X direction.
         /// </summary>
         public GDDirection GetDirection(Vector3 facing)
@@ -972,20 +972,20 @@ namespace CellLib
             else if (facing.Z != 0)
             {
                 if (facing.Z > 0)
-                    return GDDirection.Forward;
-                return GDDirection.Backward;
+                    return GDDirection.Front;
+                return GDDirection.Back;
             }
-            return GDDirection.Forward;
+            return GDDirection.Front;
         }
 
         public GDDirection GetOppositeDirection(GDDirection dir)
         {
             switch (dir)
             {
-                case GDDirection.Forward:
-                    return GDDirection.Backward;
-                case GDDirection.Backward:
-                    return GDDirection.Forward;
+                case GDDirection.Front:
+                    return GDDirection.Back;
+                case GDDirection.Back:
+                    return GDDirection.Front;
                 case GDDirection.Left:
                     return GDDirection.Right;
                 case GDDirection.Right:
@@ -995,7 +995,7 @@ namespace CellLib
                 case GDDirection.Down:
                     return GDDirection.Up;
                 default:
-                    return GDDirection.Forward;
+                    return GDDirection.Front;
             }
         }
 
@@ -1003,14 +1003,14 @@ namespace CellLib
         {
             switch (direction)
             {
-                case GDDirection.Forward:
+                case GDDirection.Front:
                     Direction = GDDirection.Right; break;
-                case GDDirection.Backward:
+                case GDDirection.Back:
                     Direction = GDDirection.Left; break;
                 case GDDirection.Left:
-                    Direction = GDDirection.Forward; break;
+                    Direction = GDDirection.Front; break;
                 case GDDirection.Right:
-                    Direction = GDDirection.Backward; break;
+                    Direction = GDDirection.Back; break;
                 case GDDirection.Up:
                     Direction = GDDirection.Right; break;
                 case GDDirection.Down:
@@ -1022,14 +1022,14 @@ namespace CellLib
         {
             switch (direction)
             {
-                case GDDirection.Forward:
+                case GDDirection.Front:
                     Direction = GDDirection.Left; break;
-                case GDDirection.Backward:
+                case GDDirection.Back:
                     Direction = GDDirection.Right; break;
                 case GDDirection.Left:
-                    Direction = GDDirection.Backward; break;
+                    Direction = GDDirection.Back; break;
                 case GDDirection.Right:
-                    Direction = GDDirection.Forward; break;
+                    Direction = GDDirection.Front; break;
                 case GDDirection.Up:
                     Direction = GDDirection.Left; break;
                 case GDDirection.Down:
@@ -1041,18 +1041,18 @@ namespace CellLib
         {
             switch (direction)
             {
-                case GDDirection.Forward:
+                case GDDirection.Front:
                     Direction = GDDirection.Up; break;
-                case GDDirection.Backward:
+                case GDDirection.Back:
                     Direction = GDDirection.Up; break;
                 case GDDirection.Left:
                     Direction = GDDirection.Up; break;
                 case GDDirection.Right:
                     Direction = GDDirection.Up; break;
                 case GDDirection.Up:
-                    Direction = GDDirection.Backward; break;
+                    Direction = GDDirection.Back; break;
                 case GDDirection.Down:
-                    Direction = GDDirection.Forward; break;
+                    Direction = GDDirection.Front; break;
             }
         }
 
@@ -1060,18 +1060,18 @@ namespace CellLib
         {
             switch (direction)
             {
-                case GDDirection.Forward:
+                case GDDirection.Front:
                     Direction = GDDirection.Down; break;
-                case GDDirection.Backward:
+                case GDDirection.Back:
                     Direction = GDDirection.Down; break;
                 case GDDirection.Left:
                     Direction = GDDirection.Down; break;
                 case GDDirection.Right:
                     Direction = GDDirection.Down; break;
                 case GDDirection.Up:
-                    Direction = GDDirection.Forward; break;
+                    Direction = GDDirection.Front; break;
                 case GDDirection.Down:
-                    Direction = GDDirection.Backward; break;
+                    Direction = GDDirection.Back; break;
             }
         }
         #endregion
@@ -1094,7 +1094,7 @@ namespace CellLib
                     Direction = (GDDirection)message.args[0];
                     if (SECore.ProcessHost.Processables.Contains(jigScript))
                         ConfigureStreakerForJig();
-                    else if (streaker.CellState != GDCellState.Alive)
+                    else if (streaker.CellState != (int)CircuitStates.Fading)
                         ConfigureStreakerForPulse();
                     break;
                 case "WriteMarker":
@@ -1105,7 +1105,7 @@ namespace CellLib
                     {
                         var cell = (game.gameReactor.model as GDBrushModel).CellAt(markerPos);
 
-                        GDUtils.gameReactor.model.WriteCell(markerPos, GDCellType.Player, GDCellState.InReactor, GDCellModifier.Populate, JigColor);
+                        GDUtils.gameReactor.model.WriteCell(markerPos, (int)CellTypes.Circuit, (int)CircuitStates.Normal, (int)CircuitModifiers.Joint, JigColor);
                     }
                     break;
                 case "WriteSpike":
@@ -1116,7 +1116,7 @@ namespace CellLib
                     m = message.callData as SEMessageSender;
                     SECore.messagePool.Return(m);
 
-                    if (streaker.CellState != GDCellState.Alive && !SECore.ProcessHost.Processables.Contains(jigScript))
+                    if (streaker.CellState != (int)CircuitStates.Fading && !SECore.ProcessHost.Processables.Contains(jigScript))
                     {
                         ConfigureStreakerForPulse();
                     }
@@ -1135,7 +1135,7 @@ namespace CellLib
                 case "BounceBack2":
                     m = message.callData as SEMessageSender;
                     SECore.messagePool.Return(m);
-                    if (streaker.CellState != GDCellState.Alive && !SECore.ProcessHost.Processables.Contains(jigScript))
+                    if (streaker.CellState != (int)CircuitStates.Fading && !SECore.ProcessHost.Processables.Contains(jigScript))
                     {
                         ConfigureStreakerForPulse();
                     }
@@ -1148,7 +1148,7 @@ namespace CellLib
                     // Hitting a Dying cell bounces the pulse and hitting a Frozen cell kills the
                     // nanite. Any other collision also bounces. bounceBackPending drops repeat
                     // collisions until the bounce has run.
-                    if (destCell.cellState == GDCellState.Dying)
+                    if (destCell.cellState == (int)CircuitStates.Melting)
                     {
                         if (bounceBackPending)
                             break;
@@ -1161,7 +1161,7 @@ namespace CellLib
                         SECore.SendMessageDelayed(bounceBackMessage, this);
 
                     }
-                    else if (destCell.cellState == GDCellState.Frozen)
+                    else if (destCell.cellState == (int)CircuitStates.Blocked)
                     {
                         if (game.processHostLast.Processables.Contains(pulseScript))
                             game.processHostLast.Remove(pulseScript);

@@ -1,3 +1,5 @@
+using CellGame;
+
 namespace GameOfDeath
 {
     public class CellGameDef : GDGameDef

@@ -383,7 +383,7 @@ namespace GameOfDeath
 
             stats = game.Stats;
 
-            Type = GDType.Level;
+            Type = (int)GDBrushModel.GDBrushType.Level;
 
             spriteBatch = game.spriteBatch;
 
@@ -393,11 +393,11 @@ namespace GameOfDeath
             // ac is a reusable change record for JumpingCancer bud writes. FillJumpingCancer
             // overwrites only modifier, colour and position, so the type and state flags set here
             // must stay as they are.
-            ac.cellType = GDType.Cancer;
+            ac.cellType = (int)CellTypes.JumpingCancer;
             ac.cellTypeChanged = true;
             ac.colorChanged = true;
             ac.color = JumpingCancer.GetBudColor(300);
-            ac.cellState = GDState.jumpForward;
+            ac.cellState = (int)JumpingCancerStates.Budding;
             ac.cellStateChanged = true;
             ac.cellModifierChanged = true;
             ac.cellModifier = 300;
@@ -439,7 +439,7 @@ namespace GameOfDeath
             screenCenter = new Point(game.screenWidth / 2, game.screenHeight / 2);
 
             playAmbient = new SEProcess();
-            playAmbient.Type = SEProcess.LOOP_SEQUENTIAL;
+            playAmbient.Type = SEProcessType.Series;
             playAmbientInitialPause = new SEPauser(3000);
             playAmbientTweenerLight = new SETweenerAmbientLight();
             playAmbientTweenerLight.Function = new SEFunctionBumpBetter();
@@ -467,7 +467,7 @@ namespace GameOfDeath
             }));
 
             computerScript = new SEProcess();
-            computerScript.Type = SEProcess.LOOP_SEQUENTIAL;
+            computerScript.Type = SEProcessType.Series;
             computerPause1 = new SEPauser();
             computerPause2 = new SEPauser();
             computerPause3 = new SEPauser();
@@ -475,7 +475,7 @@ namespace GameOfDeath
             // This pauser waits for the audio manager's "SoundStopped" message. Its argument is
             // only filled in with the actual line name when the script starts, at the args
             // assignment below.
-            computerLinePauser = new SEPauser(game.audioManager, "SoundStopped", "");
+            computerLinePauser = new SEPauser(game.audioManager, "SoundStopped", new object[] { "" });
             // This is a 12-second watchdog: if the line never reports stopping, it ends the script
             // and still calls VoiceDone so voicePlaying is released.
             computerTimeout = new SEProcess();
@@ -578,7 +578,7 @@ namespace GameOfDeath
             // The booter waits computerScriptBootPause before hosting the script. The pause is
             // 1000 ms initially, 500 ms after the script first runs, and 3500 ms for a queued line
             // in VoiceDone.
-            computerScriptBooter.Type = SEProcess.LOOP_SEQUENTIAL;
+            computerScriptBooter.Type = SEProcessType.Series;
             computerScriptBootPause = new SEPauser(1000);
             computerScriptBooter.Add(computerScriptBootPause);
             computerScriptBooter.Add(new SEDelegator((o) =>
@@ -649,7 +649,7 @@ namespace GameOfDeath
         public void PlayTransitionDialogue(string soundName, SEDelegator delegator)
         {
             transitionDialogue = new SEProcess();
-            transitionDialogue.Type = SEProcess.LOOP_SEQUENTIAL;
+            transitionDialogue.Type = SEProcessType.Series;
             SEProcess orGroup = new SEProcess();
             orGroup.Processor = new SEProcessSynchronizerStatic();
             SEProcess waitForLevel = new SEProcess();
@@ -747,7 +747,7 @@ namespace GameOfDeath
             }
 
             SEProcess startFinalizeScript = new SEProcess();
-            startFinalizeScript.Type = SEProcess.LOOP_SEQUENTIAL;
+            startFinalizeScript.Type = SEProcessType.Series;
             // These are process ticks run sequentially: music starts after pauseBeforeMusic, then
             // the intro after a further pauseBeforeIntro.
             startFinalizeScript.Add(new SEPauser(pauseBeforeMusic));
@@ -1068,7 +1068,7 @@ namespace GameOfDeath
             {
                 // Bursts are armed only while running, so a paused game lets burstNextTime pass
                 // and the burst fires on the first draw after resuming.
-                if (((Cell)game).GameState == GameState.Running)
+                if (((Cell)game).GameState == GameState.Playing)
                 {
                     timeForBurst = true;
                 }
@@ -1188,9 +1188,9 @@ namespace GameOfDeath
                 textColor.A = 40;
             }
 
-            if (stats.TypeCounts.ContainsKey(GDType.Cancer))
+            if (stats.TypeCounts.ContainsKey((int)CellTypes.JumpingCancer))
             {
-                int numCancers = stats.TypeCounts[GDType.Cancer];
+                int numCancers = stats.TypeCounts[(int)CellTypes.JumpingCancer];
 
                 // The fill circle grows with the padded count. At cancerThresholdLose it reaches
                 // the full radius; at 0 it is 1000/41000 of the radius rather than vanishing.
@@ -1306,9 +1306,9 @@ namespace GameOfDeath
                 textColor.A = 40;
             }
 
-            if (stats.TypeCounts.ContainsKey(GDType.CircuitStructure))
+            if (stats.TypeCounts.ContainsKey((int)CellTypes.Circuit))
             {
-                int numCircuit = stats.TypeCounts[GDType.CircuitStructure];
+                int numCircuit = stats.TypeCounts[(int)CellTypes.Circuit];
 
                 float ratio = (float)(hudCircuitCenterPadding + numCircuit) / (float)(hudCircuitCenterPadding + circuitThresholdLose);
                 ratio *= hudCircuitRadius;
@@ -1421,9 +1421,9 @@ namespace GameOfDeath
             if(hudSeedUseManualCount)
             {
                 numSeeds = ((Cell)game).EnemySeedCount;
-            }else if (stats.TypeCounts.ContainsKey(GDType.TCellProducingNode))        //Node contains all t cell producers for the purpose of this level
+            }else if (stats.TypeCounts.ContainsKey((int)CellTypes.Seed))        //Node contains all t cell producers for the purpose of this level
             {
-                numSeeds = stats.TypeCounts[GDType.TCellProducingNode]; 
+                numSeeds = stats.TypeCounts[(int)CellTypes.Seed]; 
             }
             // The manual count is clamped at zero so the fill circle never gets a negative size.
             if(numSeeds < 0)
@@ -1542,9 +1542,9 @@ namespace GameOfDeath
                 loseColor.A = 60;
             }
 
-            if (stats.TypeCounts.ContainsKey(GDType.Membrane))
+            if (stats.TypeCounts.ContainsKey((int)CellTypes.Membrane))
             {
-                int numMembrane = stats.TypeCounts[GDType.Membrane];
+                int numMembrane = stats.TypeCounts[(int)CellTypes.Membrane];
 
                 // Nothing is drawn at or below membraneThresholdLose, so the membrane fill and
                 // labels vanish once the lose state is reached.
@@ -1812,7 +1812,7 @@ namespace GameOfDeath
 
         public virtual unsafe void FillJumpingCancer(GDCell cell)
         {
-            cell.cellType = GDType.Cancer;
+            cell.cellType = (int)CellTypes.JumpingCancer;
             int duration;
             // There are two independent rolls: the cell becomes a stem cell if either passes. With
             // defaults 99 and 75, almost every cell becomes a stem cell.
@@ -1828,7 +1828,7 @@ namespace GameOfDeath
                 float pulse = 0.5f + (float)Math.Cos((float)sproutStemModeMillisec / 1000.0f * 2.0f * Math.PI) / 2.0f;
                 int stemShade = (int)(32.0f + 64.0f * pulse);
                 int stemColor = (255 << 24) | (stemShade << 16) | (0 << 8) | stemShade;
-                cell.cellState = GDState.stemCell;
+                cell.cellState = (int)JumpingCancerStates.Mature;
                 cell.voxel.color = stemColor;
             }
             else
@@ -1852,8 +1852,8 @@ namespace GameOfDeath
 
         public virtual void FillMembrane(GDCell cell)
         {
-            cell.cellType = GDType.Membrane;
-            cell.cellState = GDState.inert;
+            cell.cellType = (int)CellTypes.Membrane;
+            cell.cellState = (int)CellStates.Null;
             cell.cellModifier = 0x11FED074;
             cell.voxel.color = 0x11FED074;
         }
@@ -1861,8 +1861,8 @@ namespace GameOfDeath
 
         public virtual void FillNull(GDCell cell)
         {
-            cell.cellType = GDType.None;
-            cell.cellState = GDState.empty;
+            cell.cellType = (int)CellTypes.Null;
+            cell.cellState = (int)CellStates.Null;
             cell.cellModifier = 0;
             cell.voxel.color = 0;
         }
@@ -1875,10 +1875,10 @@ namespace GameOfDeath
         public virtual void FillCicuitStructure(GDCell cell)
         {
             // Only empty cells are converted, so circuit fill never overwrites existing cells.
-            if (cell.cellType == GDType.None)
+            if (cell.cellType == (int)CellTypes.Null)
             {
-                cell.cellType = GDType.CircuitStructure;
-                cell.cellState = GDState.repairable;
+                cell.cellType = (int)CellTypes.Circuit;
+                cell.cellState = (int)CircuitStates.Structure;
                 cell.cellModifier = 0;
                 cell.voxel.color = 0x08FF0088;
             }
@@ -1886,8 +1886,8 @@ namespace GameOfDeath
 
         public virtual void FillTCell(GDCell cell)
         {
-            cell.cellType = GDType.TCell;
-            cell.cellState = GDState.inert;
+            cell.cellType = (int)CellTypes.TCell;
+            cell.cellState = (int)CellStates.Null;
             cell.cellModifier = 0;
             cell.voxel.color = (int)new Color(255, 119, 119).PackedValue;
         }
@@ -1905,17 +1905,17 @@ namespace GameOfDeath
                     for (int z = game.gameReactor.reactor.ReactionAreaStart.Z + 1; z < game.gameReactor.reactor.ReactionAreaEnd.Z - 1; z++)
                     {
                         // Only circuit cells whose state overlaps pulsableMask are insulated.
-                        if (fastCells[x][y][z].cellType == GDType.CircuitStructure && (fastCells[x][y][z].cellState & pulsableMask) != 0)
+                        if (fastCells[x][y][z].cellType == (int)CellTypes.Circuit && (fastCells[x][y][z].cellState & pulsableMask) != 0)
                         {
                             GDUtils.GetAllNeighborsFast(ref fastCells[x][y][z], ref fastCells, ref neighborCells);
                             for (int i = 0; i < 26; i++)
                             {
                                 // The bounds test uses the centre cell's position shifted by the
                                 // model start, not the neighbour's position.
-                                if (neighborCells[i].cellType == GDType.None && game.gameReactor.reactor.InBoundsPadded(new Vector3(x + ((GDBrushModel)game.gameReactor.model).StartPosition.X, y + ((GDBrushModel)game.gameReactor.model).StartPosition.Y, z + ((GDBrushModel)game.gameReactor.model).StartPosition.Z)))
+                                if (neighborCells[i].cellType == (int)CellTypes.Null && game.gameReactor.reactor.InBoundsPadded(new Vector3(x + ((GDBrushModel)game.gameReactor.model).StartPosition.X, y + ((GDBrushModel)game.gameReactor.model).StartPosition.Y, z + ((GDBrushModel)game.gameReactor.model).StartPosition.Z)))
                                 {
-                                    neighborCells[i].cellType = GDType.CircuitStructure;
-                                    neighborCells[i].cellState = GDState.repairable;
+                                    neighborCells[i].cellType = (int)CellTypes.Circuit;
+                                    neighborCells[i].cellState = (int)CircuitStates.Structure;
                                     neighborCells[i].cellModifier = 0;
                                     neighborCells[i].voxel.color = 0x08FF0088;
                                 }
@@ -1953,15 +1953,15 @@ namespace GameOfDeath
                 // The texture colour is kept, but alpha is forced to 17 for every coat cell.
                 texPaint.A = 17;
 
-                cell.cellType = GDType.Membrane;
-                cell.cellState = GDState.inert;
+                cell.cellType = (int)CellTypes.Membrane;
+                cell.cellState = (int)CellStates.Null;
                 cell.cellModifier = (int)texPaint.PackedValue;
                 cell.voxel.color = (int)texPaint.PackedValue;
             }
             else
             {
-                cell.cellType = GDType.None;
-                cell.cellState = GDState.empty;
+                cell.cellType = (int)CellTypes.Null;
+                cell.cellState = (int)CellStates.Null;
                 cell.cellModifier = 0;
                 cell.voxel.color = 0;
             }
@@ -2105,7 +2105,7 @@ namespace GameOfDeath
 
             // Commentary runs only after voiceCoolDown since the last line ended, and then only on
             // a 35% roll. The finish time is re-stamped whether or not the roll passes.
-            if (voiceActive && !voicePlaying && game.GameState == GameState.Running && SECore.stopwatch.ElapsedMilliseconds - voiceLastFinishTime > voiceCoolDown)
+            if (voiceActive && !voicePlaying && game.GameState == GameState.Playing && SECore.stopwatch.ElapsedMilliseconds - voiceLastFinishTime > voiceCoolDown)
             {
                 voiceLastFinishTime = SECore.stopwatch.ElapsedMilliseconds;
 
@@ -2119,7 +2119,7 @@ namespace GameOfDeath
 
             // The ambient check is skipped while a moan is still hosted, and its cool-down is
             // re-stamped before the 35% roll inside UpdateVoiceAmbient.
-            if (!game.processHost.Processables.Contains(playAmbient) && game.GameState == GameState.Running && SECore.stopwatch.ElapsedMilliseconds - ambientVoiceLastFinishTime > ambientVoiceCoolDown)
+            if (!game.processHost.Processables.Contains(playAmbient) && game.GameState == GameState.Playing && SECore.stopwatch.ElapsedMilliseconds - ambientVoiceLastFinishTime > ambientVoiceCoolDown)
             {
                 ambientVoiceLastFinishTime = SECore.stopwatch.ElapsedMilliseconds;
                 UpdateVoiceAmbient(false);
@@ -2138,9 +2138,9 @@ namespace GameOfDeath
                 //,it's used later in the state code check
                 float calculatedFail = 1.0f;                                        //this is where we're going to measure our failure loop
                 float localFail = 0.0f;
-                if (hudMembraneDraw && stats.TypeCounts.ContainsKey(GDType.Membrane))
+                if (hudMembraneDraw && stats.TypeCounts.ContainsKey((int)CellTypes.Membrane))
                 {
-                    int numMembrane = stats.TypeCounts[GDType.Membrane];
+                    int numMembrane = stats.TypeCounts[(int)CellTypes.Membrane];
                     // For the membrane, 1 is at the start count and 0 at the lose count. With
                     // defaults, 10000 gives 0.5.
                     localFail = (float)(numMembrane - membraneThresholdLose) / (float)(membraneThresholdStart - membraneThresholdLose);
@@ -2149,9 +2149,9 @@ namespace GameOfDeath
                         calculatedFail = localFail;
                     }
                 }
-                if (hudCancerDraw && stats.TypeCounts.ContainsKey(GDType.Cancer))
+                if (hudCancerDraw && stats.TypeCounts.ContainsKey((int)CellTypes.JumpingCancer))
                 {
-                    int numCancers = stats.TypeCounts[GDType.Cancer];
+                    int numCancers = stats.TypeCounts[(int)CellTypes.JumpingCancer];
                     // Cancer counts at or below the win threshold do not contribute. Above it, 1
                     // is at win and 0 at lose; 20000 gives 20000/38000 = 0.526.
                     if (numCancers > cancerThresholdWin)
@@ -2164,9 +2164,9 @@ namespace GameOfDeath
                         }
                     }
                 }
-                if (hudCircuitDraw && hudCircuitDrivesDynamicMusic && stats.TypeCounts.ContainsKey(GDType.CircuitStructure))
+                if (hudCircuitDraw && hudCircuitDrivesDynamicMusic && stats.TypeCounts.ContainsKey((int)CellTypes.Circuit))
                 {
-                    int numCircuits = stats.TypeCounts[GDType.CircuitStructure];
+                    int numCircuits = stats.TypeCounts[(int)CellTypes.Circuit];
                     if (numCircuits > circuitThresholdWin)
                     {
                         //the first threshold is your win
@@ -2243,9 +2243,9 @@ namespace GameOfDeath
             //one state that is definitive
             if (hudCancerDraw)      //cancer HUD follows cancer count actions
             {
-                if (stats.TypeCounts.ContainsKey(GDType.Cancer))
+                if (stats.TypeCounts.ContainsKey((int)CellTypes.JumpingCancer))
                 {
-                    int numObjects = stats.TypeCounts[GDType.Cancer];
+                    int numObjects = stats.TypeCounts[(int)CellTypes.JumpingCancer];
                     // The bands with defaults are: ≤2000 Won, 2001–5000 Winning, 5001–29999
                     // Normal, 30000–39999 Losing, and ≥40000 Lost. Each branch fires only when
                     // entering its state.
@@ -2321,9 +2321,9 @@ namespace GameOfDeath
 
             if (hudCircuitDraw)      //circuit HUD follows circuit count actions
             {
-                if (stats.TypeCounts.ContainsKey(GDType.CircuitStructure))
+                if (stats.TypeCounts.ContainsKey((int)CellTypes.Circuit))
                 {
-                    int numObjects = stats.TypeCounts[GDType.CircuitStructure];
+                    int numObjects = stats.TypeCounts[(int)CellTypes.Circuit];
                     // Circuit bands with defaults: ≤1000 Won, 1001–4000 Winning, 4001–14999
                     // Normal, 15000–19999 Losing, ≥20000 Lost.
                     if (numObjects <= circuitThresholdWin && hudCircuitState != HUDState.Won)
@@ -2397,9 +2397,9 @@ namespace GameOfDeath
                 if (hudSeedUseManualCount)
                 {
                     numObjects = ((Cell)game).EnemySeedCount;
-                }else if (counts.ContainsKey(GDType.TCellProducingNode))
+                }else if (counts.ContainsKey((int)CellTypes.Seed))
                 {
-                    numObjects = counts[GDType.TCellProducingNode];
+                    numObjects = counts[(int)CellTypes.Seed];
                 }
 
                 // Seed bands with defaults: ≤0 Won, 1–100 Winning, 101–19989 Normal, 19990–19999
@@ -2472,9 +2472,9 @@ namespace GameOfDeath
                 }
             }
 
-            if (hudMembraneDraw && stats.TypeCounts.ContainsKey(GDType.Membrane))
+            if (hudMembraneDraw && stats.TypeCounts.ContainsKey((int)CellTypes.Membrane))
             {
-                int numMembrane = stats.TypeCounts[GDType.Membrane];
+                int numMembrane = stats.TypeCounts[(int)CellTypes.Membrane];
 
                 // The membrane runs inverted: fewer is worse. With defaults, ≤0 is Lost, 1–3000
                 // Losing, and ≥3001 Won. The Normal and Winning bands are empty unless a level
@@ -2549,15 +2549,15 @@ namespace GameOfDeath
 
             // The count is sampled at most once per interval, and only on passes that reach
             // UpdateVoice, so the real gaps can be longer than 30 s.
-            if (SECore.now - lastCancerSampleTime > cancerSampleInterval && counts.ContainsKey(GDType.Cancer))
+            if (SECore.now - lastCancerSampleTime > cancerSampleInterval && counts.ContainsKey((int)CellTypes.JumpingCancer))
             {
                 lastCancerSampleTime = SECore.now;
-                cancerSamples.Add(counts[GDType.Cancer]);
+                cancerSamples.Add(counts[(int)CellTypes.JumpingCancer]);
             }
-            if (SECore.now - lastCircuitSampleTime > circuitSampleInterval && counts.ContainsKey(GDType.CircuitStructure))
+            if (SECore.now - lastCircuitSampleTime > circuitSampleInterval && counts.ContainsKey((int)CellTypes.Circuit))
             {
                 lastCircuitSampleTime = SECore.now;
-                circuitSamples.Add(counts[GDType.CircuitStructure]);
+                circuitSamples.Add(counts[(int)CellTypes.Circuit]);
             }
 
             UpdateVoiceForCancerSize();
@@ -2586,17 +2586,17 @@ namespace GameOfDeath
             // With the membrane HUD hidden, the count defaults high so the membrane never triggers
             // a worse moan.
             int membraneCount = 200000;
-            if (counts.ContainsKey(GDType.Cancer))
+            if (counts.ContainsKey((int)CellTypes.JumpingCancer))
             {
-                cancerCount = counts[GDType.Cancer];
+                cancerCount = counts[(int)CellTypes.JumpingCancer];
             }
-            if (counts.ContainsKey(GDType.CircuitStructure))
+            if (counts.ContainsKey((int)CellTypes.Circuit))
             {
-                circuitCount = counts[GDType.CircuitStructure];
+                circuitCount = counts[(int)CellTypes.Circuit];
             }
-            if (hudMembraneDraw && counts.ContainsKey(GDType.Membrane))
+            if (hudMembraneDraw && counts.ContainsKey((int)CellTypes.Membrane))
             {
-                membraneCount = counts[GDType.Membrane];
+                membraneCount = counts[(int)CellTypes.Membrane];
             }
 
             // The moan tier is chosen by the worst condition across cancer, circuit and membrane:
@@ -2789,9 +2789,9 @@ namespace GameOfDeath
         public virtual void UpdateVoiceForCancerSize()
         {
             int cancerCount = 0;
-            if (counts.ContainsKey(GDType.Cancer))
+            if (counts.ContainsKey((int)CellTypes.JumpingCancer))
             {
-                cancerCount = counts[GDType.Cancer];
+                cancerCount = counts[(int)CellTypes.JumpingCancer];
                 // Each size tier is announced once on entry and then skipped while unchanged. Only
                 // one candidate is added per call.
                 if (cancerCount < cancerThresholdNearlyGone && voiceLastCancerSize != CancerSizeComment.NearlyGone)
@@ -2862,9 +2862,9 @@ namespace GameOfDeath
         public virtual void UpdateVoiceForMembraneSize()
         {
             int membraneCount = 0;
-            if (counts.ContainsKey(GDType.Membrane))
+            if (counts.ContainsKey((int)CellTypes.Membrane))
             {
-                membraneCount = counts[GDType.Membrane];
+                membraneCount = counts[(int)CellTypes.Membrane];
                 if (membraneCount < membraneThresholdNearlyGone && voiceLastMembraneSize != MembraneSizeComment.NearlyGone)
                 {
                     voiceLastMembraneSize = MembraneSizeComment.NearlyGone;
@@ -2902,9 +2902,9 @@ namespace GameOfDeath
         public virtual void UpdateVoiceForCircuitSize()
         {
             int circuitCount = 0;
-            if (counts.ContainsKey(GDType.CircuitStructure))
+            if (counts.ContainsKey((int)CellTypes.Circuit))
             {
-                circuitCount = counts[GDType.CircuitStructure];
+                circuitCount = counts[(int)CellTypes.Circuit];
 
                 // The zero-circuit line does not return, so the nearly-gone branch below can add a
                 // second candidate in the same pass.
@@ -2970,7 +2970,7 @@ namespace GameOfDeath
                                                                                                            "Voice/Global/g_strategy_quickprogress_05"});
 
                 }
-                if (circuitSamples[lastSampleIndex] - circuitSamples[lastSampleIndex - 1] != 0 && counts[GDType.CircuitStructure] == 0)
+                if (circuitSamples[lastSampleIndex] - circuitSamples[lastSampleIndex - 1] != 0 && counts[(int)CellTypes.Circuit] == 0)
                 {
                     scratchStringArray[scratchStringIndex++] = GDUtils.PickString(new string[] {"Voice/Global/g_enemyfight_win_01",
                                                                                                            "Voice/Global/g_enemyfight_win_02"});
@@ -2983,13 +2983,13 @@ namespace GameOfDeath
         {
             int circuitCount = 0;
             int cancerCount = 0;
-            if (counts.ContainsKey(GDType.CircuitStructure))
+            if (counts.ContainsKey((int)CellTypes.Circuit))
             {
-                circuitCount = counts[GDType.CircuitStructure];
+                circuitCount = counts[(int)CellTypes.Circuit];
             }
-            if (counts.ContainsKey(GDType.Cancer))
+            if (counts.ContainsKey((int)CellTypes.JumpingCancer))
             {
-                cancerCount = counts[GDType.Cancer];
+                cancerCount = counts[(int)CellTypes.JumpingCancer];
             }
 
             //if the level has been going on for a very long time, then check if there's still a lot of stuff happening, check this only if none of the others count
@@ -3047,7 +3047,7 @@ namespace GameOfDeath
                 case "NewStats":
                     // Stats updates are acted on only while the game is running; paused or
                     // finished games ignore them.
-                    if (((Cell)game).GameState == GameState.Running)
+                    if (((Cell)game).GameState == GameState.Playing)
                     {
                         UpdateState();
                     }
@@ -3082,8 +3082,8 @@ namespace GameOfDeath
             {
                 case GDDirection.Left: widgetText.Center = new Vector2(loc.X - scratch.X / 2.0f - 10.0f, loc.Y); break;
                 case GDDirection.Right: widgetText.Center = new Vector2(loc.X + scratch.X / 2.0f + 10.0f, loc.Y); break;
-                case GDDirection.Backward: widgetText.Center = new Vector2(loc.X, loc.Y - scratch.Y / 2.0f - 10.0f); break;
-                case GDDirection.Forward: widgetText.Center = new Vector2(loc.X, loc.Y + scratch.Y / 2.0f + 10.0f); break;
+                case GDDirection.Back: widgetText.Center = new Vector2(loc.X, loc.Y - scratch.Y / 2.0f - 10.0f); break;
+                case GDDirection.Front: widgetText.Center = new Vector2(loc.X, loc.Y + scratch.Y / 2.0f + 10.0f); break;
             }
             // A label pushed past the bounds is shifted back inside with a 10 px margin; only
             // horizontal overflow is corrected.
@@ -3135,7 +3135,7 @@ namespace GameOfDeath
                 int totalTextHeight = textHeight * strings.Length + linePadding * (strings.Length - 1);
                 int textStartY = center - totalTextHeight / 2;
                 SEProcess myScript = new SEProcess();
-                myScript.Type = SEProcess.LOOP_SEQUENTIAL;
+                myScript.Type = SEProcessType.Series;
 
                 // Positions and zero alpha are set when the script runs, not when it is built, so
                 // the screen size at display time is used.

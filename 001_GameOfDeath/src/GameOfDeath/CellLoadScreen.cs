@@ -415,7 +415,7 @@ namespace GameOfDeath
                         this.SendMessage(global::CellGame.Resources.Strings.NewGame);
                         //
                         game.screenCurrent = CellScreens.LoadingLevel;
-                        game.GameState = GameState.DataMangement;
+                        game.GameState = GameState.UI;
                         //
                         game.BuildDefaultSaveGameData();
                         game.RequestStartNewGame();
@@ -487,7 +487,7 @@ namespace GameOfDeath
             this.SendMessage(global::CellGame.Resources.Strings.Load);
             game.processHost.Add(game.playSelectedLevelScript);
             game.screenCurrent = CellScreens.LoadingLevel;
-            game.GameState = GameState.Running;
+            game.GameState = GameState.Playing;
         }
         //
         public override void Draw()

@@ -340,3 +340,13 @@ public enum BuckyfiberStates
     Charged = 16,
     Popping = 32
 }
+
+/// <summary>
+/// Brush view layers: views are sorted by Layer and write in that order, so Over draws after
+/// the cells' own floor.
+/// </summary>
+public enum ViewFloors
+{
+    Cell = 0,
+    Over = 1000
+}
