@@ -441,6 +441,9 @@ public partial class Cell : GDGame
                 activeMusicTweeners[numActiveMusicTweeners] = null;
             }
         }
+        // A fade goes on across a change of level, like the songs' own tweeners.
+        if (!PersistentProcesses.Contains(tweener.Name))
+            PersistentProcesses.Add(tweener.Name);
         tweener.Duration = duration;
         tweener.Function.Start = musicEngine.GetGlobalVariable(tweener.GlobalVariable);
         tweener.Function.End = volume;
@@ -624,6 +627,8 @@ public partial class Cell : GDGame
         PersistentProcesses.Add(loadScreenShow.Name);
         PersistentProcesses.Add(loadScreenMove.Name);
         PersistentProcesses.Add(loadScreenHide.Name);
+        // The "SavingGame" text stays up while the next level starts after a save.
+        PersistentProcesses.Add(savingGameTextDelayedFade.Name);
     }
 
     /// <summary>

@@ -28,7 +28,7 @@ public partial class Seed
     /// <summary>
     /// A new Rule delegate is built on every call; each one wraps this instance's ProcessCell.
     /// </summary>
-    public GameOfDeath.Rule GetDelegate()
+    public unsafe GameOfDeath.Rule GetDelegate()
     {
         return new GameOfDeath.Rule(ProcessCell);
     }

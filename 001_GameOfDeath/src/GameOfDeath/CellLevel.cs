@@ -655,7 +655,7 @@ namespace GameOfDeath
             SEProcess waitForLevel = new SEProcess();
             SEProcess playLine = new SEProcess();
             SEProcess timeOutProcess = new SEProcess();
-            playLine.Add(new SEPauser(game.audioManager, "SoundStopped", soundName));
+            playLine.Add(new SEPauser(game.audioManager, "SoundStopped", new object[] { soundName }));
             playLine.Add(new SEDelegator((o) =>
             {
                 // The line finishing ends the timeout only when the level wait is already done;

@@ -1,0 +1,5 @@
+varying vec4 vFrontColor;
+void main()
+{
+	gl_FragColor = vFrontColor;
+}
