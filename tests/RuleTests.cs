@@ -239,5 +239,25 @@ namespace CellTests
             Step(bud, 4);
             Assert.Equal((1, (int)CellColors.DarkPurple1), (c[4][4][4].cellType, c[4][4][4].voxel.color));
         }
+
+        [Fact]
+        public unsafe void ReactorRunsAQueuedTrailUntilItFadesOutOfTheList()
+        {
+            Run(0);
+            GDCellChangeList trail = new GDCellChangeList { x = 4, y = 4, z = 4, cellType = 256, cellTypeChanged = true,
+                cellState = 2, cellStateChanged = true, color = unchecked((int)0x80FFFFFF), colorChanged = true };
+            model.WriteCell(&trail, model.uberCells[4][4][4], new Fade().GetDelegate());
+            int[] queued = new int[3];
+            for (int pass = 0; pass < 3; pass++)
+            {
+                reactor.DoReactionBuffered(0);
+                model.FlushChangeLists();
+                model.PublishChangeLists();
+                queued[pass] = model.CellsAutonomousCountBuffer;
+                if (pass == 0) Assert.Equal((1, 0x40FFFFFF), (c[4][4][4].cellState, c[4][4][4].voxel.color));
+            }
+            Assert.Equal(new[] { 1, 0, 0 }, queued);
+            Assert.Equal((0, 0), (c[4][4][4].cellType, c[4][4][4].voxel.color));
+        }
     }
 }

@@ -148,7 +148,7 @@ public class CellLevel02 : CellLevel
             }));
             delayedDialogue.Add(new SEPauser(18000));
             delayedDialogue.Add(new SEDelegator(delegate (object o) {
-				PlayScriptedLine("Voice/global/g_strategy_invincibleenemy_02");
+				PlayScriptedLine("Voice/Global/g_strategy_invincibleenemy_02");
             }));
             delayedDialogue.Add(new SEPauser(8000));
             delayedDialogue.Add(new SEDelegator(delegate (object o) {
@@ -165,7 +165,7 @@ public class CellLevel02 : CellLevel
 
         game.audioManager.LoadSoundScratch("Voice/Level02/02_intro");
         // This preloads variant _01, while the chain plays _02 and End unloads _02.
-        game.audioManager.LoadSoundScratch("Voice/global/g_strategy_invincibleenemy_01");
+        game.audioManager.LoadSoundScratch("Voice/Global/g_strategy_invincibleenemy_02");
 	}
     
     public override void InitializeHUD()
@@ -468,7 +468,7 @@ public class CellLevel02 : CellLevel
         if (!terminated)
         {
 	            game.audioManager.UnloadSound("Voice/Level02/02_intro");
-	            game.audioManager.UnloadSound("Voice/global/g_strategy_invincibleenemy_02");
+	            game.audioManager.UnloadSound("Voice/Global/g_strategy_invincibleenemy_02");
 
             base.End();
         }

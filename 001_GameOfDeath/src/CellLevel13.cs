@@ -131,7 +131,7 @@ if (Strings.Presents == "präsentiert")
         delayedDialogue.Add(new SEPauser(5000));
         delayedDialogue.Add(new SEDelegator(
             delegate(object o) {
-                PlayScriptedLine("Voice/global/g_nanitename");
+                PlayScriptedLine("Voice/Global/g_nanitename");
             }
         ));
         delayedDialogue.Add(new SEPauser(1500));
@@ -155,7 +155,7 @@ if (Strings.Presents == "präsentiert")
 
         // These must stay in step with the unloads in End().
         game.audioManager.LoadSoundScratch("Voice/Level13/13_intro");
-        game.audioManager.LoadSoundScratch("Voice/global/g_nanitename");
+        game.audioManager.LoadSoundScratch("Voice/Global/g_nanitename");
         game.audioManager.LoadSoundScratch("Voice/Level14/14_intro");
         game.audioManager.LoadSoundScratch("Voice/Level06/06_info1");
 
@@ -758,7 +758,7 @@ if (Strings.Presents == "präsentiert")
             game.processHost.Remove(gameScriptSpawn);
         game.audioManager.UnloadSound("Voice/Level13/13_intro");
         game.audioManager.UnloadSound("Voice/Level14/14_intro");
-        game.audioManager.UnloadSound("Voice/global/g_nanitename");
+        game.audioManager.UnloadSound("Voice/Global/g_nanitename");
         game.audioManager.UnloadSound("Voice/Level06/06_info1");
         base.End();
     }

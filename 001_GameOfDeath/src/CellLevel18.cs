@@ -161,7 +161,7 @@ public class CellLevel18 : CellLevel
             game.audioManager.LoadSoundScratch("Voice/Level18/18_outro");
             game.audioManager.LoadSoundScratch("Voice/Level18/18_outro2");
             game.audioManager.LoadSoundScratch("Voice/Level18/18_intro");
-            game.audioManager.LoadSoundScratch("Voice/global/g_enemyfight_win_01");
+            game.audioManager.LoadSoundScratch("Voice/Global/g_enemyfight_win_01");
 
 			for (int i = 0;  i < 16;  ++i)
 			{
@@ -1316,7 +1316,7 @@ public class CellLevel18 : CellLevel
                     PlayScriptedLine("Voice/Level18/18_intro");
                     break;
                 case 2:
-                    PlayScriptedLine("Voice/global/g_enemyfight_win_01");
+                    PlayScriptedLine("Voice/Global/g_enemyfight_win_01");
                     break;
             }
 

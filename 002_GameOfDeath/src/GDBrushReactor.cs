@@ -43,6 +43,7 @@ namespace GameOfDeath
 		protected GDCell[][][] cells;                               // We use brushModel.BrushData.FastCells, but this is cached so we can access it while in the unsafe rule loop.
 		protected bool[][][] drawCell;										// Which cells should be drawn
 		public object[] rulesArg = new object[3];					// Used to pass potential arguments for each rule (set manually in the rule appliers)
+		protected GDCellChangeList[] autonomousChanges = new GDCellChangeList[16];	// Change slots handed to an autonomous cell's rule, one cell at a time
 
         public GDIndex reactionAreaStartPlus;                     // These are precalculated as they're checked every rule cycle of every frame.  Not calculating them again for each one is a 
         public GDIndex reactionAreaStartPlusTwo;                  // Cheap speed boost.
@@ -460,6 +461,7 @@ namespace GameOfDeath
             {
                 brushModel.WriteChanges(changeList, firstChanges[0, i], lastChanges[0, i], ReactionAreaStart, ReactionAreaEnd, false);
             }
+            UpdateCellsAutonomous();
         }
 
         public void DoReactionBuffered()
@@ -475,6 +477,8 @@ namespace GameOfDeath
             {
                 brushModel.AddChangeList(changeList, firstChanges[thread, i], lastChanges[thread, i], ReactionAreaStart, ReactionAreaEnd, i);
             }
+            // The autonomous list is one for the whole model, so only the first thread runs it.
+            if (thread == 0) { UpdateCellsAutonomous(); }
         }
 
         public void DoReactionDelayed()
@@ -594,6 +598,56 @@ namespace GameOfDeath
 					}
 				}
             }
+        }
+
+        /// <summary>
+        /// UpdateCellsAutonomous - 
+        /// Runs the rule each autonomous cell carries (bullet trails, cancer buds) once. Every change
+        /// the rule commits is written to its cell at once through WriteCell, so it is drawn now and
+        /// its visibility is rechecked on the next flush. The cell is queued again for the next pass
+        /// unless its rule returns NULLRULE.
+        /// </summary>
+        public unsafe void UpdateCellsAutonomous()
+        {
+            brushModel.updatingCellsAutonomous = true;
+            // Same lock order as GDBrushStreaker, which queues trail cells from its own thread.
+            lock (brushModel.cellsAutonomous)
+            {
+                lock (brushModel.cellsAutonomous2)
+                {
+                    // The cells queued since the last pass become the list read now.
+                    brushModel.SwitchCellsAutonomousBuffer();
+                    GDCellAutonomous[] autonomous = brushModel.CellsAutonomous;
+                    int count = brushModel.CellsAutonomousCount;
+                    RuleRegisters registers = new RuleRegisters();
+
+                    fixed (GDCellChangeList* first = &autonomousChanges[0])
+                    {
+                        GDCellChangeList* last;
+                        registers.changes = &last;
+
+                        for (int i = 0; i < count; i++)
+                        {
+                            last = first;
+                            registers.result = 0;
+                            autonomous[i].rule(autonomous[i].cell.cell, autonomous[i].cell.neighbors, &registers);
+
+                            for (GDCellChangeList* change = first; change < last; change++)
+                            {
+                                brushModel.WriteCell(brushModel.uberCells[change->x][change->y][change->z].cell, change);
+                                // The slot is handed out again, so its changed flags must not carry over.
+                                *change = default(GDCellChangeList);
+                            }
+
+                            if (registers.result != GDConstants.NULLRULE)
+                            {
+                                brushModel.WriteCell(autonomous[i].cell, autonomous[i].rule);
+                            }
+                        }
+                    }
+                }
+            }
+            brushModel.updatingCellsAutonomous = false;
         }
 
 		/// <summary>

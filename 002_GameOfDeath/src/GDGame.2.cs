@@ -79,6 +79,10 @@ namespace GameOfDeath
 
             worldCenter = new Vector3(BoardSize[0] / 2, BoardSize[1] / 2, BoardSize[2] / 2);
             gameReactor = new GDReactorDynamic(this, new int[BoardSize[0], BoardSize[1], BoardSize[2]], 1);
+            // World coordinates are the board's cell indices: the board's centre cell sits at its
+            // centre, and its view packs each cell's index as its position.
+            gameReactor.model.Position = worldCenter;
+            gameReactor.view.Origin = Vector3.Zero;
             GDUtils.gameReactor = gameReactor;
             gameReactor.Show();
 

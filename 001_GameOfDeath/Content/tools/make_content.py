@@ -4,7 +4,7 @@ DesktopGL reads: .xnb textures, silent sounds, effects (GLSL from shaders/ packe
 sphere and instanced cube models, and the XACT music files. Asset names are read off the game's
 source, so every name the code loads gets a file. Usage: python3 make_content.py [--fonts] [--song]
 (--fonts needs the dotnet tool dotnet-mgcb 3.8.3 and fonts-dejavu-core; --song needs ffmpeg)."""
-import os, re, glob, random, struct, subprocess, sys, tempfile, zlib
+import glob, math, os, random, re, struct, subprocess, sys, tempfile, zlib
 
 TOOLS = os.path.dirname(os.path.abspath(__file__))
 OUT = os.path.dirname(TOOLS)
@@ -171,7 +171,6 @@ def index_buffer(idx):
     return b'\1' + P('<i', 2 * len(idx)) + P('<%dH' % len(idx), *idx)
 
 def sphere(radius=100.0, rings=16, segs=32):
-    import math
     verts = [(radius * math.sin(math.pi * r / rings) * math.cos(2 * math.pi * g / segs), radius * math.cos(math.pi * r / rings),
               radius * math.sin(math.pi * r / rings) * math.sin(2 * math.pi * g / segs)) for r in range(rings + 1) for g in range(segs + 1)]
     idx = []
