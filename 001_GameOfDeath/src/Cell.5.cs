@@ -554,10 +554,12 @@ public partial class Cell : GDGame
         XRay = new SEWidgetBox(spriteBatch, tex_xray);
         XRay.Listeners.Add(this);
         XRay.Layer = 1001;
+        XRay.Alpha = 0;
 
         loadScreenOverlay = new CellWidgetLoadScreen(spriteBatch, texture);
         loadScreenOverlay.Listeners.Add(this);
         loadScreenOverlay.Layer = 1002;
+        loadScreenOverlay.Alpha = 0;
 
         // Marks as parts of the X-ray's width and height, along the organs the levels take place
         // in: whole body, forearm, upper arm, lungs, jaw, lung, jaw, femur marrow, abdomen, thigh,

@@ -375,7 +375,12 @@ namespace GameOfDeath
         {
             gameReactor.Show();
             if (camera.cameraFadeZone != null) camera.cameraFadeZone.Show();
-            if (!level.hideSprites) ShowCursor();
+            if (!level.hideSprites)
+            {
+                cursor.Show();
+                bead.Show();
+                cursorFadeZone.Show();
+            }
             foreach (IProcessable p in new IProcessable[] { camera, Stats, audioManager })
             {
                 if (!processHost.Processables.Contains(p)) processHost.Add(p);
@@ -430,9 +435,9 @@ namespace GameOfDeath
             spriteBatch.Begin();
             DrawHUD();
             SEWidget[] shown;
-            lock (widgets) shown = widgets.OrderBy(w => w.Layer).ToArray();
-            foreach (SEWidget widget in shown) if (widget != black) widget.Draw();
-            if (shown.Contains(black)) black.Draw();
+            // black fades the world and HUD under it; other widgets of its layer go over it.
+            lock (widgets) shown = widgets.OrderBy(w => w.Layer).ThenBy(w => w == black ? 0 : 1).ToArray();
+            foreach (SEWidget widget in shown) widget.Draw();
             spriteBatch.End();
 
             base.Draw(gameTime);

@@ -3082,8 +3082,8 @@ namespace GameOfDeath
             {
                 case GDDirection.Left: widgetText.Center = new Vector2(loc.X - scratch.X / 2.0f - 10.0f, loc.Y); break;
                 case GDDirection.Right: widgetText.Center = new Vector2(loc.X + scratch.X / 2.0f + 10.0f, loc.Y); break;
-                case GDDirection.Back: widgetText.Center = new Vector2(loc.X, loc.Y - scratch.Y / 2.0f - 10.0f); break;
-                case GDDirection.Front: widgetText.Center = new Vector2(loc.X, loc.Y + scratch.Y / 2.0f + 10.0f); break;
+                case GDDirection.Up: widgetText.Center = new Vector2(loc.X, loc.Y - scratch.Y / 2.0f - 10.0f); break;
+                case GDDirection.Down: widgetText.Center = new Vector2(loc.X, loc.Y + scratch.Y / 2.0f + 10.0f); break;
             }
             // A label pushed past the bounds is shifted back inside with a 10 px margin; only
             // horizontal overflow is corrected.
