@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Xml.Serialization;
 using CellGame;
 using GameOfDeath;
@@ -15,10 +17,9 @@ using Xunit;
 namespace CellTests
 {
     /// <summary>
-    /// The game as Main starts it (the nine rules in its GameDef), run for real (under Xvfb) with a
-    /// save folder of its own. Each frame also runs the test's next steps; Run returns once they
-    /// are done, or after two minutes. Games are not disposed: MonoGame sets OpenAL up once per
-    /// process, and disposing a game shuts it down for the games after it.
+    /// The game as Main starts it (the nine rules in its GameDef), run for real (under Xvfb) on a
+    /// thread of its own. Each frame it also runs the steps a test gave it. One game serves every
+    /// test: the engine has one process host and graphics state for one device per process.
     /// </summary>
     public class PlayedCell : Cell
     {
@@ -26,14 +27,12 @@ namespace CellTests
             (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         readonly Queue<Func<bool>> steps = new Queue<Func<bool>>();
-        readonly Stopwatch clock = Stopwatch.StartNew();
+        readonly ManualResetEventSlim stepsDone = new ManualResetEventSlim();
+        ExceptionDispatchInfo failure;
 
-        public PlayedCell(string saveFolder)
+        public PlayedCell()
         {
-            Environment.SetEnvironmentVariable(SaveFolderVariable, saveFolder);
             SECore.stopwatch = SECore.stopwatch ?? Stopwatch.StartNew();
-            // GDGame runs on SECore's static process host: nothing of an earlier game may go on.
-            SECore.ProcessHost.Processables.Clear();
             GDGameDef def = new CellGameDef();
             def.rules[0] = RedAcid.GetDelegate();
             def.rules[1] = new Fade().GetDelegate();
@@ -48,10 +47,16 @@ namespace CellTests
             GameDef = def;
         }
 
-        public PlayedCell Then(Func<bool> step) { steps.Enqueue(step); return this; }
+        public PlayedCell Then(Func<bool> step)
+        {
+            lock (steps)
+            {
+                stepsDone.Reset();
+                steps.Enqueue(step);
+            }
+            return this;
+        }
         public PlayedCell Do(Action action) { return Then(() => { action(); return true; }); }
-        /// <summary>Until the title level behind the menu is built.</summary>
-        public PlayedCell Booted() { return Then(() => initialized && levelIsBuilt && Level.Name == "CellLevel00"); }
         public PlayedCell Built(string level) { return Then(() => levelIsBuilt && Level.Name == level); }
         /// <summary>Holds a key down for a few frames, as a player presses it.</summary>
         public PlayedCell Press(Keys key)
@@ -65,26 +70,109 @@ namespace CellTests
             return (T)typeof(Cell).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
         }
 
-        protected override void Update(GameTime gameTime)
+        /// <summary>
+        /// Starts a test: the title level again, fresh save data and the given save folder. The
+        /// intro, the menu and the dialogs of the test before are stopped, so the keys a test
+        /// presses reach only what it tests.
+        /// </summary>
+        public PlayedCell Title(string saveFolder)
         {
-            base.Update(gameTime);
-            while (steps.Count > 0 && steps.Peek()())
-                steps.Dequeue();
-            if (steps.Count == 0 || clock.Elapsed.TotalSeconds > 120)
-                Exit();
+            return Do(() =>
+                {
+                    foreach (string script in new[] { "introScript", "introScriptEnd", "showIntroMenu", "showIntroMenuFromBlack",
+                        "showIntroMenuFromBlackLite", "showIntroMenuFromBlackWait", "showIntroMenuFromBlackEnd",
+                        "showIntroMenuFromScene", "errorScript", "deviceLostScript", "goToLoadScreenScript" })
+                    {
+                        SEProcess process = Private<SEProcess>(script);
+                        if (processHost.Processables.Contains(process))
+                            processHost.Remove(process);
+                    }
+                    Private<SEWidgetMenu>("introMenu").Active = false;
+                    Environment.SetEnvironmentVariable(SaveFolderVariable, saveFolder);
+                    storageDevice = null;
+                    BuildDefaultSaveGameData();
+                    if (Level.Name != "CellLevel00")
+                    {
+                        FlushScratchContent();
+                        Level = new CellLevel00(this);
+                    }
+                })
+                .Then(() => initialized && levelIsBuilt && Level.Name == "CellLevel00");
         }
 
+        /// <summary>Waits while the game's thread runs the steps given; two minutes at most.</summary>
         public void Play()
         {
-            Run();
-            Assert.True(steps.Count == 0, "the game did not get through the test's steps");
+            Assert.True(stepsDone.Wait(TimeSpan.FromMinutes(2)) || failure != null, "the game did not get through the test's steps");
+            if (failure != null)
+                failure.Throw();
+        }
+
+        protected override void Update(GameTime gameTime)
+        {
+            if (failure != null)
+                return;
+            lock (steps)
+            {
+                try
+                {
+                    base.Update(gameTime);
+                    while (steps.Count > 0 && steps.Peek()())
+                        steps.Dequeue();
+                }
+                catch (Exception e)
+                {
+                    failure = ExceptionDispatchInfo.Capture(e);
+                }
+                if (steps.Count == 0 || failure != null)
+                    stepsDone.Set();
+            }
         }
     }
 
+    /// <summary>Starts the one game for the tests that need it, and ends it after them.</summary>
+    public class GameHost : IDisposable
+    {
+        public readonly PlayedCell Game;
+        readonly Thread thread;
+
+        public GameHost()
+        {
+            ManualResetEventSlim made = new ManualResetEventSlim();
+            PlayedCell game = null;
+            thread = new Thread(() =>
+            {
+                game = new PlayedCell();
+                made.Set();
+                game.Run();
+            });
+            thread.Start();
+            made.Wait();
+            Game = game;
+        }
+
+        public void Dispose()
+        {
+            Game.Exit();
+            thread.Join(TimeSpan.FromSeconds(30));
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameHost> { }
+
+    [Collection("Game")]
     public class CellFlowTests : IDisposable
     {
+        readonly PlayedCell game;
         readonly string folder = Path.Combine(Path.GetTempPath(), "cell-flow-" + Guid.NewGuid().ToString("N"));
         string SaveFile { get { return Path.Combine(folder, Cell.SaveFileName); } }
+
+        public CellFlowTests(GameHost host)
+        {
+            game = host.Game;
+            game.Title(folder);
+        }
 
         public void Dispose()
         {
@@ -101,14 +189,12 @@ namespace CellTests
         [Fact]
         public void NewGameWritesASaveAndStartsTut01()
         {
-            PlayedCell game = new PlayedCell(folder);
-            {
-                game.Booted()
-                    .Do(() => { game.BuildDefaultSaveGameData(); game.RequestStartNewGame(); })
-                    .Built("Tut01")
-                    .Play();
-                Assert.IsType<CellTutorial01>(game.Level);
-            }
+            GDLevel level = null;
+            game.Do(() => { game.BuildDefaultSaveGameData(); game.RequestStartNewGame(); })
+                .Built("Tut01")
+                .Do(() => level = game.Level)
+                .Play();
+            Assert.IsType<CellTutorial01>(level);
             Cell.CellSaveGameData save = Read(SaveFile);
             Assert.Equal("Tut01", save.Indices.LevelNames[0]);
             Assert.DoesNotContain(true, save.Completions.Completed);
@@ -117,22 +203,18 @@ namespace CellTests
         [Fact]
         public void WonLevelIsSavedCompleteAndTheNextLevelStarts()
         {
-            PlayedCell game = new PlayedCell(folder);
-            {
-                game.Booted()
-                    .Do(() => { game.BuildDefaultSaveGameData(); game.RequestStartNewGame(); })
-                    .Built("Tut01")
-                    .Do(() =>
-                    {
-                        // What a level's UpdateState does on a win.
-                        CellLevel level = (CellLevel)game.Level;
-                        level.DoneMessage = "LevelWon";
-                        level.CallData = CellLevelWonReason.ContainedAdequately;
-                        level.End();
-                    })
-                    .Built("Tut02")
-                    .Play();
-            }
+            game.Do(() => game.Level = new CellTutorial01(game))
+                .Built("Tut01")
+                .Do(() =>
+                {
+                    // What a level's UpdateState does on a win.
+                    CellLevel level = (CellLevel)game.Level;
+                    level.DoneMessage = "LevelWon";
+                    level.CallData = CellLevelWonReason.ContainedAdequately;
+                    level.End();
+                })
+                .Built("Tut02")
+                .Play();
             bool[] completed = Read(SaveFile).Completions.Completed;
             Assert.True(completed[0]);
             Assert.False(completed[1]);
@@ -141,54 +223,49 @@ namespace CellTests
         [Fact]
         public void LoadScreenUnlocksTheSavedLevelsAndResumesTheFirstUnfinished()
         {
-            PlayedCell game = new PlayedCell(folder);
-            {
-                CellLoadScreen loadScreen = null;
-                game.Booted()
-                    .Do(() =>
-                    {
-                        for (int i = 0; i < 3; i++)
-                            game.saveGameData.Completions.Completed[i] = true;
-                        game.RequestSaveGame();
-                    })
-                    .Then(() => game.saveLoadState == Cell.CellSaveLoadState.Idle)
-                    .Do(() =>
-                    {
-                        // Forget the completions: the load screen must take them from the file.
-                        game.BuildDefaultSaveGameData();
-                        loadScreen = game.Private<CellLoadScreen>("loadScreen");
-                        // What the main menu's Load entry runs.
-                        game.processHost.Add(game.Private<SEProcess>("goToLoadScreenScript"));
-                    })
-                    .Then(() => loadScreen.Active && loadScreen.State == CellLoadScreen.CellLoadScreenState.ShowingList)
-                    .Press(Keys.Enter)
-                    .Built("Lev02")
-                    .Play();
-                Assert.True(game.saveGameData.Completions.Completed[2]);
-            }
+            CellLoadScreen loadScreen = game.Private<CellLoadScreen>("loadScreen");
+            bool restored = false;
+            game.Do(() =>
+                {
+                    for (int i = 0; i < 3; i++)
+                        game.saveGameData.Completions.Completed[i] = true;
+                    game.RequestSaveGame();
+                })
+                .Then(() => game.saveLoadState == Cell.CellSaveLoadState.Idle)
+                .Do(() =>
+                {
+                    // Forget the completions: the load screen must take them from the file.
+                    game.BuildDefaultSaveGameData();
+                    // What the main menu's Load entry runs.
+                    game.processHost.Add(game.Private<SEProcess>("goToLoadScreenScript"));
+                })
+                .Then(() => loadScreen.Active && loadScreen.State == CellLoadScreen.CellLoadScreenState.ShowingList)
+                .Press(Keys.Enter)
+                .Built("Lev02")
+                .Do(() => restored = game.saveGameData.Completions.Completed[2])
+                .Play();
+            Assert.True(restored);
         }
 
         [Fact]
         public void SaveRoundTripKeepsCompletionsAndSettings()
         {
-            PlayedCell game = new PlayedCell(folder);
-            {
-                game.Booted()
-                    .Do(() =>
-                    {
-                        game.saveGameData.Completions.Completed[5] = true;
-                        game.saveGameData.Settings.DefaultMusicVolume = 0.5f;
-                        game.RequestSaveGame();
-                    })
-                    .Then(() => game.saveLoadState == Cell.CellSaveLoadState.Idle)
-                    .Do(() => { game.BuildDefaultSaveGameData(); game.RequestLoadGame(); })
-                    .Then(() => game.saveLoadState == Cell.CellSaveLoadState.Idle)
-                    .Play();
-                Assert.True(game.saveGameData.Completions.Completed[5]);
-                Assert.False(game.saveGameData.Completions.Completed[4]);
-                Assert.Equal(0.5f, game.saveGameData.Settings.DefaultMusicVolume);
-                Assert.Equal(16, game.saveGameNamesToNumbers["Lev18"]);
-            }
+            Cell.CellSaveGameData data = null;
+            game.Do(() =>
+                {
+                    game.saveGameData.Completions.Completed[5] = true;
+                    game.saveGameData.Settings.DefaultMusicVolume = 0.5f;
+                    game.RequestSaveGame();
+                })
+                .Then(() => game.saveLoadState == Cell.CellSaveLoadState.Idle)
+                .Do(() => { game.BuildDefaultSaveGameData(); game.RequestLoadGame(); })
+                .Then(() => game.saveLoadState == Cell.CellSaveLoadState.Idle)
+                .Do(() => data = game.saveGameData)
+                .Play();
+            Assert.True(data.Completions.Completed[5]);
+            Assert.False(data.Completions.Completed[4]);
+            Assert.Equal(0.5f, data.Settings.DefaultMusicVolume);
+            Assert.Equal("Lev18", data.Indices.LevelNames[16]);
         }
 
         [Fact]
@@ -196,88 +273,70 @@ namespace CellTests
         {
             Directory.CreateDirectory(folder);
             File.WriteAllText(SaveFile, "not a save");
-            PlayedCell game = new PlayedCell(folder);
-            {
-                SEWidgetDialogYesNo dialog = null;
-                game.Booted()
-                    .Do(() => game.RequestLoadGame())
-                    .Then(() => (dialog = game.widgets.OfType<SEWidgetDialogYesNo>().FirstOrDefault(w => w.Name == "ErrorDialog")) != null)
-                    .Play();
-                Assert.Equal(CellScreens.Error, game.screenCurrent);
-                Assert.Equal(CellGame.Resources.Strings.StorageError, dialog.MessageWidget.Text);
-            }
+            SEWidgetDialogYesNo dialog = null;
+            CellScreens screen = CellScreens.Playing;
+            game.Do(() => game.RequestLoadGame())
+                .Then(() => (dialog = game.widgets.OfType<SEWidgetDialogYesNo>().FirstOrDefault(w => w.Name == "ErrorDialog")) != null)
+                .Do(() => screen = game.screenCurrent)
+                .Play();
+            Assert.Equal(CellScreens.Error, screen);
+            Assert.Equal(CellGame.Resources.Strings.StorageError, dialog.MessageWidget.Text);
         }
 
         [Fact]
         public void LevelHelpTextShowsUntilItsKeyIsPressed()
         {
             string text = CellGame.Resources.Strings.Help_Tut01_A0;
-            PlayedCell game = new PlayedCell(folder);
-            {
-                game.Booted()
-                    .Do(() => game.processHost.Add(((CellLevel)game.Level).GetHelpTextScript(new[] { text }, new[] { Color.White })))
-                    .Then(() => game.widgets.OfType<SEWidgetText>().Any(w => w.Text == text && w.Alpha == 255))
-                    .Press(Keys.Enter)
-                    .Then(() => !game.Shows(text))
-                    .Play();
-            }
+            game.Do(() => game.processHost.Add(((CellLevel)game.Level).GetHelpTextScript(new[] { text }, new[] { Color.White })))
+                .Then(() => game.widgets.OfType<SEWidgetText>().Any(w => w.Text == text && w.Alpha == 255))
+                .Press(Keys.Enter)
+                .Then(() => !game.Shows(text))
+                .Play();
         }
 
         [Fact]
         public void SubtitleAppearsAndGoes()
         {
             string text = CellGame.Resources.Strings.CS01A;
-            PlayedCell game = new PlayedCell(folder);
-            {
-                game.Booted()
-                    .Do(() => game.ShowSubtitle(text, 300))
-                    .Then(() => game.Shows(text))
-                    .Then(() => !game.Shows(text))
-                    .Play();
-            }
+            game.Do(() => game.ShowSubtitle(text, 300))
+                .Then(() => game.Shows(text))
+                .Then(() => !game.Shows(text))
+                .Play();
         }
 
         [Fact]
         public void LevelSongTargetSetsTheXactGlobalsItNames()
         {
-            PlayedCell game = new PlayedCell(folder);
-            {
-                float track = -1, title = -1, failure = -1;
-                game.Booted()
-                    // The intro's jump to the title song is made first.
-                    .Then(() => game.curSong == "TitleSong" && game.musicState == Cell.CellMusicState.Playing)
-                    .Do(() => game.SetSongTarget("Tut02Fail4", 1))
-                    .Then(() => game.musicEngine.GetGlobalVariable("FailureLoopVolume") > 0f)
-                    .Do(() =>
-                    {
-                        track = game.musicEngine.GetGlobalVariable("MusicL4Volume");
-                        failure = game.musicEngine.GetGlobalVariable("FailureLoopVolume");
-                        title = game.musicEngine.GetGlobalVariable("TitleVolume");
-                    })
-                    .Play();
-                // The worst failure song of Tut02: its track down to the failure song end volume.
-                Assert.Equal(game.saveGameData.Settings.FailureSongEndVolumeForLoudSongs, track, 3);
-                Assert.Equal(game.saveGameData.Settings.FailureEndVolume, failure, 3);
-                Assert.Equal(0f, title);
-            }
+            float track = -1, title = -1, failure = -1;
+            game.Then(() => game.musicState == Cell.CellMusicState.Playing)
+                .Do(() => game.SetSongTarget("Tut02Fail4", 1))
+                .Then(() => game.musicEngine.GetGlobalVariable("FailureLoopVolume") > 0f)
+                .Do(() =>
+                {
+                    track = game.musicEngine.GetGlobalVariable("MusicL4Volume");
+                    failure = game.musicEngine.GetGlobalVariable("FailureLoopVolume");
+                    title = game.musicEngine.GetGlobalVariable("TitleVolume");
+                })
+                .Play();
+            // The worst failure song of Tut02: its track down to the failure song end volume.
+            Assert.Equal(game.saveGameData.Settings.FailureSongEndVolumeForLoudSongs, track, 3);
+            Assert.Equal(game.saveGameData.Settings.FailureEndVolume, failure, 3);
+            Assert.Equal(0f, title);
         }
 
         [Fact]
         public void LoadScreenEndsOnTheLevelsMark()
         {
-            PlayedCell game = new PlayedCell(folder);
-            {
-                bool shown = false;
-                game.Booted()
-                    .Do(() => game.Level = new CellTutorial02(game))
-                    .Then(() => (shown |= game.XRay.Alpha > 0) && game.XRay.Alpha == 0 && game.levelIsBuilt)
-                    .Play();
-                Point mark = game.loadScreenStarts[game.saveGameNamesToNumbers["Tut02"] + 1];
-                Rectangle xray = game.XRay.Extent;
-                float scale = (float)xray.Height / game.tex_xray.Height;
-                Assert.InRange(xray.X + mark.X * scale, game.screenCenter.X - 2, game.screenCenter.X + 2);
-                Assert.InRange(xray.Y + mark.Y * scale, game.screenCenter.Y - 2, game.screenCenter.Y + 2);
-            }
+            bool shown = false;
+            Rectangle xray = Rectangle.Empty;
+            game.Do(() => game.Level = new CellTutorial02(game))
+                .Then(() => (shown |= game.XRay.Alpha > 0) && game.XRay.Alpha == 0 && game.levelIsBuilt)
+                .Do(() => xray = game.XRay.Extent)
+                .Play();
+            Point mark = game.loadScreenStarts[game.saveGameNamesToNumbers["Tut02"] + 1];
+            float scale = (float)xray.Height / game.tex_xray.Height;
+            Assert.InRange(xray.X + mark.X * scale, game.screenCenter.X - 2, game.screenCenter.X + 2);
+            Assert.InRange(xray.Y + mark.Y * scale, game.screenCenter.Y - 2, game.screenCenter.Y + 2);
         }
     }
 }

@@ -356,7 +356,6 @@ public partial class Cell : GDGame
         {
             DoneEvent = "MusicTweenerDone",
             Listeners = { this },
-            Function = new SEFunctionAccelDecel()
         };
     }
 
