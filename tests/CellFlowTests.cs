@@ -8,6 +8,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Xml.Serialization;
 using CellGame;
+using CellLib;
 using GameOfDeath;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -57,7 +58,12 @@ namespace CellTests
             return this;
         }
         public PlayedCell Do(Action action) { return Then(() => { action(); return true; }); }
-        public PlayedCell Built(string level) { return Then(() => levelIsBuilt && Level.Name == level); }
+        /// <summary>Until the level is built and its load screen gone.</summary>
+        public PlayedCell Built(string level)
+        {
+            return Then(() => levelIsBuilt && Level.Name == level
+                && !widgets.Contains(XRay) && !widgets.Contains(Private<CellWidgetLoadScreen>("loadScreenOverlay")));
+        }
         /// <summary>Holds a key down for a few frames, as a player presses it.</summary>
         public PlayedCell Press(Keys key)
         {
@@ -77,7 +83,9 @@ namespace CellTests
         /// </summary>
         public PlayedCell Title(string saveFolder)
         {
-            return Do(() =>
+            // The first time: once the game has started its level and its music.
+            return Then(() => initialized && Level != null && cueCurrent != null)
+                .Do(() =>
                 {
                     foreach (string script in new[] { "introScript", "introScriptEnd", "showIntroMenu", "showIntroMenuFromBlack",
                         "showIntroMenuFromBlackLite", "showIntroMenuFromBlackWait", "showIntroMenuFromBlackEnd",
@@ -103,9 +111,18 @@ namespace CellTests
         /// <summary>Waits while the game's thread runs the steps given; two minutes at most.</summary>
         public void Play()
         {
-            Assert.True(stepsDone.Wait(TimeSpan.FromMinutes(2)) || failure != null, "the game did not get through the test's steps");
-            if (failure != null)
-                failure.Throw();
+            bool done = stepsDone.Wait(TimeSpan.FromMinutes(2));
+            ExceptionDispatchInfo failed;
+            lock (steps)
+            {
+                // What a failed test left is not for the next one.
+                failed = failure;
+                failure = null;
+                steps.Clear();
+            }
+            if (failed != null)
+                failed.Throw();
+            Assert.True(done, "the game did not get through the test's steps");
         }
 
         protected override void Update(GameTime gameTime)

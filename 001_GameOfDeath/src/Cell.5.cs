@@ -540,6 +540,31 @@ public partial class Cell : GDGame
 
     #endregion
 
+    #region Cursor reticle
+
+    /// <summary>
+    /// The reticle round the cursor: a cross of cells in the cursor's plane, open in the middle
+    /// where the cursor cell sits. It moves, turns, shows and hides with the cursor.
+    /// </summary>
+    public void BuildCursorReticle()
+    {
+        int[,,] cells = new int[5, 5, 1];
+        for (int i = 0; i < 5; i++)
+        {
+            if (i != 2)
+            {
+                cells[i, 2, 0] = unchecked((int)0x80FFFFFF);
+                cells[2, i, 0] = unchecked((int)0x80FFFFFF);
+            }
+        }
+        cursorReticle = new GDEntity(this, cells, gameReactor.view);
+        cursorReticle.model.OrientationEnabled = true;
+        cursorReticle.view.Layer = 1002;
+        cursorReticle.model.Position = cursor.model.Position;
+    }
+
+    #endregion
+
     #region Load screen
 
     /// <summary>

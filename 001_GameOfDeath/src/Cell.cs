@@ -594,6 +594,7 @@ public partial class Cell : GDGame
         // the fonts; introScript, added below, comes from this step.
         BuildScripts();
         BuildLoadScreen();
+        BuildCursorReticle();
 
         // Load music wavebank
         
