@@ -654,6 +654,19 @@ public partial class Cell : GDGame
         PersistentProcesses.Add(loadScreenShow.Name);
         PersistentProcesses.Add(loadScreenMove.Name);
         PersistentProcesses.Add(loadScreenHide.Name);
+
+        // The failure overlay: the whole X-ray pulses over the level until its pulse is ended (a
+        // better failure band, a won level), then fades out on its own.
+        XRayAlphaPulseTweener = new SETweenerAlphaPulse(XRay);
+        failureXRayOverlayScript = new SEProcess();
+        failureXRayOverlayScript.Add(new SEDelegator(delegate(object o)
+        {
+            XRay.Extent = GetLoadScreenRect(0);
+            XRay.Start();
+        }));
+        failureXRayOverlayScript.Add(XRayAlphaPulseTweener);
+        failureXRayOverlayScript.Add(new SEMessageSender(XRay, "Hide"));
+        PersistentProcesses.Add(failureXRayOverlayScript.Name);
         // The "SavingGame" text stays up while the next level starts after a save.
         PersistentProcesses.Add(savingGameTextDelayedFade.Name);
     }
