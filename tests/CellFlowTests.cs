@@ -31,23 +31,6 @@ namespace CellTests
         readonly ManualResetEventSlim stepsDone = new ManualResetEventSlim();
         ExceptionDispatchInfo failure;
 
-        public PlayedCell()
-        {
-            SECore.stopwatch = SECore.stopwatch ?? Stopwatch.StartNew();
-            GDGameDef def = new CellGameDef();
-            def.rules[0] = RedAcid.GetDelegate();
-            def.rules[1] = new Fade().GetDelegate();
-            def.rules[2] = DaisyCutter.GetDelegate();
-            def.rules[3] = new CancerBud().GetDelegate();
-            def.rules[4] = new JumpingCancer().GetDelegate();
-            def.rules[5] = new Buckyfiber().GetDelegate();
-            def.rules[6] = TCell.GetDelegate();
-            def.rules[7] = new Membrane().GetDelegate();
-            def.rules[8] = new Corrosion().GetDelegate();
-            def.numRules = 9;
-            GameDef = def;
-        }
-
         public PlayedCell Then(Func<bool> step)
         {
             lock (steps)
@@ -159,9 +142,12 @@ namespace CellTests
             PlayedCell game = null;
             thread = new Thread(() =>
             {
+                SECore.stopwatch = SECore.stopwatch ?? Stopwatch.StartNew();
                 game = new PlayedCell();
                 made.Set();
-                game.Run();
+                // Main's own start: the nine rules in the GameDef, then Run.
+                typeof(Cell).Assembly.GetType("CellGame.CellGame")
+                    .GetMethod("RunTheGame", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { game });
             });
             thread.Start();
             made.Wait();
