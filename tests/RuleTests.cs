@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using GameOfDeath;
 using Microsoft.Xna.Framework;
@@ -258,6 +259,47 @@ namespace CellTests
             }
             Assert.Equal(new[] { 1, 0, 0 }, queued);
             Assert.Equal((0, 0), (c[4][4][4].cellType, c[4][4][4].voxel.color));
+        }
+    }
+
+    /// <summary>
+    /// A germ that hits cancer leaves a bud that counts down to its jump (CancerBud); the reactor must
+    /// not grow that countdown into the cells around it, or the cancer floods the board (title crash).
+    /// </summary>
+    [Collection("Game")]
+    public class GermBudTests
+    {
+        readonly PlayedCell game;
+
+        public GermBudTests(GameHost host)
+        {
+            game = host.Game;
+            game.Title(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cell-germ-" + System.Guid.NewGuid().ToString("N")));
+        }
+
+        [Fact]
+        public void GermBudInCancerDoesNotSpreadItsCountdown()
+        {
+            int spread = -1, countdown = 0;
+            game.Do(() =>
+            {
+                GDBrushModelDynamic model = game.gameReactor.model;
+                Vector3 p = new Vector3(model.BrushData.lengthX / 2, model.BrushData.lengthY / 2, model.BrushData.lengthZ / 2);
+                model.WriteCell(new GDVector3Int(p), 32, (int)JumpingCancerStates.Mature, 0, (int)CellColors.JumpingMature);
+                game.FlushUpdateQueues();
+                Cell.GDGerm germ = game.CreateGerm();
+                germ.collider.Position = p;
+                for (int i = 0; i < 100 && model.CellAt(p).cellModifier == 0; i++)
+                    germ.MessageReceived(new SEMessage { name = "GermCollided" });
+                countdown = model.CellAt(p).cellModifier;
+                for (int t = 0; t < game.gameReactor.reactor.Threads; t++)
+                    game.gameReactor.reactor.DoReactionBuffered(t);
+                game.FlushUpdateQueues();
+                spread = model.BrushData.fastCells.SelectMany(a => a).SelectMany(a => a)
+                    .Count(c => c.cellType == 32 && c.cellState == (int)JumpingCancerStates.Growing && c.cellModifier >= 500);
+            }).Play();
+            Assert.InRange(countdown, 600, 2600);
+            Assert.Equal(0, spread);
         }
     }
 }

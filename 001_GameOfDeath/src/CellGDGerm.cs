@@ -76,7 +76,7 @@ public partial class Cell
 
             streaker.Color = 0x40ff0000;
             streaker.CellType = (int)CellTypes.Fade;
-            streaker.CellState = (int)JumpingCancerStates.Growing;
+            streaker.CellState = (int)JumpingCancerStates.Budding;
             streaker.Rule = f.GetDelegate();
             streaker.ShouldBlend = true;
             streaker.ShouldStreakToEdge = false;
@@ -116,7 +116,7 @@ public partial class Cell
             infectScript.Add(infectMessageSender);
 
             budCellChange.cellType = (int)CellTypes.JumpingCancer;
-            budCellChange.cellState = (int)JumpingCancerStates.Growing;
+            budCellChange.cellState = (int)JumpingCancerStates.Budding;
             budCellChange.cellModifier = 500;
             budCellChange.color = JumpingCancer.GetBudColor(500);
             budCellChange.cellModifierChanged = true;
@@ -230,7 +230,7 @@ public partial class Cell
 
                                     game.gameReactor.model.WriteCell(fcl, game.gameReactor.model.uberCells[fcl->x][fcl->y][fcl->z], auto_rule);
 
-                                    GDUtils.gameReactor.model.WriteCell(new GDVector3Int(position), (int)CellTypes.JumpingCancer, (int)JumpingCancerStates.Growing, 0, 0);
+                                    GDUtils.gameReactor.model.WriteCell(new GDVector3Int(position), (int)CellTypes.JumpingCancer, (int)JumpingCancerStates.Budding, 0, 0);
                                 }
                             }
                         }

@@ -79,7 +79,7 @@ public partial class Cell
             // Bud template written on done; cellModifier 500 is the default age, and the spread
             // code overwrites it with 600 to 619 before each write.
             budCellChange.cellType = (int)CellTypes.JumpingCancer;
-            budCellChange.cellState = (int)JumpingCancerStates.Growing;
+            budCellChange.cellState = (int)JumpingCancerStates.Budding;
             budCellChange.cellModifier = 500;
             budCellChange.color = JumpingCancer.GetBudColor(500);
             budCellChange.cellModifierChanged = true;
