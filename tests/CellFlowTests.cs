@@ -54,6 +54,9 @@ namespace CellTests
             return Do(() => keysDown.Add(key)).Then(() => ++frames > 5).Do(() => keysDown.Remove(key));
         }
         public bool Shows(string text) { return widgets.OfType<SEWidgetText>().Any(w => w.Text == text); }
+        /// <summary>One game serves every test: a quit is counted, not done.</summary>
+        public int quitCalls;
+        public override void QuitGame() { quitCalls++; }
         public T Private<T>(string field)
         {
             return (T)typeof(Cell).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);

@@ -42,12 +42,12 @@ namespace CellGame
                 }
                 using (SEExceptionGame exceptionGame = new SEExceptionGame(message))
                 {
-                    // The failed game is quit and disposed before the error screen runs, with a
-                    // one-second pause between quit and dispose.
+                    // The failed game is quit before the error screen runs and disposed after it:
+                    // its Dispose shuts SDL down, which the error screen's window still needs.
                     game.QuitGame();
                     Thread.Sleep(1000);
-                    game.Dispose();
                     exceptionGame.Run();
+                    game.Dispose();
                 }
             }
 		}

@@ -370,7 +370,7 @@ namespace GameOfDeath
 
         //level end state variables
         StringBuilder strBuilder = new StringBuilder(1024);
-        protected Dictionary<int, int> counts;                                              //stats table
+        protected Dictionary<int, int> counts = new Dictionary<int, int>();                                              //stats table
         public long levelStartTime;                                                         //for special commentary on levels that last way too long
         public int tooLongDuration = 180000;                                                //time in miliseconds after which some of the complaining is going to happen
         int pulsableMask = 39;

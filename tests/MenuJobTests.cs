@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GameOfDeath;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using SimpleEngine;
+using Xunit;
+using Strings = CellGame.Resources.Strings;
+
+namespace CellTests
+{
+    /// <summary>
+    /// The title, the main menu and the menu's Help, Credits and Exit, played through the game's
+    /// own scripts and keys.
+    /// </summary>
+    [Collection("Game")]
+    public class MenuJobTests : IDisposable
+    {
+        static readonly List<Keys> keysDown =
+            (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        readonly PlayedCell game;
+        readonly string folder = Path.Combine(Path.GetTempPath(), "cell-menu-" + Guid.NewGuid().ToString("N"));
+
+        public MenuJobTests(GameHost host)
+        {
+            game = host.Game;
+            game.Title(folder);
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+
+        SEWidgetMenu menu { get { return game.Private<SEWidgetMenu>("introMenu"); } }
+        bool MenuTakesInput { get { return menu.Active && game.widgets.Contains(menu); } }
+
+        /// <summary>The menu as every way back to it shows it (showIntroMenu).</summary>
+        PlayedCell Menu()
+        {
+            return game.Do(() => game.processHost.Add(game.Private<SEProcess>("showIntroMenu"))).Then(() => MenuTakesInput);
+        }
+
+        /// <summary>Holds a key until the menu has taken it: one move, or the choice.</summary>
+        PlayedCell Key(Keys key)
+        {
+            int from = 0;
+            return game.Do(() => { from = menu.activeItem; keysDown.Add(key); })
+                .Then(() => menu.activeItem != from || !menu.Active)
+                .Do(() => keysDown.Remove(key));
+        }
+
+        /// <summary>Shows the menu, puts the highlight on an item and chooses it with Enter.</summary>
+        PlayedCell Choose(int item)
+        {
+            Menu().Do(() => menu.ActiveItem = item);
+            return Key(Keys.Enter);
+        }
+
+        [Fact]
+        public void TitleShowsTheLogosInTurnThenTheMenu()
+        {
+            List<string> seen = new List<string>();
+            Dictionary<object, string> names = null;
+            game.Do(() =>
+                {
+                    names = new Dictionary<object, string> {
+                        { game.Private<Texture2D>("tex_QUAVEVEL"), "logo" }, { Strings.InAssociationWith, "in association" },
+                        { game.Private<Texture2D>("tex_garvimex"), "garvimex" }, { game.Private<Texture2D>("tex_torranix"), "torranix" },
+                        { game.Private<Texture2D>("tex_garberex"), "garberex" }, { Strings.Presents, "presents" } };
+                    game.processHost.Add(game.Private<SEProcess>("introScript"));
+                })
+                .Then(() =>
+                {
+                    foreach (SEWidget widget in game.widgets.ToArray())
+                    {
+                        object key = widget is SEWidgetBox ? ((SEWidgetBox)widget).Texture : (object)(widget as SEWidgetText)?.Text;
+                        string name;
+                        if (key != null && names.TryGetValue(key, out name) && !seen.Contains(name))
+                            seen.Add(name);
+                    }
+                    return MenuTakesInput;
+                })
+                .Play();
+            Assert.Equal(new[] { "logo", "in association", "garvimex", "torranix", "garberex", "presents" }, seen);
+            Assert.Equal(CellScreens.MainMenu, game.screenCurrent);
+        }
+
+        [Fact]
+        public void MenuKeysMoveTheHighlightAndWrap()
+        {
+            int left = -1, right = -1;
+            Menu().Do(() => menu.ActiveItem = 0);
+            Key(Keys.Left).Do(() => left = menu.activeItem);
+            Key(Keys.Right).Do(() => right = menu.activeItem).Play();
+            Assert.Equal(Strings.Exit, menu.menuItemNames[left]);
+            Assert.Equal(Strings.Load, menu.menuItemNames[right]);
+        }
+
+        [Fact]
+        public void HelpScrollsItsTextThenReturnsToTheMenu()
+        {
+            bool title = false, forum = false, email = false;
+            Choose(3)
+                .Then(() => game.screenCurrent == CellScreens.Instructions)
+                .Then(() =>
+                {
+                    title |= game.Shows("Cell HD: emergence");
+                    forum |= game.Shows(Strings.ForumURL);
+                    email |= game.Shows(Strings.HelpEmail);
+                    return MenuTakesInput;
+                })
+                .Play();
+            Assert.True(title && forum && email);
+        }
+
+        [Fact]
+        public void CreditsScrollAndEscapeSkipsToTheMenu()
+        {
+            SEProcess credits = game.Private<SEProcess>("creditsScript");
+            Choose(2)
+                .Then(() => game.screenCurrent == CellScreens.Credits && game.Shows(Strings.CreditsDTW))
+                .Press(Keys.Escape)
+                .Then(() => MenuTakesInput)
+                .Play();
+            Assert.DoesNotContain(credits, game.processHost.Processables);
+            Assert.Equal(CellScreens.MainMenu, game.screenCurrent);
+        }
+
+        [Fact]
+        public void ExitShowsItsPanelFadesTheMusicAndQuits()
+        {
+            SEWidgetBox panel = null;
+            string song = null;
+            int quits = game.quitCalls;
+            Choose(4)
+                .Then(() => (panel = game.widgets.OfType<SEWidgetBox>().FirstOrDefault(w => w.Layer == 1001)) != null)
+                .Then(() => game.quitCalls > quits)
+                .Do(() => song = game.curSong)
+                // The title level again: the exit flushed its scratch content.
+                .Do(() => game.Level = new CellLevel00(game))
+                .Play();
+            Assert.Same(game.Private<Texture2D>("tex_eva"), panel.Texture);
+            Assert.Equal("Silence", song);
+            Assert.Equal(quits + 1, game.quitCalls);
+        }
+    }
+}
