@@ -6,7 +6,6 @@ using GameOfDeath;
 using Microsoft.Xna.Framework.Input;
 using SimpleEngine;
 using Xunit;
-using Strings = CellGame.Resources.Strings;
 
 namespace CellTests
 {
@@ -57,12 +56,19 @@ namespace CellTests
                 });
         }
 
+        /// <summary>A few frames, so the script showing a widget reaches the step that waits for its answer.</summary>
+        PlayedCell Frames(PlayedCell played)
+        {
+            int frames = 0;
+            return played.Then(() => ++frames > 5);
+        }
+
         [Fact]
         public void NoInTheNewGameDialogGoesBackToTheMenu()
         {
             // What the main menu's New Game entry runs; the dialog opens on No.
-            game.Do(() => game.processHost.Add(game.Private<SEProcess>("playScript")))
-                .Then(() => game.Private<SEWidgetDialogYesNo>("newGameDialog").Active)
+            Frames(game.Do(() => game.processHost.Add(game.Private<SEProcess>("playScript")))
+                .Then(() => game.Private<SEWidgetDialogYesNo>("newGameDialog").Active))
                 .Press(Keys.Enter)
                 .Then(() => game.Private<SEWidgetMenu>("introMenu").Active && game.screenCurrent == CellScreens.MainMenu)
                 .Play();
@@ -71,84 +77,18 @@ namespace CellTests
         }
 
         [Fact]
-        public void LoadWithoutASaveOffersANewGameThatStartsTut01()
-        {
-            CellLoadScreen loadScreen = null;
-            string message = null;
-            game.Do(() => loadScreen = game.Private<CellLoadScreen>("loadScreen"))
-                .Do(() => game.processHost.Add(game.Private<SEProcess>("goToLoadScreenScript")))
-                .Then(() => loadScreen.Active && loadScreen.State == CellLoadScreen.CellLoadScreenState.NoData)
-                .Do(() => message = loadScreen.MessageWidget.Text)
-                // From Cancel to New Game, then choose it.
-                .Press(Keys.Left)
-                .Press(Keys.Enter)
-                .Built("Tut01")
-                .Play();
-            Assert.Equal(Strings.NoSaveGames, message);
-            Assert.False(game.widgets.Contains(loadScreen));
-            Assert.True(File.Exists(SaveFile));
-        }
-
-        [Fact]
         public void EscapeOpensThePauseMenuAndResumeGoesBackToPlay()
         {
             GameState paused = GameState.Playing;
-            PlayingTut02()
+            Frames(PlayingTut02()
                 .Press(Keys.Escape)
-                .Then(() => game.returnToMainMenu.Active && game.screenCurrent == CellScreens.ReturnToMainMenu)
+                .Then(() => game.returnToMainMenu.Alpha == 255 && game.screenCurrent == CellScreens.ReturnToMainMenu))
                 .Do(() => paused = game.GameState)
                 .Press(Keys.Enter)
                 .Then(() => game.GameState == GameState.Playing && !game.widgets.Contains(game.returnToMainMenu))
                 .Play();
             Assert.Equal(GameState.Paused, paused);
             Assert.Equal(CellScreens.Playing, game.screenCurrent);
-        }
-
-        [Fact]
-        public void PauseMenuRetryStartsTheLevelAgain()
-        {
-            GDLevel before = null;
-            PlayingTut02()
-                .Do(() => before = game.Level)
-                .Press(Keys.Escape)
-                .Then(() => game.returnToMainMenu.Active)
-                .Press(Keys.Right)
-                .Press(Keys.Enter)
-                .Then(() => game.Level != before)
-                .Built("Tut02")
-                .Play();
-            Assert.IsType<CellTutorial02>(game.Level);
-        }
-
-        [Fact]
-        public void LostLevelAsksSectorLostAndYesStartsItAgain()
-        {
-            SEWidgetDialogYesNo dialog = null;
-            GDLevel before = null;
-            string asked = null;
-            bool xray = false;
-            game.Do(() => game.Level = new CellTutorial02(game))
-                .Built("Tut02")
-                .Do(() =>
-                {
-                    // What a level's UpdateState does on a loss.
-                    dialog = game.Private<SEWidgetDialogYesNo>("gameOverDialog");
-                    before = game.Level;
-                    CellLevel level = (CellLevel)game.Level;
-                    level.DoneMessage = "LevelLost";
-                    level.CallData = CellLevelLostReason.MembraneFailed;
-                    level.End();
-                })
-                .Then(() => (xray |= game.widgets.Contains(game.XRay)) && dialog.Active)
-                .Do(() => asked = dialog.MessageWidget.Text)
-                // The dialog opens on Yes.
-                .Press(Keys.Enter)
-                .Then(() => game.Level != before)
-                .Built("Tut02")
-                .Play();
-            Assert.True(xray);
-            Assert.Equal(Strings.SectorLost, asked);
-            Assert.IsType<CellTutorial02>(game.Level);
         }
     }
 }

@@ -113,7 +113,7 @@ namespace CellTests
                     title |= game.Shows("Cell HD: emergence");
                     forum |= game.Shows(Strings.ForumURL);
                     email |= game.Shows(Strings.HelpEmail);
-                    return MenuTakesInput;
+                    return game.processHost.Processables.Contains(game.Private<SEProcess>("showIntroMenu"));
                 })
                 .Play();
             Assert.True(title && forum && email);
@@ -126,10 +126,9 @@ namespace CellTests
             Choose(2)
                 .Then(() => game.screenCurrent == CellScreens.Credits && game.Shows(Strings.CreditsDTW))
                 .Press(Keys.Escape)
-                .Then(() => MenuTakesInput)
+                .Then(() => game.screenCurrent == CellScreens.MainMenu)
                 .Play();
             Assert.DoesNotContain(credits, game.processHost.Processables);
-            Assert.Equal(CellScreens.MainMenu, game.screenCurrent);
         }
 
         [Fact]

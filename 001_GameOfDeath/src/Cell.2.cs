@@ -217,6 +217,12 @@ public partial class Cell : GDGame
         this.Level = new CellLevel00(this);
 
         fullScreenFlashes = new SEPool<SEWidgetAnimation>(300, CreateFullScreenOverlay);
+        redFlash = new SEWidgetAnimation(Color.Red, spriteBatch, this);
+        // The gradient box flashes over a cutscene panel (Lev10): above the panels' layer 1001.
+        gradient = new SEWidgetBox[] { new SEWidgetBox(spriteBatch, texture) };
+        gradient[0].Listeners.Add(this);
+        gradient[0].Layer = 1002;
+        gradientAnimations = new SEWidgetAnimation[] { new SEWidgetAnimation(Color.White, spriteBatch, this, gradient[0]) };
 
         bulletCells[0, 0, 3] = unchecked((int)0x80FFFFFF);
         bulletCells[0, 0, 2] = unchecked((int)0xFFFFFFFF);

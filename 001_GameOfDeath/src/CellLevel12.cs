@@ -379,8 +379,8 @@ public class CellLevel12 : CellLevel
     {
         base.UpdateState();
 
-        // State checks are skipped while a reaction is running, since cell counts are in flux.
-        if (game.GameState == GameState.Playing)
+        // State checks are skipped while paused.
+        if (game.GameState == GameState.Paused)
         {
             return;
         }

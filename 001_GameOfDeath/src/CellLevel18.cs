@@ -112,7 +112,7 @@ public class CellLevel18 : CellLevel
                 // Holds off the next ambient voice line for 5000 ms after the intro hands control
                 // back to the player.
                 voiceLastFinishTime = SECore.now + 5000;
-                game.GameState = GameState.Cutscene;
+                game.GameState = GameState.Playing;
                 ((Cell)game).screenCurrent = CellScreens.Playing;
                 SetDefaultSong();
                 // Gameplay and its respawn clocks only start when the intro finishes, not at
