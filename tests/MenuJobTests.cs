@@ -37,13 +37,17 @@ namespace CellTests
                 Directory.Delete(folder, true);
         }
 
+        // Read when used: the game builds its scripts after the first test has started.
         SEWidgetMenu menu { get { return game.Private<SEWidgetMenu>("introMenu"); } }
+        SEProcess ShowIntroMenu { get { return game.Private<SEProcess>("showIntroMenu"); } }
         bool MenuTakesInput { get { return menu.Active && game.widgets.Contains(menu); } }
 
         /// <summary>The menu as every way back to it shows it (showIntroMenu).</summary>
         PlayedCell Menu()
         {
-            return game.Do(() => game.processHost.Add(game.Private<SEProcess>("showIntroMenu"))).Then(() => MenuTakesInput);
+            // A process the test before left is removed from the host only on its next round.
+            return game.Then(() => !game.processHost.Processables.Contains(ShowIntroMenu))
+                .Do(() => game.processHost.Add(ShowIntroMenu)).Then(() => MenuTakesInput);
         }
 
         /// <summary>Holds a key until the menu has taken it: one move, or the choice.</summary>
@@ -113,7 +117,7 @@ namespace CellTests
                     title |= game.Shows("Cell HD: emergence");
                     forum |= game.Shows(Strings.ForumURL);
                     email |= game.Shows(Strings.HelpEmail);
-                    return game.processHost.Processables.Contains(game.Private<SEProcess>("showIntroMenu"));
+                    return game.processHost.Processables.Contains(ShowIntroMenu);
                 })
                 .Play();
             Assert.True(title && forum && email);
@@ -122,13 +126,12 @@ namespace CellTests
         [Fact]
         public void CreditsScrollAndEscapeSkipsToTheMenu()
         {
-            SEProcess credits = game.Private<SEProcess>("creditsScript");
             Choose(2)
                 .Then(() => game.screenCurrent == CellScreens.Credits && game.Shows(Strings.CreditsDTW))
                 .Press(Keys.Escape)
                 .Then(() => game.screenCurrent == CellScreens.MainMenu)
                 .Play();
-            Assert.DoesNotContain(credits, game.processHost.Processables);
+            Assert.DoesNotContain(game.Private<SEProcess>("creditsScript"), game.processHost.Processables);
         }
 
         [Fact]

@@ -48,7 +48,7 @@ namespace GameOfDeath
         private static int[] randomNumbers3;
 
         public static GDCellChangeList cellChangeListNull = new GDCellChangeList();
-        public static GDCellChangeList cellChangeListAll = new GDCellChangeList();
+        public static GDCellChangeList cellChangeListAll = new GDCellChangeList() { colorChanged = true, cellTypeChanged = true, cellStateChanged = true, cellModifierChanged = true };
         public static GDCellChangeList cellChangeListScratch = new GDCellChangeList();
         public static GDReactorDynamic gameReactor;
         public static GDGame game;
