@@ -118,7 +118,8 @@ public class CancerBud
         int i;
         for (i = 0; i < 6; i++)
         {
-            if (neighbors[i].cellType == (int)CellTypes.Null)
+            // Cells on the board's edge have no neighbour lists: no bud grows into them.
+            if (neighbors[i].cellType == (int)CellTypes.Null && GDUtils.gameReactor.model.uberCells[neighbors[i].voxel.X][neighbors[i].voxel.Y][neighbors[i].voxel.Z].neighbors != null)
             {
                 // Counts buds around the empty neighbour itself, looked up in the full model, so
                 // new buds only appear where at least three buds already border the gap.
