@@ -53,6 +53,22 @@ namespace CellTests
             int frames = 0;
             return Do(() => keysDown.Add(key)).Then(() => ++frames > 5).Do(() => keysDown.Remove(key));
         }
+        /// <summary>Tut02 built, its help panels dismissed with Enter until the player has control.</summary>
+        public PlayedCell PlayingTut02()
+        {
+            int frames = 0;
+            return Do(() => Level = new CellTutorial02(this))
+                .Built("Tut02")
+                .Then(() =>
+                {
+                    keysDown.Remove(Keys.Enter);
+                    if (GameState == GameState.Playing)
+                        return true;
+                    if (++frames % 20 < 5)
+                        keysDown.Add(Keys.Enter);
+                    return false;
+                });
+        }
         public bool Shows(string text) { return widgets.OfType<SEWidgetText>().Any(w => w.Text == text); }
         /// <summary>One game serves every test: a quit is counted, not done.</summary>
         public int quitCalls;

@@ -36,25 +36,6 @@ namespace CellTests
                 Directory.Delete(folder, true);
         }
 
-        /// <summary>
-        /// Tut02 built, its help panels dismissed with Enter (a short press every 20 frames) until
-        /// the level gives the player control.
-        /// </summary>
-        PlayedCell PlayingTut02()
-        {
-            int frames = 0;
-            return game.Do(() => game.Level = new CellTutorial02(game))
-                .Built("Tut02")
-                .Then(() =>
-                {
-                    keysDown.Remove(Keys.Enter);
-                    if (game.GameState == GameState.Playing)
-                        return true;
-                    if (++frames % 20 < 5)
-                        keysDown.Add(Keys.Enter);
-                    return false;
-                });
-        }
 
         /// <summary>A few frames, so the script showing a widget reaches the step that waits for its answer.</summary>
         PlayedCell Frames(PlayedCell played)
@@ -80,7 +61,7 @@ namespace CellTests
         public void EscapeOpensThePauseMenuAndResumeGoesBackToPlay()
         {
             GameState paused = GameState.Playing;
-            Frames(PlayingTut02()
+            Frames(game.PlayingTut02()
                 .Press(Keys.Escape)
                 .Then(() => game.returnToMainMenu.Alpha == 255 && game.screenCurrent == CellScreens.ReturnToMainMenu))
                 .Do(() => paused = game.GameState)

@@ -37,29 +37,13 @@ namespace CellTests
                 Directory.Delete(folder, true);
         }
 
-        /// <summary>Tut02 built and its help panels dismissed until the player has control.</summary>
-        PlayedCell PlayingTut02()
-        {
-            int frames = 0;
-            return game.Do(() => game.Level = new CellTutorial02(game))
-                .Built("Tut02")
-                .Then(() =>
-                {
-                    keysDown.Remove(Keys.Enter);
-                    if (game.GameState == GameState.Playing)
-                        return true;
-                    if (++frames % 20 < 5)
-                        keysDown.Add(Keys.Enter);
-                    return false;
-                });
-        }
 
         [Fact]
         public void MouseMovesTheCursorAndLeftTurnsTheView()
         {
             Vector3 start = Vector3.Zero;
             GDCameraSide side = GDCameraSide.Back;
-            PlayingTut02()
+            game.PlayingTut02()
                 .Do(() =>
                 {
                     start = game.cursor.model.Position;
@@ -79,7 +63,7 @@ namespace CellTests
             GDVector3Int at = new GDVector3Int(56, 60, 56);
             long until = 0;
             int pausedType = -1;
-            PlayingTut02()
+            game.PlayingTut02()
                 .Do(() =>
                 {
                     game.GameState = GameState.Paused;
