@@ -53,6 +53,11 @@ namespace CellTests
             int frames = 0;
             return Do(() => keysDown.Add(key)).Then(() => ++frames > 5).Do(() => keysDown.Remove(key));
         }
+        /// <summary>Holds a key down until the game has taken it.</summary>
+        public PlayedCell Hold(Keys key, Func<bool> taken)
+        {
+            return Do(() => keysDown.Add(key)).Then(taken).Do(() => keysDown.Remove(key));
+        }
         /// <summary>Tut02 built, its help panels dismissed with Enter until the player has control.</summary>
         public PlayedCell PlayingTut02()
         {
@@ -115,8 +120,10 @@ namespace CellTests
         {
             bool done = stepsDone.Wait(TimeSpan.FromMinutes(2));
             ExceptionDispatchInfo failed;
+            int left;
             lock (steps)
             {
+                left = steps.Count;
                 // What a failed test left is not for the next one.
                 failed = failure;
                 failure = null;
@@ -124,7 +131,7 @@ namespace CellTests
             }
             if (failed != null)
                 failed.Throw();
-            Assert.True(done, "the game did not get through the test's steps");
+            Assert.True(done, "the game did not get through the test's steps: " + left + " left, on " + screenCurrent + ", " + GameState + ", " + Level.Name);
         }
 
         protected override void Update(GameTime gameTime)

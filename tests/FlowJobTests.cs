@@ -71,5 +71,60 @@ namespace CellTests
             Assert.Equal(GameState.Paused, paused);
             Assert.Equal(CellScreens.Playing, game.screenCurrent);
         }
+
+        [Fact]
+        public void RetryInThePauseMenuStartsTheLevelAgain()
+        {
+            GDLevel before = null;
+            Frames(game.PlayingTut02()
+                .Do(() => before = game.Level)
+                .Press(Keys.Escape)
+                .Then(() => game.returnToMainMenu.Alpha == 255 && game.screenCurrent == CellScreens.ReturnToMainMenu))
+                .Hold(Keys.Down, () => game.returnToMainMenu.activeItem == 1)
+                .Hold(Keys.Enter, () => game.Level != before)
+                .Built("Tut02")
+                .Play();
+        }
+
+        [Fact]
+        public void SectorLostYesStartsTheLevelAgain()
+        {
+            GDLevel before = null;
+            SEWidgetDialogYesNo dialog = null;
+            Frames(game.PlayingTut02()
+                .Do(() =>
+                {
+                    // What a level's UpdateState does on a loss.
+                    CellLevel level = (CellLevel)(before = game.Level);
+                    level.DoneMessage = "LevelLost";
+                    level.CallData = CellLevelLostReason.CancerOverrun;
+                    level.End();
+                    dialog = game.Private<SEWidgetDialogYesNo>("gameOverDialog");
+                })
+                .Then(() => dialog.Active && dialog.Alpha == 255))
+                .Hold(Keys.Left, () => dialog.activeButton == 0)
+                .Hold(Keys.Enter, () => game.Level != before)
+                .Built("Tut02")
+                .Play();
+        }
+
+        [Fact]
+        public void LoadWithoutASaveOffersNewGameWhichStartsTut01()
+        {
+            CellLoadScreen loadScreen = null;
+            // What the main menu's Load entry runs, with an empty save folder.
+            game.Do(() =>
+                {
+                    loadScreen = game.Private<CellLoadScreen>("loadScreen");
+                    game.processHost.Add(game.Private<SEProcess>("goToLoadScreenScript"));
+                })
+                .Then(() => loadScreen.Active && loadScreen.State == CellLoadScreen.CellLoadScreenState.NoData)
+                // No level is unlocked: item 0 is Yes (New Game), item 1 Cancel.
+                .Hold(Keys.Right, () => loadScreen.currentLevel == 0)
+                .Hold(Keys.Enter, () => game.screenCurrent == CellScreens.LoadingLevel)
+                .Built("Tut01")
+                .Play();
+            Assert.True(File.Exists(SaveFile));
+        }
     }
 }

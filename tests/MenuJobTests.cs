@@ -54,9 +54,7 @@ namespace CellTests
         PlayedCell Key(Keys key)
         {
             int from = 0;
-            return game.Do(() => { from = menu.activeItem; keysDown.Add(key); })
-                .Then(() => menu.activeItem != from || !menu.Active)
-                .Do(() => keysDown.Remove(key));
+            return game.Do(() => from = menu.activeItem).Hold(key, () => menu.activeItem != from || !menu.Active);
         }
 
         /// <summary>Shows the menu, puts the highlight on an item and chooses it with Enter.</summary>

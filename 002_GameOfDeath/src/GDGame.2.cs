@@ -398,6 +398,7 @@ namespace GameOfDeath
 
         public virtual void StartCurrentLevel()
         {
+            audioManager.Mute = level.muteVolume;
             level.Start(SECore.stopwatch.ElapsedMilliseconds);
             level.StartFinalize();
         }
