@@ -111,6 +111,9 @@ namespace GameOfDeath
             graphics.PreferredBackBufferHeight = screenHeight;
             graphics.GraphicsProfile = GraphicsProfile.HiDef;
             Content.RootDirectory = "Content";
+            // Everything is timed by SECore's stopwatch; one Update a frame keeps the menus' key
+            // cooldowns (game time) in step with it when frames are slow.
+            IsFixedTimeStep = false;
             for (int i = 0; i < numbers.Length; i++) numbers[i] = i.ToString();
         }
 

@@ -71,7 +71,7 @@ def source_names(pattern):
 DATA = {'BrownGround': (110, 80, 50), 'RandomGrayscale': None, 'dendrites': (150, 110, 140), 'marrow': (150, 40, 40),
         'membrane_horiz': (170, 130, 100), 'muscle1': (160, 50, 50), 'funnel': (100, 110, 150),
         'L01Membrane': (180, 170, 90), 'bone': (220, 210, 180), 'Tut03Membrane': (190, 120, 130)}
-SIZES = [('Textures/Scenes/', 800, 600), ('Textures/Tutorials/', 1024, 768), ('Textures/Levels/', 256, 144),
+SIZES = [('Textures/Scenes/', 800, 600), ('Textures/Tutorials/', 1280, 960), ('Textures/Levels/', 256, 144),
          ('Textures/logos/Cell Title Only HD', 1024, 256), ('Textures/logos/Cell Emergence Only', 1024, 128),
          ('Textures/logos/', 512, 256), ('Textures/XRay', 512, 1024)]
 
