@@ -112,7 +112,7 @@ namespace CellTests
                 .Then(() => game.screenCurrent == CellScreens.Instructions)
                 .Then(() =>
                 {
-                    title |= game.Shows("Cell HD: emergence");
+                    title |= game.Shows("Version 1.1");
                     forum |= game.Shows(Strings.ForumURL);
                     email |= game.Shows(Strings.HelpEmail);
                     return game.processHost.Processables.Contains(ShowIntroMenu);
