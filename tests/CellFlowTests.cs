@@ -24,7 +24,8 @@ namespace CellTests
     /// </summary>
     public class PlayedCell : Cell
     {
-        static readonly List<Keys> keysDown =
+        /// <summary>The keys MonoGame reports down; a test adds and removes them as a player presses them.</summary>
+        public static readonly List<Keys> keysDown =
             (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         readonly Queue<Func<bool>> steps = new Queue<Func<bool>>();
@@ -190,24 +191,35 @@ namespace CellTests
     [CollectionDefinition("Game")]
     public class GameCollection : ICollectionFixture<GameHost> { }
 
-    [Collection("Game")]
-    public class CellFlowTests : IDisposable
+    /// <summary>
+    /// A test on the one game with a save folder of its own: the title again first (unless told
+    /// not to), and after it no key held and the folder gone.
+    /// </summary>
+    public abstract class GameTest : IDisposable
     {
-        readonly PlayedCell game;
-        readonly string folder = Path.Combine(Path.GetTempPath(), "cell-flow-" + Guid.NewGuid().ToString("N"));
-        string SaveFile { get { return Path.Combine(folder, Cell.SaveFileName); } }
+        protected readonly PlayedCell game;
+        protected readonly string folder = Path.Combine(Path.GetTempPath(), "cell-test-" + Guid.NewGuid().ToString("N"));
+        protected string SaveFile { get { return Path.Combine(folder, Cell.SaveFileName); } }
 
-        public CellFlowTests(GameHost host)
+        protected GameTest(GameHost host, bool title = true)
         {
             game = host.Game;
-            game.Title(folder);
+            if (title)
+                game.Title(folder);
         }
 
         public void Dispose()
         {
+            PlayedCell.keysDown.Clear();
             if (Directory.Exists(folder))
                 Directory.Delete(folder, true);
         }
+    }
+
+    [Collection("Game")]
+    public class CellFlowTests : GameTest
+    {
+        public CellFlowTests(GameHost host) : base(host) { }
 
         static Cell.CellSaveGameData Read(string path)
         {

@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using GameOfDeath;
 using Microsoft.Xna.Framework.Input;
 using SimpleEngine;
@@ -14,27 +12,9 @@ namespace CellTests
     /// dialog, the load screen without a save, the pause menu and a lost level.
     /// </summary>
     [Collection("Game")]
-    public class FlowJobTests : IDisposable
+    public class FlowJobTests : GameTest
     {
-        static readonly List<Keys> keysDown =
-            (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-        readonly PlayedCell game;
-        readonly string folder = Path.Combine(Path.GetTempPath(), "cell-jobs-" + Guid.NewGuid().ToString("N"));
-        string SaveFile { get { return Path.Combine(folder, Cell.SaveFileName); } }
-
-        public FlowJobTests(GameHost host)
-        {
-            game = host.Game;
-            game.Title(folder);
-        }
-
-        public void Dispose()
-        {
-            keysDown.Clear();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-        }
+        public FlowJobTests(GameHost host) : base(host) { }
 
 
         /// <summary>A few frames, so the script showing a widget reaches the step that waits for its answer.</summary>

@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using GameOfDeath;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -16,26 +13,9 @@ namespace CellTests
     /// Paused (job 19).
     /// </summary>
     [Collection("Game")]
-    public class GameLoopJobTests : IDisposable
+    public class GameLoopJobTests : GameTest
     {
-        static readonly List<Keys> keysDown =
-            (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-        readonly PlayedCell game;
-        readonly string folder = Path.Combine(Path.GetTempPath(), "cell-loop-" + Guid.NewGuid().ToString("N"));
-
-        public GameLoopJobTests(GameHost host)
-        {
-            game = host.Game;
-            game.Title(folder);
-        }
-
-        public void Dispose()
-        {
-            keysDown.Clear();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-        }
+        public GameLoopJobTests(GameHost host) : base(host) { }
 
 
         [Fact]

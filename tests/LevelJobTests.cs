@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using GameOfDeath;
 using Microsoft.Xna.Framework;
@@ -14,26 +13,15 @@ namespace CellTests
     /// player's controls (shooting, camera) and the screen flashes in play.
     /// </summary>
     [Collection("Game")]
-    public class LevelJobTests : IDisposable
+    public class LevelJobTests : GameTest
     {
-        readonly PlayedCell game;
-        readonly string folder = Path.Combine(Path.GetTempPath(), "cell-levels-" + Guid.NewGuid().ToString("N"));
         // The title once: the rows go from level to level as the game does, without the title
         // level between them.
         static bool titled;
 
-        public LevelJobTests(GameHost host)
+        public LevelJobTests(GameHost host) : base(host, !titled)
         {
-            game = host.Game;
-            if (!titled)
-                game.Title(folder);
             titled = true;
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
         }
 
         /// <summary>Starts a level the way the load screen's choice does, and waits until it is built.</summary>

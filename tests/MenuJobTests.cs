@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using GameOfDeath;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -17,25 +16,9 @@ namespace CellTests
     /// own scripts and keys.
     /// </summary>
     [Collection("Game")]
-    public class MenuJobTests : IDisposable
+    public class MenuJobTests : GameTest
     {
-        static readonly List<Keys> keysDown =
-            (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-        readonly PlayedCell game;
-        readonly string folder = Path.Combine(Path.GetTempPath(), "cell-menu-" + Guid.NewGuid().ToString("N"));
-
-        public MenuJobTests(GameHost host)
-        {
-            game = host.Game;
-            game.Title(folder);
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-        }
+        public MenuJobTests(GameHost host) : base(host) { }
 
         // Read when used: the game builds its scripts after the first test has started.
         SEWidgetMenu menu { get { return game.Private<SEWidgetMenu>("introMenu"); } }

@@ -267,15 +267,9 @@ namespace CellTests
     /// not grow that countdown into the cells around it, or the cancer floods the board (title crash).
     /// </summary>
     [Collection("Game")]
-    public class GermBudTests
+    public class GermBudTests : GameTest
     {
-        readonly PlayedCell game;
-
-        public GermBudTests(GameHost host)
-        {
-            game = host.Game;
-            game.Title(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cell-germ-" + System.Guid.NewGuid().ToString("N")));
-        }
+        public GermBudTests(GameHost host) : base(host) { }
 
         [Fact]
         public void GermBudInCancerDoesNotSpreadItsCountdown()
