@@ -375,6 +375,8 @@ namespace GameOfDeath
         {
             gameReactor.Show();
             if (camera.cameraFadeZone != null) camera.cameraFadeZone.Show();
+            // Not ShowCursor: a game's override may show more (Cell's reticle), which the game's own
+            // RestoreNecessaryEntities registers itself.
             if (!level.hideSprites)
             {
                 cursor.Show();
