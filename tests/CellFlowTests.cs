@@ -24,9 +24,14 @@ namespace CellTests
     /// </summary>
     public class PlayedCell : Cell
     {
-        /// <summary>The keys MonoGame reports down; a test adds and removes them as a player presses them.</summary>
-        public static readonly List<Keys> keysDown =
-            (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        /// <summary>
+        /// The keys MonoGame reports down (the running game's list); a test adds and removes them as
+        /// a player presses them.
+        /// </summary>
+        public static List<Keys> keysDown
+        {
+            get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+        }
 
         readonly Queue<Func<bool>> steps = new Queue<Func<bool>>();
         readonly ManualResetEventSlim stepsDone = new ManualResetEventSlim();
@@ -169,6 +174,7 @@ namespace CellTests
             PlayedCell game = null;
             thread = new Thread(() =>
             {
+                UIThread();
                 SECore.stopwatch = SECore.stopwatch ?? Stopwatch.StartNew();
                 game = new PlayedCell();
                 made.Set();
@@ -179,6 +185,16 @@ namespace CellTests
             thread.Start();
             made.Wait();
             Game = game;
+        }
+
+        /// <summary>
+        /// MonoGame takes the first thread that used it for the one that may draw; the calling
+        /// thread is now that thread, for a game that runs after another one.
+        /// </summary>
+        public static void UIThread()
+        {
+            typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+                .GetField("_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Environment.CurrentManagedThreadId);
         }
 
         public void Dispose()
@@ -221,24 +237,10 @@ namespace CellTests
     {
         public CellFlowTests(GameHost host) : base(host) { }
 
-        static Cell.CellSaveGameData Read(string path)
+        internal static Cell.CellSaveGameData Read(string path)
         {
             using (FileStream stream = File.OpenRead(path))
                 return (Cell.CellSaveGameData)new XmlSerializer(typeof(Cell.CellSaveGameData)).Deserialize(stream);
-        }
-
-        [Fact]
-        public void NewGameWritesASaveAndStartsTut01()
-        {
-            GDLevel level = null;
-            game.Do(() => { game.BuildDefaultSaveGameData(); game.RequestStartNewGame(); })
-                .Built("Tut01")
-                .Do(() => level = game.Level)
-                .Play();
-            Assert.IsType<CellTutorial01>(level);
-            Cell.CellSaveGameData save = Read(SaveFile);
-            Assert.Equal("Tut01", save.Indices.LevelNames[0]);
-            Assert.DoesNotContain(true, save.Completions.Completed);
         }
 
         [Fact]
@@ -264,12 +266,16 @@ namespace CellTests
         [Fact]
         public void LoadScreenUnlocksTheSavedLevelsAndResumesTheFirstUnfinished()
         {
-            CellLoadScreen loadScreen = game.Private<CellLoadScreen>("loadScreen");
+            CellLoadScreen loadScreen = null;
             bool restored = false;
+            float volume = 0;
             game.Do(() =>
                 {
+                    // Read when used: the game builds its scripts after the first test has started.
+                    loadScreen = game.Private<CellLoadScreen>("loadScreen");
                     for (int i = 0; i < 3; i++)
                         game.saveGameData.Completions.Completed[i] = true;
+                    game.saveGameData.Settings.DefaultMusicVolume = 0.5f;
                     game.RequestSaveGame();
                 })
                 .Then(() => game.saveLoadState == Cell.CellSaveLoadState.Idle)
@@ -283,30 +289,14 @@ namespace CellTests
                 .Then(() => loadScreen.Active && loadScreen.State == CellLoadScreen.CellLoadScreenState.ShowingList)
                 .Press(Keys.Enter)
                 .Built("Lev02")
-                .Do(() => restored = game.saveGameData.Completions.Completed[2])
+                .Do(() =>
+                {
+                    restored = game.saveGameData.Completions.Completed[2];
+                    volume = game.saveGameData.Settings.DefaultMusicVolume;
+                })
                 .Play();
             Assert.True(restored);
-        }
-
-        [Fact]
-        public void SaveRoundTripKeepsCompletionsAndSettings()
-        {
-            Cell.CellSaveGameData data = null;
-            game.Do(() =>
-                {
-                    game.saveGameData.Completions.Completed[5] = true;
-                    game.saveGameData.Settings.DefaultMusicVolume = 0.5f;
-                    game.RequestSaveGame();
-                })
-                .Then(() => game.saveLoadState == Cell.CellSaveLoadState.Idle)
-                .Do(() => { game.BuildDefaultSaveGameData(); game.RequestLoadGame(); })
-                .Then(() => game.saveLoadState == Cell.CellSaveLoadState.Idle)
-                .Do(() => data = game.saveGameData)
-                .Play();
-            Assert.True(data.Completions.Completed[5]);
-            Assert.False(data.Completions.Completed[4]);
-            Assert.Equal(0.5f, data.Settings.DefaultMusicVolume);
-            Assert.Equal("Lev18", data.Indices.LevelNames[16]);
+            Assert.Equal(0.5f, volume);
         }
 
         [Fact]

@@ -67,6 +67,23 @@ namespace CellTests
         }
 
         [Fact]
+        public void RetreatInThePauseMenuLeavesTheFailureXRayBehind()
+        {
+            Frames(game.PlayingTut02()
+                // What CellLevel.UpdateState does in the worst failure band.
+                .Do(() => game.processHost.Add(game.failureXRayOverlayScript))
+                .Press(Keys.Escape)
+                .Then(() => game.returnToMainMenu.Alpha == 255 && game.screenCurrent == CellScreens.ReturnToMainMenu))
+                .Hold(Keys.Down, () => game.returnToMainMenu.activeItem == 2)
+                .Hold(Keys.Enter, () => !game.returnToMainMenu.Active)
+                .Then(() => game.Private<SEWidgetMenu>("introMenu").Active && game.screenCurrent == CellScreens.MainMenu)
+                .Play();
+            Assert.Equal("CellLevel00", game.Level.Name);
+            Assert.False(game.widgets.Contains(game.XRay));
+            Assert.False(game.processHost.Processables.Contains(game.failureXRayOverlayScript));
+        }
+
+        [Fact]
         public void SectorLostYesStartsTheLevelAgain()
         {
             GDLevel before = null;

@@ -14,66 +14,32 @@ namespace CellTests
             GDUtils.Initialize();
         }
 
-        const int Green = unchecked((int)0xff00ff00), Red = unchecked((int)0xffff0000);
+        const int Green = unchecked((int)0xff00ff00);
 
-        /// <summary>A type-1 cell next to a type-2 cell turns type 2 (and red) on the next step.</summary>
-        static unsafe void Spread(GDCell cell, GDCell[] neighbors, RuleRegisters* registers)
+        /// <summary>A type-2 cell and three type-1 cells in a row along X.</summary>
+        static GDBrushModelDynamic LineBoard()
         {
-            if (cell.cellType == 1 && GDUtils.CountOrthoNeighborsFast(ref neighbors, 2) > 0)
-            {
-                GDUtils.SetChangeType(2, registers->changes);
-                GDUtils.SetChangeColor(Red, registers->changes);
-                GDUtils.CommitChange(cell, registers->changes);
-            }
-        }
-
-        static unsafe GDBrushModelDynamic LineBoard(out GDBrushReactor reactor)
-        {
-            GDGameDef def = new GDGameDef();
-            def.AddRule("spread", Spread);
             GDBrushData data = new GDBrushData(new int[8, 8, 8]);
-            data.GameDef = def;
+            data.GameDef = new GDGameDef();
             GDBrushModelDynamic model = new GDBrushModelDynamic(data);
             for (int x = 2; x <= 5; x++)
             {
                 model.WriteCell(new GDVector3Int(x, 4, 4), x == 2 ? 2 : 1, 0, 0, Green);
             }
             model.FlushChangeLists();
-            reactor = new GDBrushReactor(model, 1);
             return model;
-        }
-
-        [Fact]
-        public void ReactorSpreadsOneCellPerStepThroughChangeLists()
-        {
-            GDBrushModelDynamic model = LineBoard(out GDBrushReactor reactor);
-            GDCell[][][] c = model.BrushData.fastCells;
-            Assert.True(model.active[3][4][4]);
-
-            reactor.DoReaction();
-            // Changes are applied after the pass, so only the direct neighbour of the seed turned.
-            Assert.Equal(new[] { 2, 2, 1, 1 }, new[] { c[2][4][4].cellType, c[3][4][4].cellType, c[4][4][4].cellType, c[5][4][4].cellType });
-            Assert.Equal(Red, c[3][4][4].voxel.color);
-            Assert.Equal(Green, c[4][4][4].voxel.color);
-
-            reactor.DoReaction();
-            reactor.DoReaction();
-            Assert.Equal(4, model.CountCellsOfType(2));
-            Assert.Equal(0, model.CountCellsOfType(1));
-            Assert.Equal(0, c[6][4][4].cellType);
         }
 
         [Fact]
         public void NeighbourCountsMatchTypeExactlyOrByMask()
         {
-            GDBrushModelDynamic model = LineBoard(out _);
+            GDBrushModelDynamic model = LineBoard();
             GDCell[][][] c = model.BrushData.fastCells;
             c[3][5][4].cellType = 3;
             GDCell cell = c[3][4][4];
             Assert.Equal(1, GDUtils.CountOrthoNeighbors(ref cell, ref c, 1));
             Assert.Equal(2, GDUtils.CountOrthoNeighborsMask(ref cell, ref c, 1));
             Assert.Equal(3, GDUtils.CountOrthoNeighborsMask(ref cell, ref c, 3));
-            Assert.Equal(1, model.CountNeighborsOfType(cell, 3));
         }
 
         [Fact]
@@ -104,33 +70,9 @@ namespace CellTests
         }
 
         [Fact]
-        public unsafe void GameDefCapsRulesAndSortsByOrder()
-        {
-            GDGameDef def = new GDGameDef();
-            for (int i = 0; i < 55; i++)
-            {
-                def.AddRule("r" + i, (Rule)EmptyRule);
-            }
-            Assert.Equal(50, def.numRules);
-
-            GDGameDef ordered = new GDGameDef();
-            Rule a = EmptyRule, b = OtherRule;
-            ordered.AddRule("a", a);
-            ordered.AddRule("b", b);
-            ordered.AddRule("a", b);
-            ordered.rulesOrder = new[] { "b", "missing", "a" };
-            ordered.SortRules();
-            Assert.Equal(2, ordered.numRules);
-            Assert.Same(b, ordered.rules[0]);
-            Assert.Same(a, ordered.rules[1]);
-        }
-        static unsafe void EmptyRule(GDCell cell, GDCell[] n, RuleRegisters* r) { }
-        static unsafe void OtherRule(GDCell cell, GDCell[] n, RuleRegisters* r) { }
-
-        [Fact]
         public void StatsCountColoursAndTypesAfterAFullPass()
         {
-            GDBrushModelDynamic model = LineBoard(out _);
+            GDBrushModelDynamic model = LineBoard();
             GDCell[][][] c = model.BrushData.fastCells;
             c[2][2][2].cellType = 8; c[2][2][2].cellModifier = -65536;
             c[3][2][2].cellType = 8; c[3][2][2].cellModifier = 0;

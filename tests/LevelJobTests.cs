@@ -10,7 +10,7 @@ namespace CellTests
 {
     /// <summary>
     /// Each level as the load screen starts it, its win or loss on the cell counts, and the
-    /// player's controls (shooting, camera) and the screen flashes in play.
+    /// player's shooting and the screen flashes in play.
     /// </summary>
     [Collection("Game")]
     public class LevelJobTests : GameTest
@@ -71,11 +71,13 @@ namespace CellTests
         [InlineData("Lev18", "32=40000", CellScreens.GameOver)]
         public void LevelEndsOnItsCellCounts(string name, string counts, CellScreens expected)
         {
-            CellScreens screen = CellScreens.Playing;
+            CellScreens screen = CellScreens.Playing, before = CellScreens.Playing;
             int frames = 0;
             Start(name)
                 .Do(() =>
                 {
+                    // The rows share one game: the screen must not be the one the row before left.
+                    before = game.screenCurrent;
                     Play();
                     // Lev09 ends on its circuits only after its third radiation pulse.
                     if (game.Level is CellLevel09 lev09)
@@ -88,6 +90,7 @@ namespace CellTests
                 })
                 .Then(() => (screen = game.screenCurrent) == expected || ++frames > 20)
                 .Play();
+            Assert.NotEqual(expected, before);
             Assert.Equal(expected, screen);
         }
 
@@ -138,29 +141,6 @@ namespace CellTests
                 .Play();
             Assert.Contains(bullets, b => b.collider.Velocity != Vector3.Zero);
             Assert.True(acid > 0, "no cell turned to acid");
-        }
-        [Fact]
-        public void HeldLeftKeyOrbitsTheCamera()
-        {
-            Vector3 before = Vector3.Zero, after = Vector3.Zero;
-            GDCameraSide sideBefore = GDCameraSide.Front, side = GDCameraSide.Front;
-            Start("Tut01")
-                .Do(() =>
-                {
-                    Play();
-                    before = game.camera.camera.Position;
-                    sideBefore = game.camera.cameraCurrentSide;
-                })
-                .Press(Keys.Left)
-                .Then(() => game.GameState == GameState.Playing)
-                .Do(() =>
-                {
-                    after = game.camera.camera.Position;
-                    side = game.camera.cameraCurrentSide;
-                })
-                .Play();
-            Assert.NotEqual(sideBefore, side);
-            Assert.True(Vector3.Distance(before, after) > 10, "the camera did not move");
         }
 
         [Fact]

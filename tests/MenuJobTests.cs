@@ -12,7 +12,7 @@ using Strings = CellGame.Resources.Strings;
 namespace CellTests
 {
     /// <summary>
-    /// The title, the main menu and the menu's Help, Credits and Exit, played through the game's
+    /// The title, the main menu and the menu's New Game, Help, Credits and Exit, played through the game's
     /// own scripts and keys.
     /// </summary>
     [Collection("Game")]
@@ -85,6 +85,25 @@ namespace CellTests
             Key(Keys.Right).Do(() => right = menu.activeItem).Play();
             Assert.Equal(Strings.Exit, menu.menuItemNames[left]);
             Assert.Equal(Strings.Load, menu.menuItemNames[right]);
+        }
+
+        [Fact]
+        public void NewGameYesWritesASaveAndStartsTut01()
+        {
+            SEWidgetDialogYesNo dialog = null;
+            GDLevel level = null;
+            Choose(1)
+                .Then(() => (dialog = game.Private<SEWidgetDialogYesNo>("newGameDialog")).Active && dialog.Alpha == 255)
+                // The dialog opens on No.
+                .Hold(Keys.Left, () => dialog.activeButton == 0)
+                .Hold(Keys.Enter, () => !dialog.Active)
+                .Built("Tut01")
+                .Do(() => level = game.Level)
+                .Play();
+            Assert.IsType<CellTutorial01>(level);
+            Cell.CellSaveGameData save = CellFlowTests.Read(SaveFile);
+            Assert.Equal("Tut01", save.Indices.LevelNames[0]);
+            Assert.DoesNotContain(true, save.Completions.Completed);
         }
 
         [Fact]

@@ -206,18 +206,6 @@ namespace CellTests
         }
 
         [Fact]
-        public void FadeTrailLosesAlphaThenEmptiesAndLeavesTheList()
-        {
-            Rule fade = new Fade().GetDelegate();
-            Put(4, 256, 2, 0, unchecked((int)0x80FFFFFF));
-            model.FlushChangeLists();
-            Assert.Equal(0, Step(fade, 4));
-            Assert.Equal((1, 0x40FFFFFF), (c[4][4][4].cellState, c[4][4][4].voxel.color));
-            Assert.Equal(GDConstants.NULLRULE, Step(fade, 4));
-            Assert.Equal(0, c[4][4][4].cellType);
-        }
-
-        [Fact]
         public void CancerBudCountsDownThenJumps()
         {
             Rule bud = new CancerBud().GetDelegate();

@@ -1,5 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using SimpleEngine;
 using Xunit;
 
@@ -161,6 +167,61 @@ namespace CellTests
             Assert.False(c.Process(0));
             p.End();
             Assert.True(b.Process(0));
+        }
+    }
+
+    /// <summary>
+    /// The error screen as Main's catch makes it, run while the shared game is not (outside the
+    /// "Game" collection): it shows the exception's text, and Escape ends its Run.
+    /// </summary>
+    public class ErrorScreenTests
+    {
+        class ShownError : SEExceptionGame
+        {
+            public int whitePixels = -1;
+            public ShownError(string badNews) : base(badNews) { }
+
+            /// <summary>The first frame is drawn into a 1280x720 target, the size the screen asks for, and read back.</summary>
+            protected override void Draw(GameTime gameTime)
+            {
+                if (whitePixels >= 0)
+                {
+                    base.Draw(gameTime);
+                    return;
+                }
+                Color[] pixels = new Color[1280 * 720];
+                using (RenderTarget2D target = new RenderTarget2D(GraphicsDevice, 1280, 720))
+                {
+                    GraphicsDevice.SetRenderTarget(target);
+                    base.Draw(gameTime);
+                    GraphicsDevice.SetRenderTarget(null);
+                    target.GetData(pixels);
+                }
+                // The header lines are green and salmon: only the error text is white.
+                whitePixels = pixels.Count(p => p.R == 255 && p.G == 255 && p.B == 255);
+                PlayedCell.keysDown.Add(Keys.Escape);
+            }
+        }
+
+        [Fact]
+        public void ErrorScreenShowsTheExceptionAndEscapeEndsIt()
+        {
+            ShownError shown = null;
+            bool ran = false;
+            Thread thread = new Thread(() =>
+            {
+                GameHost.UIThread();
+                using (shown = new ShownError(new InvalidOperationException("Board lost.").ToString()))
+                {
+                    shown.Run();
+                    ran = true;
+                }
+            });
+            thread.Start();
+            bool ended = thread.Join(TimeSpan.FromMinutes(1));
+            PlayedCell.keysDown.Clear();
+            Assert.True(ended && ran, "Escape did not end the error screen; white pixels " + shown?.whitePixels);
+            Assert.True(shown.whitePixels > 0, "no error text on the screen");
         }
     }
 }

@@ -196,6 +196,8 @@ public partial class Cell: GDGame
             }
             else
             {
+                if (processHost.Processables.Contains(failureXRayOverlayScript))
+                    XRayAlphaPulseTweener.End();
 				FlushScratchContent();
                 Level = new CellLevel00(this);
                 processHost.Add(showIntroMenuFromBlack);
@@ -1271,6 +1273,8 @@ public partial class Cell: GDGame
         {
             //stop looped voice
             ((CellLevel)Level).StopVoice();
+            if (processHost.Processables.Contains(failureXRayOverlayScript))
+                XRayAlphaPulseTweener.End();
             SetSongTarget("PulseLoop", 3000);
             // Black is set to 0 before it is shown, so fadeInBlack runs from fully clear to
             // opaque.

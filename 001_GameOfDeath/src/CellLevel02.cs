@@ -164,7 +164,7 @@ public class CellLevel02 : CellLevel
             }));
 
         game.audioManager.LoadSoundScratch("Voice/Level02/02_intro");
-        // This preloads variant _01, while the chain plays _02 and End unloads _02.
+        // The line the chain plays, which End unloads.
         game.audioManager.LoadSoundScratch("Voice/Global/g_strategy_invincibleenemy_02");
 	}
     

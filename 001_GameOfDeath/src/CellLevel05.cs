@@ -182,8 +182,8 @@ using Microsoft.Xna.Framework.Graphics;
 			((Cell)game).hasBullets = true;
 			((Cell)game).hasCutter = false;
 
-			// While the state is StoryBoard, UpdateState returns early, so no win or loss can fire
-			// until the intro script switches to Level.
+			// While the state is Cutscene, UpdateState returns early, so no win or loss can fire
+			// until the intro script switches to Playing.
 			game.GameState = GameState.Cutscene;
 			((Cell)game).screenCurrent = CellScreens.Help;
 

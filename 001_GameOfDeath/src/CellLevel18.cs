@@ -1198,7 +1198,6 @@ public class CellLevel18 : CellLevel
     public GDPulsar CreatePulsar(int index)
     {
         GDPulsar pulsar = new GDPulsar(game, pulsarCells, game.gameReactor.model, game.gameReactor.view);
-        // The pulsar draws through OverwriteMasked. The streakers use OverwriteMaskedOver.
         pulsar.view.RenderOperation = GDRenderOperation.Copy;
         pulsar.Name = index + "";
         pulsar.DoneMessage = "PulsarDone";

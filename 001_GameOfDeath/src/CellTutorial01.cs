@@ -164,7 +164,7 @@ public class CellTutorial01 : CellLevel
 		introScript.Type = 1;
 		introScript.Add(new SEDelegator(delegate(object o)
 			{
-				// Menu state makes UpdateState return early, so the level cannot be won or lost
+				// The Help state makes UpdateState return early, so the level cannot be won or lost
 				// while the help screen is up.
 				game.GameState = GameState.Help;
 				((Cell)game).screenCurrent = CellScreens.Help;
@@ -230,7 +230,7 @@ public class CellTutorial01 : CellLevel
 	{
 		base.StartFinalize();
 
-		// The level opens in the menu state behind a fully black cover. The board stays hidden and
+		// The level opens in the Help state behind a fully black cover. The board stays hidden and
 		// the win/lose checks stay idle until introScript switches to gameplay.
 		game.GameState = GameState.Help;
 		((Cell)game).screenCurrent = CellScreens.Help;

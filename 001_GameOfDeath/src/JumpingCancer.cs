@@ -315,11 +315,7 @@ public partial class JumpingCancer
             }
             return;
         }
-        SetChangeType(32, changes);
-        SetChangeState(1, changes);
-        SetChangeModifier(0, changes);
-        SetChangeColor(JumpingCancer.growColor, changes);
-        CommitChange(cell, changes);
+        GrowCancer(cell, changes);
     }
 
     /// <summary>
@@ -352,11 +348,7 @@ public partial class JumpingCancer
         }
         if (GDUtils.Random() <= cancerInhibitionFactor || GDUtils.Random(cancerSpeedInMembrane) != 0)
             return;
-        SetChangeType(32, changes);
-        SetChangeState(1, changes);
-        SetChangeModifier(0, changes);
-        SetChangeColor(JumpingCancer.growColor, changes);
-        CommitChange(cell, changes);
+        GrowCancer(cell, changes);
         if (now > lastEatTime + 500)
         {
             lastEatTime = now;
@@ -364,6 +356,16 @@ public partial class JumpingCancer
             msg.name = "PlayCancerEatSound";
             GDUtils.gameReactor.game.MessageReceived(msg);
         }
+    }
+
+    /// <summary>The cell becomes growing cancer in the current grow colour.</summary>
+    private unsafe void GrowCancer(GameOfDeath.GDCell cell, GameOfDeath.GDCellChangeList** changes)
+    {
+        SetChangeType(32, changes);
+        SetChangeState(1, changes);
+        SetChangeModifier(0, changes);
+        SetChangeColor(JumpingCancer.growColor, changes);
+        CommitChange(cell, changes);
     }
 
     public unsafe void SpreadFormationToPixel(GameOfDeath.GDCell cell, int modifier, int color, GameOfDeath.GDCellChangeList** changes)

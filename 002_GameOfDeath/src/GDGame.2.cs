@@ -151,7 +151,6 @@ namespace GameOfDeath
             SECore.elapsedTime = (int)(SECore.now - SECore.lastTime);
             long now = SECore.now;
 
-            lastMouseState = mouseState;
             lastKeyboardState = keyboardState;
             lastGamePadState1 = gamePadState1;
             mouseState = Mouse.GetState();

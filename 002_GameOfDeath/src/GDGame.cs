@@ -1,9 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Threading;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -64,7 +61,6 @@ namespace GameOfDeath
         public MouseState mouseState;
         public KeyboardState keyboardState;
         public GamePadState gamePadState1;
-        public MouseState lastMouseState;
         public KeyboardState lastKeyboardState;
         public GamePadState lastGamePadState1;
         public float gamePadStickSensitivity = 30f;

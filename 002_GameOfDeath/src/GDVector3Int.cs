@@ -44,10 +44,6 @@ namespace GameOfDeath {
             Z = Z < min.Z ? min.Z : (Z > max.Z ? max.Z : Z);
         }
 
-        public void Clip(GDIndex min, GDIndex max) {
-            Clip((GDVector3Int)min, (GDVector3Int)max);
-        }
-
         public GDVector3Int Cross(GDVector3Int v) {
             return new GDVector3Int(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
         }
@@ -85,10 +81,6 @@ namespace GameOfDeath {
 
         public static implicit operator Vector3(GDVector3Int v) {
             return new Vector3(v.X, v.Y, v.Z);
-        }
-
-        public override string ToString() {
-            return "(" + X + ", " + Y + ", " + Z + ")";
         }
     }
 }

@@ -516,7 +516,7 @@ namespace CellGame
                 End();
                 return;
             }
-            // A win needs both the Philoctetes count at or under 2000 and the type-8 count at or
+            // A win needs both the jumping cancer count at or under 2000 and the type-8 count at or
             // under 25. Both counts were given a zero entry above, so a type that has disappeared
             // counts as zero rather than throwing.
             if (counts[(int)CellTypes.JumpingCancer] <= cancerThresholdWin && counts[8] <= seedThresholdWin)

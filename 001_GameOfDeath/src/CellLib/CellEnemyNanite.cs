@@ -773,7 +773,7 @@ namespace CellLib
 
         /// <summary>
         /// This walks back opposite the current heading along circuit cells. The first cell that is
-        /// not Dying becomes the collider's new position. The walk stops at the first marker cell,
+        /// not Melting becomes the collider's new position. The walk stops at the first marker cell,
         /// and the pulse is sent on to that cell. If no marker is found, the nanite hides.
         /// </summary>
         public void BounceBack(Vector3 position)
@@ -1145,7 +1145,7 @@ namespace CellLib
                 case "EnemyNaniteCollided":
                     p = message.position;
                     var destCell = (game.gameReactor.model as GDBrushModel).CellAt(p);
-                    // Hitting a Dying cell bounces the pulse and hitting a Frozen cell kills the
+                    // Hitting a Melting cell bounces the pulse and hitting a Blocked cell kills the
                     // nanite. Any other collision also bounces. bounceBackPending drops repeat
                     // collisions until the bounce has run.
                     if (destCell.cellState == (int)CircuitStates.Melting)
