@@ -14,6 +14,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using SimpleEngine;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace CellTests
 {
@@ -206,6 +207,18 @@ namespace CellTests
 
     [CollectionDefinition("Game")]
     public class GameCollection : ICollectionFixture<GameHost> { }
+
+    /// <summary>
+    /// The shared game's collection first: MonoGame starts a game after another has ended (the error
+    /// screen after the shared game), but the shared game does not start after the error screen.
+    /// </summary>
+    public class GameCollectionFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+        {
+            return collections.OrderBy(c => c.DisplayName == "Game" ? 0 : 1);
+        }
+    }
 
     /// <summary>
     /// A test on the one game with a save folder of its own: the title again first (unless told

@@ -79,8 +79,8 @@ namespace CellTests
                 .Then(() => game.Private<SEWidgetMenu>("introMenu").Active && game.screenCurrent == CellScreens.MainMenu)
                 .Play();
             Assert.Equal("CellLevel00", game.Level.Name);
-            Assert.False(game.widgets.Contains(game.XRay));
-            Assert.False(game.processHost.Processables.Contains(game.failureXRayOverlayScript));
+            Assert.DoesNotContain(game.XRay, game.widgets);
+            Assert.DoesNotContain(game.failureXRayOverlayScript, game.processHost.Processables);
         }
 
         [Fact]

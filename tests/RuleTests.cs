@@ -10,6 +10,7 @@ using Xunit;
 // GDUtils and SECore are static (random pools, orientation tables, gameReactor): test classes that
 // initialise and use them must not run at the same time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("CellTests.GameCollectionFirst", "CellTests")]
 
 namespace CellTests
 {
