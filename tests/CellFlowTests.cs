@@ -175,7 +175,6 @@ namespace CellTests
             PlayedCell game = null;
             thread = new Thread(() =>
             {
-                UIThread();
                 SECore.stopwatch = SECore.stopwatch ?? Stopwatch.StartNew();
                 game = new PlayedCell();
                 made.Set();
@@ -189,8 +188,8 @@ namespace CellTests
         }
 
         /// <summary>
-        /// MonoGame takes the first thread that used it for the one that may draw; the calling
-        /// thread is now that thread, for a game that runs after another one.
+        /// MonoGame takes the first thread that used it (the shared game's) for the one that may
+        /// draw; the calling thread is now that thread, for a game that runs after the shared one.
         /// </summary>
         public static void UIThread()
         {
