@@ -279,7 +279,7 @@ public partial class Cell : GDGame
             a.Normalize();
             // This rotates the perpendicular vector by a random angle about the velocity, so the
             // sideways acceleration points a different way for each sprout.
-            Matrix m = Matrix.CreateFromAxisAngle(velocity, GDUtils.Random() / 100f * 2 * (float)Math.PI);
+            Matrix m = Matrix.CreateFromAxisAngle(Vector3.Normalize(velocity), GDUtils.Random() / 100f * 2 * (float)Math.PI);
 
             sprout.collider.Acceleration = Vector3.Transform(a, m);
 

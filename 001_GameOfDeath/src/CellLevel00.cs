@@ -333,7 +333,7 @@ public class CellLevel00 : CellLevel {
       perpVec = new Vector3(velocity.X, velocity.Y + 1, velocity.Z);
     Vector3 spinAxis = Vector3.Cross(velocity, perpVec);
     spinAxis.Normalize();
-    Matrix spinMatrix = Matrix.CreateFromAxisAngle(velocity,
+    Matrix spinMatrix = Matrix.CreateFromAxisAngle(Vector3.Normalize(velocity),
       GDUtils.Random() / 300f * 2 * (float)Math.PI);
 
     cs.collider.Position = (Vector3)startPos;
