@@ -514,6 +514,11 @@ public partial class Cell : GDGame
 			{
 				game.processHost.Remove(fadeOutScript);
 			}
+			
+			if (game.processHost.Processables.Contains(pulseAlphaTweener))
+			{
+				game.processHost.Remove(pulseAlphaTweener);
+			}
 		}
 		
 		public override bool Process(long now)
