@@ -187,7 +187,7 @@ using Microsoft.Xna.Framework.Input;
                         GDCell cellj = gameReactor.model.CellAt(new GDVector3Int(neoplasmPoint4));
                         Vector3 sproutAxis = GDUtils.GetSproutVector(ref cellj, ref gameReactor.model.BrushData.fastCells, ref neighborsOrtho);
                         int modifier = 0;
-                        if (((string)message.name) == "CancerBifurcated" && ((object[])message.args).Count() > 1)
+                        if (((string)message.name) == "CancerBifurcated" && ((object[])message.args).Count() > 2)
                             modifier = int.Parse(((object[])message.args)[2].ToString());
 						sproutAxis.Normalize();
 						sproutAxis = new Vector3(sproutAxis.X + GDUtils.Random() / 400f * GDUtils.RandomSign(), 
