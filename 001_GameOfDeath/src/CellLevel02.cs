@@ -302,7 +302,7 @@ public class CellLevel02 : CellLevel
         
         // The tube starts at the high-X face of the board, where germs also spawn, at 35% of the
         // height and 55% of the depth; SpawnRandomGerm skips points within 10 of this centre.
-        bracheaCenter1 = new GDVector3Int(boardDim[0], boardDim[1] * 0.35f, (int)(boardDim[2] * 0.55f));
+        bracheaCenter1 = new GDVector3Int(boardDim[0], (int)(boardDim[1] * 0.35f), (int)(boardDim[2] * 0.55f));
         
 		args.startEllipsis.center = bracheaCenter1;
         args.startEllipsis.rShort = 8;
