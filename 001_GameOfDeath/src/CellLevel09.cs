@@ -390,7 +390,7 @@ public class CellLevel09 : CellLevel
 			RadiateWorld();
 			numRadiationPulsesDone++;
 			// The third pulse moves the level to WaitingToDie, where circuit count can end it.
-			if (numRadiationPulsesDone > 2)
+			if (numRadiationPulsesDone > 2 && state09 == CellLevel09.CellLevel09State.Radiating)
 			{
 				state09 = CellLevel09.CellLevel09State.WaitingToDie;
 				game.processHost.Add(delayedInfo3);
