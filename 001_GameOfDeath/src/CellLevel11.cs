@@ -27,6 +27,7 @@ public class CellLevel11 : CellLevel {
     // script stuff
     public SEProcess gameScriptGlitch;
     private SEPauser glitchPauser;
+    private bool glitchEnded;
     // lev11 specific
     private Color[] membranePixels;
     private Texture2D membraneTexture;
@@ -405,7 +406,7 @@ public class CellLevel11 : CellLevel {
         {
             ((Cell)game).LoadScreenMove(0.500f);
             // plane 2
-            GDUtils.FillPlane(new GDDelegateCell(FillMembrane), 2, new GDVector3Int((int)(size[0] * 0.8f), 0.75f * size[1], (int)(-0.2f * size[2])), new GDVector3Int((int)(1.2f * size[0]), 0.75f * size[1], (int)(0.2f * size[2])),
+            GDUtils.FillPlane(new GDDelegateCell(FillMembrane), 2, new GDVector3Int((int)(size[0] * 0.8f), (int)(0.75f * size[1]), (int)(-0.2f * size[2])), new GDVector3Int((int)(1.2f * size[0]), (int)(0.75f * size[1]), (int)(0.2f * size[2])),
                 new GDVector3Int((int)(size[0] * 0.35f), 0, 0), new GDVector3Int(size[0], 0, (int)(size[2] * 0.65f)),
                 new float[] { 
 
@@ -443,7 +444,7 @@ public class CellLevel11 : CellLevel {
         {
             ((Cell)game).LoadScreenMove(0.700f);
             // plane 3
-            GDUtils.FillPlane(new GDDelegateCell(FillMembrane), 2, new GDVector3Int((int)(size[0] * 0.8f), 0.5f * size[1], (int)(-0.2f * size[2])), new GDVector3Int((int)(1.2f * size[0]), 0.5f * size[1], (int)(0.2f * size[2])),
+            GDUtils.FillPlane(new GDDelegateCell(FillMembrane), 2, new GDVector3Int((int)(size[0] * 0.8f), (int)(0.5f * size[1]), (int)(-0.2f * size[2])), new GDVector3Int((int)(1.2f * size[0]), (int)(0.5f * size[1]), (int)(0.2f * size[2])),
                 new GDVector3Int((int)(size[0] * 0.55f), 0, 0), new GDVector3Int(size[0], 0, (int)(size[2] * 0.45f)),
                  new float[] { 
 
@@ -496,6 +497,7 @@ public class CellLevel11 : CellLevel {
     }
     public void BuildScripts() {
         glitchPauser = new SEPauser(1000);
+        glitchEnded = false;
 
         gameScriptGlitch = new SEProcess();
         gameScriptGlitch.Add(glitchPauser);
@@ -614,7 +616,7 @@ public class CellLevel11 : CellLevel {
         base.UpdateVoice();
     }
     /// <summary>
-    /// Both scripts are taken off the host only if they are currently queued, because the level can
+    /// The scripts are taken off the host only if they are currently queued, because the level can
     /// end at any point in the intro or dialogue. The voice clips loaded in PreloadThreaded are
     /// unloaded here before the base cleanup.
     /// </summary>
@@ -624,6 +626,10 @@ public class CellLevel11 : CellLevel {
         }
         if (game.processHost.Processables.Contains(delayedDialogue)) {
             game.processHost.Remove(delayedDialogue);
+        }
+        glitchEnded = true;
+        if (game.processHost.Processables.Contains(gameScriptGlitch)) {
+            game.processHost.Remove(gameScriptGlitch);
         }
         game.audioManager.UnloadSound("Voice/Level11/11_intro");
         game.audioManager.UnloadSound("Voice/Level11/11_info1");
@@ -651,7 +657,8 @@ public class CellLevel11 : CellLevel {
                 // The first wait is the 1000 ms set in BuildScripts. After that, each wait is
                 // random and limited by glitchSpawnDelay, which defaults to 20000 ms.
                 glitchPauser.duration = GDUtils.Random(glitchSpawnDelay);
-                game.processHost.Add(gameScriptGlitch);
+                if (!glitchEnded)
+                    game.processHost.Add(gameScriptGlitch);
                 break;
         }
     }
