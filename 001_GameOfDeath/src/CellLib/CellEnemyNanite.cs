@@ -620,6 +620,7 @@ namespace CellLib
                 spikePositions[0] = spikeStart;
                 spikeOrientations[0][0] = facings[args.spikeOnWire1Direction];
                 spikeOrientations[0][1] = args.startOrientation;
+                writeSpikeMessages[0].Name = "WriteSpike";
                 game.processHost.Add(writeSpikeMessages[0]);
             }
             if (args.spikeOnWire2Location > 0)
@@ -630,6 +631,7 @@ namespace CellLib
                 spikePositions[1] = spikeStart;
                 spikeOrientations[1][0] = facings[args.spikeOnWire2Direction];
                 spikeOrientations[1][1] = args.startOrientation;
+                writeSpikeMessages[1].Name = "WriteSpike";
                 game.processHost.Add(writeSpikeMessages[1]);
             }
             // set position
