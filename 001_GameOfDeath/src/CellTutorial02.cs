@@ -356,11 +356,10 @@ public class CellTutorial02 : GameOfDeath.CellLevel
 
 	public override void FillMembrane(GDCell cell)
 	{
-		// The texture is sampled mirrored from the top corner; a voxel at Z or Y of 0 gives an
-		// index equal to the array length, so the plane must keep voxel coordinates at 1 or above
-		// on those axes.
-		int texZ = membraneTexMaxZ - cell.voxel.Z;
-		int texY = membraneTexMaxY - cell.voxel.Y;
+		// The texture is sampled mirrored from the top corner; a voxel at Z or Y of 0 maps to the
+		// last texel on that axis.
+		int texZ = membraneTexMaxZ - 1 - cell.voxel.Z;
+		int texY = membraneTexMaxY - 1 - cell.voxel.Y;
 		Color c = membranePixels[texZ, texY];
 		// Alpha is forced to a fixed value before packing, so the stored modifier and colour carry
 		// it in their top byte.
