@@ -312,7 +312,7 @@ public class CellTutorial04 : CellLevel
         }
 
         // fill seed pod
-        seedPodCenter = new GDVector3Int((int)((float)boardSize[0] * 0.5f), ((float)boardSize[1] * 0.65f), (int)((float)boardSize[2] * 0.85f));
+        seedPodCenter = new GDVector3Int((int)((float)boardSize[0] * 0.5f), (int)((float)boardSize[1] * 0.65f), (int)((float)boardSize[2] * 0.85f));
         GDUtils.FillEllipsoid(FillSeedPod, seedPodCenter, 9, 9, 9);
 
         (game as Cell).LoadScreenMove(1f);
