@@ -2801,7 +2801,7 @@ namespace GameOfDeath
                                                                                                         "Voice/Global/g_cancersize_neargone_02"});
                     return;
                 }
-                else if (cancerCount < cancerThresholdInvading && voiceLastCancerSize != CancerSizeComment.Invading)
+                else if (cancerCount >= cancerThresholdNearlyGone && cancerCount < cancerThresholdInvading && voiceLastCancerSize != CancerSizeComment.Invading)
                 {
                     voiceLastCancerSize = CancerSizeComment.Invading;
                     scratchStringArray[scratchStringIndex++] = GDUtils.PickString(new string[] {"Voice/Global/g_cancersize_invading_01",
@@ -2809,7 +2809,7 @@ namespace GameOfDeath
                                                                                                         "Voice/Global/g_cancersize_invading_03"});
                     return;
                 }
-                else if (cancerCount < cancerThresholdOvergrown && voiceLastCancerSize != CancerSizeComment.Overgrown)
+                else if (cancerCount >= cancerThresholdInvading && cancerCount < cancerThresholdOvergrown && voiceLastCancerSize != CancerSizeComment.Overgrown)
                 {
                     voiceLastCancerSize = CancerSizeComment.Overgrown;
                     scratchStringArray[scratchStringIndex++] = GDUtils.PickString(new string[] {"Voice/Global/g_cancersize_overgrown_01",
@@ -2817,7 +2817,7 @@ namespace GameOfDeath
                                                                                                         "Voice/Global/g_cancersize_overgrown_03"});
                     return;
                 }
-                else if (voiceLastCancerSize != CancerSizeComment.Critical)
+                else if (cancerCount >= cancerThresholdOvergrown && voiceLastCancerSize != CancerSizeComment.Critical)
                 {
                     voiceLastCancerSize = CancerSizeComment.Critical;
                     scratchStringArray[scratchStringIndex++] = GDUtils.PickString(new string[] {"Voice/Global/g_cancersize_critical_01",
@@ -2873,7 +2873,7 @@ namespace GameOfDeath
                                                                                                         "Voice/Global/g_membranesize_nearlygone_03" });
                     return;
                 }
-                else if (membraneCount < membraneThresholdWeakened && voiceLastMembraneSize != MembraneSizeComment.Weakened)
+                else if (membraneCount >= membraneThresholdNearlyGone && membraneCount < membraneThresholdWeakened && voiceLastMembraneSize != MembraneSizeComment.Weakened)
                 {
                     voiceLastMembraneSize = MembraneSizeComment.Weakened;
                     scratchStringArray[scratchStringIndex++] = GDUtils.PickString(new string[] {"Voice/Global/g_membranesize_weakened_01",
@@ -2881,14 +2881,14 @@ namespace GameOfDeath
                                                                                                         "Voice/Global/g_membranesize_weakened_03" });
                     return;
                 }
-                else if (membraneCount < membraneThresholdDamaged && voiceLastMembraneSize != MembraneSizeComment.Damaged)
+                else if (membraneCount >= membraneThresholdWeakened && membraneCount < membraneThresholdDamaged && voiceLastMembraneSize != MembraneSizeComment.Damaged)
                 {
                     voiceLastMembraneSize = MembraneSizeComment.Damaged;
                     scratchStringArray[scratchStringIndex++] = scratchStringArray[scratchStringIndex++] = GDUtils.PickString(new string[] {"Voice/Global/g_membranesize_damaged_01",
                                                                                                         "Voice/Global/g_membranesize_damaged_02" });
                     return;
                 }
-                else if (voiceLastMembraneSize != MembraneSizeComment.Fine)
+                else if (membraneCount >= membraneThresholdDamaged && voiceLastMembraneSize != MembraneSizeComment.Fine)
                 {
                     voiceLastMembraneSize = MembraneSizeComment.Fine;
                     scratchStringArray[scratchStringIndex++] = GDUtils.PickString(new string[] {"Voice/Global/g_membranesize_fine_01",
@@ -2921,21 +2921,21 @@ namespace GameOfDeath
                                                                                                         "Voice/Global/g_enemysize_nearlygone_02" });
                     return;
                 }
-                else if (circuitCount < circuitThresholdInvading && voiceLastCircuitSize != CircuitSizeComment.Invading)
+                else if (circuitCount >= circuitThresholdNearlyGone && circuitCount < circuitThresholdInvading && voiceLastCircuitSize != CircuitSizeComment.Invading)
                 {
                     voiceLastCircuitSize = CircuitSizeComment.Invading;
                     scratchStringArray[scratchStringIndex++] = GDUtils.PickString(new string[] {"Voice/Global/g_enemysize_invading_01",
                                                                                                         "Voice/Global/g_enemysize_invading_02" });
                     return;
                 }
-                else if (circuitCount < circuitThresholdOvergrown && voiceLastCircuitSize != CircuitSizeComment.Overgrown)
+                else if (circuitCount >= circuitThresholdInvading && circuitCount < circuitThresholdOvergrown && voiceLastCircuitSize != CircuitSizeComment.Overgrown)
                 {
                     voiceLastCircuitSize = CircuitSizeComment.Overgrown;
                     scratchStringArray[scratchStringIndex++] = GDUtils.PickString(new string[] {"Voice/Global/g_enemysize_overgrown_01",
                                                                                                         "Voice/Global/g_enemysize_overgrown_02"});
                     return;
                 }
-                else if (voiceLastCircuitSize != CircuitSizeComment.Critical)
+                else if (circuitCount >= circuitThresholdOvergrown && voiceLastCircuitSize != CircuitSizeComment.Critical)
                 {
                     voiceLastCircuitSize = CircuitSizeComment.Critical;
                     scratchStringArray[scratchStringIndex++] = GDUtils.PickString(new string[] {"Voice/Global/g_enemysize_critical_01",
