@@ -387,7 +387,9 @@ namespace GameOfDeath
             bool anyKeyPressed = kbState.IsKeyDown(Keys.Enter) || p1State.Buttons.A == ButtonState.Pressed || p1State.Buttons.B == ButtonState.Pressed
                 || kbState.IsKeyDown(Keys.Left) || kbState.IsKeyDown(Keys.Right) || kbState.IsKeyDown(Keys.Up) || kbState.IsKeyDown(Keys.Down)
                 || p1State.DPad.Left == ButtonState.Pressed || p1State.DPad.Right == ButtonState.Pressed 
-                || Math.Abs(p1State.ThumbSticks.Left.X) >= 0.4f;
+                || p1State.DPad.Up == ButtonState.Pressed || p1State.DPad.Down == ButtonState.Pressed
+                || game.mouseState.LeftButton == ButtonState.Pressed
+                || Math.Abs(p1State.ThumbSticks.Left.X) >= 0.4f || Math.Abs(p1State.ThumbSticks.Left.Y) >= 0.4f;
             // Releasing every input resets the timestamp, so the next press acts at once. A held
             // input repeats only every inputCooldown ms, which is 300 by default.
             if (!anyKeyPressed)
