@@ -184,8 +184,8 @@ namespace GameOfDeath
 
 			// Anchored 500 px left of and 140 px up from the bottom-right corner of the window
 			// bounds.
-			int xPos = game.Window.ClientBounds.X + game.Window.ClientBounds.Width - 500;
-			int yPos = game.Window.ClientBounds.Y + game.Window.ClientBounds.Height - 140;
+			int xPos = game.Window.ClientBounds.Width - 500;
+			int yPos = game.Window.ClientBounds.Height - 140;
 
 
 
