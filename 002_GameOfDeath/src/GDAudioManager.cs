@@ -113,8 +113,8 @@ namespace GameOfDeath
         }
 
         /// <summary>
-        /// Setting this runs Duck or Unduck only on a real change. The field is then forced to the
-        /// assigned value even when Unduck returned early because a ducking sound is still playing.
+        /// Setting this runs Duck or Unduck only on a real change. The field stays set when Unduck
+        /// returned early because a ducking sound is still playing.
         /// </summary>
         public bool Ducked
         {
@@ -129,7 +129,7 @@ namespace GameOfDeath
                 {
                     Unduck();
                 }
-                ducked = value;
+                ducked = value || ducked;
             }
         }
 
@@ -485,9 +485,8 @@ namespace GameOfDeath
             if (ducked && sounds[name].DuckType == SEDuckType.ShouldDuck)
             {
                 // The caller's volume is scaled by the same ratio as the duck, for example 0.8 *
-                // (0.3 / 0.6) = 0.4. This divides by Volume, so a sound whose Volume is zero must
-                // not take this path.
-                sounds[name].NextInstance.Volume = volume * (sounds[name].DuckVolume / sounds[name].Volume);
+                // (0.3 / 0.6) = 0.4. A sound whose Volume is zero is given zero instead.
+                sounds[name].NextInstance.Volume = sounds[name].Volume > 0 ? volume * (sounds[name].DuckVolume / sounds[name].Volume) : 0;
             }
             else
             {
