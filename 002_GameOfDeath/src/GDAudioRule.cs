@@ -176,9 +176,9 @@ namespace GameOfDeath {
 
 		public GDAudioRuleExternal(GDAudioManager _manager)
 			: base(_manager) {
-			// The default curve runs from 1 down to 0.
-			function.Start = 1;
-			function.End = 0;
+			// The default curve runs from 0 up to 1.
+			function.Start = 0;
+			function.End = 1;
 		}
 
 		public override bool Process(long now) {
