@@ -674,14 +674,14 @@ namespace GameOfDeath
             // Taking the third axis as up × front keeps the result a rotation rather than a mirror
             // image. Worked example: up (1,0,0) and front (0,1,0) give (0,0,1). Output X then
             // reads original Z backwards, output Y reads original Y backwards, and output Z reads
-            // original X forwards. The result measures lengthZ by lengthY by lengthX.
+            // original X backwards. The result measures lengthZ by lengthY by lengthX.
             GDVector3Int xVect = vectY.Cross(vectZ);
             if (xVect.X != 0)
             {
                 dirYX = 0;
                 reportedBrushMaxX = brushDataOriginal.lengthX;
 
-                if (xVect.X > 0)
+                if (xVect.X < 0)
                 {
                     dirReadYX = 1; //Read left to right
                     startYX = 0;
@@ -697,7 +697,7 @@ namespace GameOfDeath
                 dirYY = 0;
                 reportedBrushMaxY = brushDataOriginal.lengthX;
 
-                if (xVect.Y > 0)
+                if (xVect.Y < 0)
                 {
                     dirReadYY = 1; //Read bottom to top
                     startYY = 0;
@@ -713,7 +713,7 @@ namespace GameOfDeath
                 dirYZ = 0;
                 reportedBrushMaxZ = brushDataOriginal.lengthX;
 
-                if (xVect.Z > 0)
+                if (xVect.Z < 0)
                 {
                     dirReadYZ = 1; //Read front to back
                     startYZ = 0;
