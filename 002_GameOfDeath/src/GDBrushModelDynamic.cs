@@ -1455,10 +1455,13 @@ namespace GameOfDeath
                                                    brushSourceStartBrush.Z);
 
 
-            // The cursor is read before the lock is taken. Two composites running at once could
-            // both start at the same index.
+            // The cursor is read again once the lock is taken, so two composites running at once
+            // each start at their own index.
             lock (changeListForOverwrites)
             {
+                oldCurrentOverwritePlusOne = currentOverwritePlusOne;
+                index = currentOverwritePlusOne.index;
+
                 target.X = brushSourceStartCells.X;
                 source.X = brushSourceStartBrush.X;
                 while (target.X <= brushSourceEndCells.X)
@@ -1655,6 +1658,8 @@ namespace GameOfDeath
 
             lock (changeListForOverwrites)
             {
+                oldCurrentOverwritePlusOne = currentOverwritePlusOne;
+                index = currentOverwritePlusOne.index;
                 target.X = brushSourceStartCells.X;
                 source.X = brushSourceStartBrush.X;
                 while (target.X <= brushSourceEndCells.X)
