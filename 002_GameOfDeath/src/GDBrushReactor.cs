@@ -136,8 +136,8 @@ namespace GameOfDeath
             set
             {
                 // Zero, negative and unchanged counts are ignored, so the setter only rebuilds
-                // when the count really changes. The ReactionArea setters call Threads = Threads,
-                // which therefore does not rebuild.
+                // when the count really changes. The ReactionArea and GameDef setters use
+                // RebuildThreads, which clears the stored count first so the rebuild still happens.
                 if (value > 0 && value != numThreads)
                 {
                     if (brushModel != null)
@@ -157,7 +157,7 @@ namespace GameOfDeath
                     // block into equal runs per rule. For example, 16384 entries with 2 threads
                     // and 4 rules gives 8192 per thread and 2048 per rule.
                     int numChanges = changeListLength / value;
-                    int changeListPerIndex = numChanges / numRules;
+                    int changeListPerIndex = numRules > 0 ? numChanges / numRules : 0;
 
                     float deltaI, currentI = ReactionAreaStart.Z;
 
@@ -176,7 +176,7 @@ namespace GameOfDeath
                         // meaningful.
                         areaForThreadEnd[i] = new GDIndex(ReactionAreaStart.X, ReactionAreaStart.Y, (int)currentI - 1);
                         
-                        for (int j = 0; j < brushModel.BrushData.GameDef.numRules; j++)
+                        for (int j = 0; j < numRules; j++)
                         {
                             firstChanges[i, j] = changeList[numChanges * i + changeListPerIndex * j];
                         }
@@ -224,6 +224,16 @@ namespace GameOfDeath
         }
 
         /// <summary>
+        /// Rebuilds the per-thread data for the current thread count.
+        /// </summary>
+        private void RebuildThreads()
+        {
+            int threads = numThreads;
+            numThreads = 0;
+            Threads = threads;
+        }
+
+        /// <summary>
         /// Name property
         /// </summary>
         public string Name { get; set; }
@@ -236,7 +246,7 @@ namespace GameOfDeath
         /// <summary>
         /// SelfReactive property
         /// </summary>
-        public bool SelfReactive { get; set; }
+        public bool SelfReactive { get { return selfReactive; } set { selfReactive = value; } }
 
         /// <summary>
         /// ReactionAreaStart property
@@ -259,9 +269,8 @@ namespace GameOfDeath
                 reactionAreaStartPlus = ReactionAreaStart + new GDIndex(1, 1, 1);
                 reactionAreaStartPlusTwo = ReactionAreaStart + new GDIndex(2, 2, 2);
 
-                // This does not rebuild the thread slices, because the Threads setter ignores an
-                // unchanged count.
-                Threads = Threads;
+                // Rebuild the thread slices for the new area.
+                RebuildThreads();
             }
         }
 
@@ -285,7 +294,7 @@ namespace GameOfDeath
                 
                 reactionAreaEndMinus = reactionAreaEnd - new GDIndex(1, 1, 1);
                 
-                Threads = Threads;
+                RebuildThreads();
             }
         }
 
@@ -383,6 +392,7 @@ namespace GameOfDeath
                 if (gameDef.numRules > 0) { selfReactive = true; }
                 else { selfReactive = false; }
                 CalculateReactivityAll();
+                RebuildThreads();
             }
         }
 
