@@ -34,10 +34,10 @@ namespace GameOfDeath
         protected bool shouldSwap;
 
         /// <summary>
-        /// Only the sign bit is set, so a cell type matches only if its own sign bit is set.
+        /// All bits are set, so every nonzero cell type matches.
         /// </summary>
-        protected int overwriteMask = Int32.MinValue; // clear all bits except for sign to indicate all types are overwritable
-        protected int swapMask = Int32.MinValue; // clear all bits except for sign to indicate all types are swappable
+        protected int overwriteMask = ~0; // set all bits to indicate all types are overwritable
+        protected int swapMask = ~0; // set all bits to indicate all types are swappable
         protected GDDelegateCell swapper;
         protected CompositeColorDelegate addColorToPixelOp = GDUtils.addColorToPixelOp;
         protected CompositeColorDelegate averageColorInPixelOp = GDUtils.averageColorsInPixelOp;
