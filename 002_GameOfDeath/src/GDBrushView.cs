@@ -80,8 +80,6 @@ namespace GameOfDeath
         {
             name = "GDBrushView_" + SECore.ObjectCounter;
             Initialize(_brushModel, _device);
-            brushModelDynamic = _brushModel as GDBrushModelDynamic;
-            if (brushModelDynamic != null) cellsChanged = brushModelDynamic.cellsChanged;
             InitializeGraphics();
         }
 
@@ -111,6 +109,8 @@ namespace GameOfDeath
         {
             brushModel = _brushModel;
             device = _device;
+            brushModelDynamic = _brushModel as GDBrushModelDynamic;
+            if (brushModelDynamic != null) cellsChanged = brushModelDynamic.cellsChanged;
             GDCell[][][] cells = brushModel.BrushData.fastCells;
             // Setting Origin goes through the property, but ApplyNewPosition returns early here
             // because graphics are not yet initialized. Positions are set later by Refresh.
@@ -621,8 +621,8 @@ namespace GameOfDeath
 
         public void CopyChangesImmediate()
         {
-            // Assumes the model is a GDBrushModelDynamic. brushModelDynamic is only set by the
-            // first constructor, so for views built otherwise this dereferences null.
+            // Assumes the model is a GDBrushModelDynamic. brushModelDynamic is set in Initialize
+            // from the model passed to any constructor.
             int i, j, k, index, count = brushModelDynamic.cellsChangedImmediateCount;
             for (index = 0; index < count; index++)
             {
@@ -844,6 +844,8 @@ namespace GameOfDeath
             // for the restore to hit the right cell. The buffer is sized lengthX*lengthY*lengthZ,
             // but several children writing the same cell add one entry each, so overlapping
             // children can fill it faster than one entry per cell.
+            if (cellsWrittenByChildrenCount >= cellsWrittenByChildren.Length)
+                Array.Resize(ref cellsWrittenByChildren, cellsWrittenByChildren.Length * 2);
             cellsWrittenByChildren[cellsWrittenByChildrenCount++] = (int)entities[x][y][z].instanceData.X;
             cellLastColor[x][y][z] = cell.voxel.color;
 
