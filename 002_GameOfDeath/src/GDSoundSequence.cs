@@ -58,15 +58,13 @@ namespace GameOfDeath
             while (index < randomSounds.Length)
             {
                 int soundIndex;
-                // The upper bound of Random.Next is exclusive, so the last bag item is never
-                // drawn. With one item left the draw is from an empty range and always returns
-                // index 0.
-                int drawIndex = GDUtils.random.Next(0, soundBag.Count - 1);
+                // The upper bound of Random.Next is exclusive, so every bag item can be drawn.
+                int drawIndex = GDUtils.random.Next(0, soundBag.Count);
                 soundIndex = soundBag[drawIndex];
                 // A rejected draw loops again without removing anything. If every remaining sound
-                // is too recent this loop never ends; for example two sounds with noRepeatDuration
-                // 1 cannot be placed.
-                if (soundTimes[soundIndex] < index - noRepeatDuration)
+                // is too recent the draw is accepted anyway so the sequence can still be filled.
+                bool anyAllowed = soundBag.Any(s => soundTimes[s] < index - noRepeatDuration);
+                if (!anyAllowed || soundTimes[soundIndex] < index - noRepeatDuration)
                 {
                     soundTimes[soundIndex] = index;
                     randomSounds[index] = soundIndex;

@@ -180,7 +180,7 @@ namespace GameOfDeath
             int rand = 0;
             while (temp.Count > 0)
             {
-                rand = random.Next(0, temp.Count - 1);
+                rand = random.Next(0, temp.Count);
                 randomNumbers[count] = temp[rand];
                 temp.RemoveAt(rand);
                 count++;
@@ -189,7 +189,7 @@ namespace GameOfDeath
             count = 0;
             while (temp2.Count > 0)
             {
-                rand = random.Next(0, temp2.Count - 1);
+                rand = random.Next(0, temp2.Count);
                 randomNumbers2[count] = temp2[rand];
                 temp2.RemoveAt(rand);
                 count++;
@@ -198,7 +198,7 @@ namespace GameOfDeath
             count = 0;
             while (temp3.Count > 0)
             {
-                rand = random.Next(0, temp3.Count - 1);
+                rand = random.Next(0, temp3.Count);
                 randomNumbers3[count] = temp3[rand];
                 temp3.RemoveAt(rand);
                 count++;
