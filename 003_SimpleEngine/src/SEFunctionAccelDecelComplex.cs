@@ -78,7 +78,7 @@ namespace SimpleEngine
 				_percentDone -= currCycle;
 			}
 			else
-				currCycle = (int)cycles;
+				currCycle = (int)Math.Ceiling(cycles) - 1;
 			
 			// Each later cycle is scaled down: with 2 cycles the first is scaled by 1 and the
 			// second by 0.5.
@@ -92,9 +92,9 @@ namespace SimpleEngine
 			if (sign > 0)
 				return pMultiplier * Math.Min(1f,midY +  vMid * delta + halfAccelEnd * delta * delta );
 			
-			// With a negative sign midY is scaled twice by pMultiplier, and Max keeps the result
+			// With a negative sign Max keeps the result
 			// from going below 0.
-			return pMultiplier * Math.Max(0f,pMultiplier * midY + halfAccelEnd * delta * delta );
+			return pMultiplier * Math.Max(0f,midY + halfAccelEnd * delta * delta );
 		}
 	}
 }
