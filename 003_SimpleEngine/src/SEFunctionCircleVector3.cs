@@ -55,8 +55,8 @@ namespace SimpleEngine
 				// Choose any normal (0,1,0)
 				N.Y = 1f;
 				
-				// In this branch U is not normalized, so V is scaled by the radius and then scaled
-				// again by radius in Value.
+				// U is normalized so that only Value applies the radius.
+				U.Normalize();
 				V = Vector3.Cross(N,U); 
 				
 				if (!endAngleDefined)
