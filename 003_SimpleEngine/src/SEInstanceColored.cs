@@ -66,11 +66,11 @@ namespace SimpleEngine
                 instanceData.W = color & 0xFFFFFF;
                 if (alpha < 255)
                 {
-                    instanceData2.W = ((color >> 24) & 0xFFFFFF) * alpha / 255.0f; ;
+                    instanceData2.W = ((color >> 24) & 0xFF) * alpha / 255.0f; ;
                 }
                 else
                 {
-                    instanceData2.W = (color >> 24) & 0xFFFFFF;
+                    instanceData2.W = (color >> 24) & 0xFF;
                 }
             }
         }
@@ -83,7 +83,7 @@ namespace SimpleEngine
                 alpha = value;
                 // Uses the current color field, so setting Color before Alpha still updates the
                 // value when Alpha is set.
-                instanceData2.W = (color >> 24) * alpha / 255.0f;
+                instanceData2.W = ((color >> 24) & 0xFF) * alpha / 255.0f;
             }
         }
 
@@ -95,7 +95,7 @@ namespace SimpleEngine
                 emissive = value;
                 // Low 24 bits go to X and the top byte goes to Y.
                 instanceData2.X = emissive & 0xFFFFFF;
-                instanceData2.Y = (emissive >> 24) & 0xFFFFFF;
+                instanceData2.Y = (emissive >> 24) & 0xFF;
             }
         }
 
