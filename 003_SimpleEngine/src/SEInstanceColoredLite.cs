@@ -167,8 +167,8 @@ namespace SimpleEngine
 
             // Integer division: each weight is the share of the combined weight, scaled by 256.
             // The channels are then read from bits 8 to 15.
-            uint oldWeight = oldA / finalA;
-            uint newWeight = newA / finalA;
+            uint oldWeight = oldA / ((newA + oldA) >> 8);
+            uint newWeight = newA / ((newA + oldA) >> 8);
 
             uint finalR = oldR * oldWeight + colorSource->R * newWeight;
             uint finalG = oldG * oldWeight + colorSource->G * newWeight;
