@@ -114,6 +114,7 @@ namespace SimpleEngine
 
             // Makes the next SetRenderStates look up the technique by name again.
             techniqueChanged = true;
+            vertexBufferBindingInitialized = false;
 
         }
 
