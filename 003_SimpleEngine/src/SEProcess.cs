@@ -86,6 +86,8 @@ namespace SimpleEngine
         /// if one process has more than 50 listeners.
         /// </summary>
         protected static IMessageReceiver[] listenersBuffer = new IMessageReceiver[50];
+        // Depth of SendMessage calls currently dispatching from listenersBuffer.
+        protected static int sendDepth = 0;
 
         protected virtual void SendMessage(string messageName)
         {
@@ -114,10 +116,20 @@ namespace SimpleEngine
                 // should generate no halt-and-collect because we do
                 // not create List<> new whatever for every single call,
                 // taking advantage instead of the .net Common Lang capabilities
-                listeners.CopyTo(listenersBuffer);
-                for (int i = 0; i < listeners.Count; i++)
+                int count = listeners.Count;
+                IMessageReceiver[] buffer = sendDepth == 0 ? listenersBuffer : new IMessageReceiver[count];
+                listeners.CopyTo(buffer);
+                sendDepth++;
+                try
                 {
-                    listenersBuffer[i].MessageReceived(msg);
+                    for (int i = 0; i < count; i++)
+                    {
+                        buffer[i].MessageReceived(msg);
+                    }
+                }
+                finally
+                {
+                    sendDepth--;
                 }
             }
         }
@@ -360,9 +372,25 @@ namespace SimpleEngine
                     {
                         processable.Listeners.Remove(this);
                     }
-                    if (processables.Contains(processable))
+                    int index = processables.IndexOf(processable);
+                    if (index >= 0)
                     {
-                        processables.Remove(processable);
+                        processables.RemoveAt(index);
+                        if (index < activeProcessable)
+                        {
+                            activeProcessable--;
+                        }
+                        foreach (string key in labels.Keys.ToList())
+                        {
+                            if (labels[key] == index)
+                            {
+                                labels.Remove(key);
+                            }
+                            else if (labels[key] > index)
+                            {
+                                labels[key] = labels[key] - 1;
+                            }
+                        }
                     }
                 }
             }
