@@ -7,9 +7,8 @@ namespace SimpleEngine
 	public class SEProcessable : IProcessable, INameable, IMessageReceiver
 	{
 		/// <summary>
-		/// Shared by every instance: listeners are copied here before notifying, so a listener may
-		/// change the list during dispatch. Needs at least as many slots as listeners, and nested
-		/// sends overwrite it.
+		/// Shared by every instance. Dispatch copies listeners into a local array instead, so a
+		/// listener may change the list during dispatch and nested sends do not interfere.
 		/// </summary>
 		static protected IMessageReceiver[] listenersBuffer = new IMessageReceiver[2005];
 		
@@ -112,12 +111,11 @@ namespace SimpleEngine
 			currArgs[0] = pos;
 			if(listeners.Count > 0)
 			{
-				listeners.CopyTo(listenersBuffer);
-				// The loop reads listeners.Count again each pass, so a listener added during
-				// dispatch gets an old or empty slot.
-				for(int i = 0; i < listeners.Count;i++)
+				IMessageReceiver[] buffer = listeners.ToArray();
+				// The loop runs over the copy, so a listener added during dispatch waits for the next send.
+				for(int i = 0; i < buffer.Length;i++)
 				{
-					listenersBuffer[i].MessageReceived(sem);
+					buffer[i].MessageReceived(sem);
 				}
 			}
 		}
@@ -154,10 +152,10 @@ namespace SimpleEngine
 			
 			if(listeners.Count > 0)
 			{
-				listeners.CopyTo(listenersBuffer);
-				for(int i = 0; i < listeners.Count;i++)
+				IMessageReceiver[] buffer = listeners.ToArray();
+				for(int i = 0; i < buffer.Length;i++)
 				{
-					listenersBuffer[i].MessageReceived(sem);
+					buffer[i].MessageReceived(sem);
 				}
 			}
 		}
