@@ -147,7 +147,7 @@ namespace SimpleEngine
                         // Children receive the live stopwatch time, not the now passed in.
                         if (process.processables[process.activeProcessable].Process(SECore.stopwatch.ElapsedMilliseconds))
                         {
-                            indicesToDelete[numDeleted++] = j;
+                            indicesToDelete[numDeleted++] = process.activeProcessable;
                         }
 
                         process.activeProcessable++;
@@ -166,7 +166,7 @@ namespace SimpleEngine
                         {
                             if (process.processables[process.activeProcessable].Process(SECore.stopwatch.ElapsedMilliseconds))
                             {
-                                indicesToDelete[numDeleted++] = j;
+                                indicesToDelete[numDeleted++] = process.activeProcessable;
                             }
                         }
 
@@ -178,8 +178,9 @@ namespace SimpleEngine
                 }
                 if (numDeleted > 0)
                 {
-                    // The recorded values are ascending, so removing from the highest down keeps
+                    // The recorded values are sorted ascending, so removing from the highest down keeps
                     // earlier entries pointing at the same items.
+                    Array.Sort(indicesToDelete, 0, numDeleted);
                     for (int j = numDeleted - 1; j >= 0; j--)
                     {
                         process.processables.RemoveAt(indicesToDelete[j]);
@@ -190,6 +191,9 @@ namespace SimpleEngine
                         running = false;
                         return true;
                     }
+
+                    if (process.activeProcessable >= process.processables.Count)
+                        process.activeProcessable = 0;
                 }
             }
 
@@ -240,12 +244,12 @@ namespace SimpleEngine
             int ratioToProcess = (int)(process.ratioToProcess * howManyProcessables);
             for (int j = 0; j < ratioToProcess; j++)
             {
-                // done[] is indexed by the loop counter j, not by the cursor. The short-circuit
+                // done[] is indexed by the cursor. The short-circuit
                 // means a slot marked done is not processed again.
-                if (done[j] == false
+                if (done[process.activeProcessable] == false
                     && process.processables[process.activeProcessable].Process(now))
                 {
-                    done[j] = true;
+                    done[process.activeProcessable] = true;
                     numDone++;
                 }
                 process.activeProcessable++;
