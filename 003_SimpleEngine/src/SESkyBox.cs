@@ -37,6 +37,8 @@ namespace SimpleEngine
 			TextureCube skyBoxTexture = content.Load<TextureCube>(tex);
 			skySphere = content.Load<Model>("SphereHighPoly");
 			skySphereEffect.Parameters["SkyboxTexture"].SetValue(skyBoxTexture);
+			skySphereEffect.Parameters["ProjectionMatrix"].SetValue(projectionMatrix);
+			skySphereEffect.Parameters["ViewMatrix"].SetValue(viewMatrix);
 			foreach (ModelMesh mesh in skySphere.Meshes)
 			{
 				foreach (ModelMeshPart meshPart in mesh.MeshParts)
