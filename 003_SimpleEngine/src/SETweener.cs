@@ -160,13 +160,17 @@ namespace SimpleEngine
 			// exactly on its end value even when a frame overshoots the duration.
 			if (elapsedTime >= duration)
 			{
+				bool wasCompleted = completed;
 				completed = true;
 				Update(function.Value(1.0f));
 				if (processTargetImmediately)
 				{
 					targetProcessable.Process(now);
 				}
-				SendMessage(doneEvent);
+				if (!wasCompleted)
+				{
+					SendMessage(doneEvent);
+				}
 				return true;    //returns true for 'isFinished'
 			}
 			// For example, 250 ms into a 1000 ms tween gives 0.25 before easing by the function.
