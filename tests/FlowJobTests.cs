@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using GameOfDeath;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using SimpleEngine;
 using Xunit;
@@ -37,19 +38,40 @@ namespace CellTests
             Assert.False(File.Exists(SaveFile));
         }
 
+        /// <summary>A voice line still speaks when Resume is chosen: the music stays ducked until it ends.</summary>
         [Fact]
         public void EscapeOpensThePauseMenuAndResumeGoesBackToPlay()
         {
+            const string voice = "Voice/Global/g_deleted";
             GameState paused = GameState.Playing;
+            SoundEffectInstance line = null;
+            bool duckedWhileItSpeaks = false;
             Frames(game.PlayingTut02()
                 .Press(Keys.Escape)
                 .Then(() => game.returnToMainMenu.Alpha == 255 && game.screenCurrent == CellScreens.ReturnToMainMenu))
-                .Do(() => paused = game.GameState)
+                .Do(() =>
+                {
+                    paused = game.GameState;
+                    // The placeholder line is short: looped, it outlasts the menu.
+                    game.audioManager.LoadSoundScratch(voice);
+                    line = game.audioManager.Sounds[voice].NextInstance;
+                    line.IsLooped = true;
+                    game.audioManager.PlayDucked(voice);
+                })
+                .Then(() => line.State == SoundState.Playing)
                 .Press(Keys.Enter)
                 .Then(() => game.GameState == GameState.Playing && !game.widgets.Contains(game.returnToMainMenu))
+                .Do(() =>
+                {
+                    duckedWhileItSpeaks = game.audioManager.Ducked;
+                    line.Stop();
+                    line.IsLooped = false;
+                })
+                .Then(() => !game.audioManager.Ducked)
                 .Play();
             Assert.Equal(GameState.Paused, paused);
             Assert.Equal(CellScreens.Playing, game.screenCurrent);
+            Assert.True(duckedWhileItSpeaks, "the music came back while the voice line spoke");
         }
 
         [Fact]

@@ -143,6 +143,29 @@ namespace CellTests
             Assert.True(acid > 0, "no cell turned to acid");
         }
 
+        /// <summary>Lev11 won while a glitch is under way: the glitch's return starts no further glitch.</summary>
+        [Fact]
+        public void Lev11sGlitchesEndWithTheLevel()
+        {
+            CellLevel11 lev11 = null;
+            int frames = 0;
+            Start("Lev11")
+                .Do(() =>
+                {
+                    lev11 = (CellLevel11)game.Level;
+                    Play();
+                    game.Stats.TypeCounts[(int)CellTypes.JumpingCancer] = 0;
+                    game.Stats.TypeCounts[(int)CellTypes.Seed] = 0;
+                    SEMessage stats = default(SEMessage);
+                    stats.name = "NewStats";
+                    lev11.MessageReceived(stats);
+                    SECore.SendMessageDelayed("FinishGlitch", lev11);
+                })
+                .Then(() => ++frames > 5)
+                .Play();
+            Assert.DoesNotContain(lev11.gameScriptGlitch, game.processHost.Processables);
+        }
+
         [Fact]
         public void GlitchFlashesTheScreenAndReturnsItsFlash()
         {

@@ -16,7 +16,8 @@ namespace CellTests
     {
         public List<string> names = new List<string>();
         public List<float> values = new List<float>();
-        public void MessageReceived(SEMessage message) { names.Add(message.name); }
+        public Action then;
+        public void MessageReceived(SEMessage message) { names.Add(message.name); then?.Invoke(); }
         public void Update(float value) { values.Add(value); }
     }
 
@@ -47,6 +48,25 @@ namespace CellTests
             Assert.Equal(new[] { 1, 2 }, order);
             p.Process(0);
             Assert.Single(inbox.names.FindAll(n => n == "Done"));
+        }
+
+        /// <summary>A listener's handling makes another process send: both sends reach their own listeners, once.</summary>
+        [Fact]
+        public void ANestedSendLeavesEachListenerItsOwnMessage()
+        {
+            foreach (Func<IProcessable> make in new Func<IProcessable>[] { () => new SEProcess(), () => new SEPauser() })
+            {
+                IProcessable outer = make(), inner = make();
+                Inbox first = new Inbox(), second = new Inbox(), third = new Inbox(), fourth = new Inbox();
+                first.then = () => inner.End();
+                outer.Listeners.Add(first);
+                outer.Listeners.Add(second);
+                inner.Listeners.Add(third);
+                inner.Listeners.Add(fourth);
+                outer.End();
+                Assert.Single(second.names);
+                Assert.Single(fourth.names);
+            }
         }
 
         [Fact]
