@@ -11,7 +11,7 @@ namespace GameOfDeath
     /// <summary>
     /// The game's base: holds the world (the reactor board, brush models, views and reactors), the
     /// camera, cursor and input states, the process hosts and message queue, and the current level.
-    /// GDGame.2.cs holds start-up, the frame loop, the level flow and drawing.
+    /// GDGame.Loop.cs holds start-up, the frame loop, the level flow and drawing.
     /// </summary>
     public partial class GDGame : Microsoft.Xna.Framework.Game, IMessageReceiver
     {
