@@ -123,21 +123,21 @@ using Microsoft.Xna.Framework.Input;
                     }
                 case "SpikeHatched":
                     {
-                        CellCircuitSpike spikeDeadEnd = (CellCircuitSpike)message.from;
-                        Vector3 circle = spikeDeadEnd.lightGlow.model.Position;
+                        CellCircuitSpike hatchedSpike = (CellCircuitSpike)message.from;
+                        Vector3 glowPosition = hatchedSpike.lightGlow.model.Position;
                         for (int i = 0; i < fragVelocities.Length; i++)
                         {
                             Vector3 velocity = fragVelocities[i] * 35f;
                             velocity = new Vector3(velocity.X + GDUtils.Random() / 20f * GDUtils.RandomSign(),
                                 velocity.Y + GDUtils.Random2() / 20f * GDUtils.RandomSign2(),
                                 velocity.Z + GDUtils.Random3() / 20f * GDUtils.RandomSign3());
-                            SpawnFrag(circle, velocity);
+                            SpawnFrag(glowPosition, velocity);
                         }
                         if (fullScreenFlashes.AvailableCount > 0)
                         {
-                            SEWidgetAnimation seflashGDCellChangeList = fullScreenFlashes.Get();
-                            seflashGDCellChangeList.Color = Color.White;
-                            seflashGDCellChangeList.Flash();
+                            SEWidgetAnimation screenFlash = fullScreenFlashes.Get();
+                            screenFlash.Color = Color.White;
+                            screenFlash.Flash();
                         }
                         audioManager.Play("SeedBoom");
                         break;
@@ -146,29 +146,29 @@ using Microsoft.Xna.Framework.Input;
                     if (buckyFragPool.ActiveCount >= 37 && GDUtils.Random() >= 40
                         || buckyFragPool.ActiveCount >= 200)
                         break;
-                    Vector3 neoplasmPoint2 = (Vector3)((object[])message.args)[0];
+                    Vector3 burstPoint = (Vector3)((object[])message.args)[0];
                     for (int i = 0; i < fragVelocities.Length; i++)
                     {
                         Vector3 velocity = fragVelocities[i] * 35f;
                         velocity = new Vector3(velocity.X + GDUtils.Random() / 3f * GDUtils.RandomSign(),
                             velocity.Y + GDUtils.Random2() / 3f * GDUtils.RandomSign2(),
                             velocity.Z + GDUtils.Random3() / 3f * GDUtils.RandomSign3());
-                        SpawnBuckyFrag(neoplasmPoint2, velocity);
+                        SpawnBuckyFrag(burstPoint, velocity);
                     }
                     if (fullScreenFlashes.AvailableCount > 0)
                     {
-                        SEWidgetAnimation seflashGDCellChangeList = fullScreenFlashes.Get();
-                        seflashGDCellChangeList.Color = Color.Yellow;
-                        seflashGDCellChangeList.Flash();
+                        SEWidgetAnimation screenFlash = fullScreenFlashes.Get();
+                        screenFlash.Color = Color.Yellow;
+                        screenFlash.Flash();
                     }
                     audioManager.Play("FX_stereo_explosion1", saveGameData.Settings.BuckyBoomVolume, GDUtils.Random() / 250f - .2f);
                     break;
                 case "CancerJumped":
-                    Vector3 neoplasmPoint3 = (Vector3)((object[])message.args)[0];
-                    if (gameReactor.reactor.InBounds(neoplasmPoint3))
+                    Vector3 jumpPoint = (Vector3)((object[])message.args)[0];
+                    if (gameReactor.reactor.InBounds(jumpPoint))
                     {
-                        GDCell cellj = gameReactor.model.CellAt(new GDVector3Int(neoplasmPoint3));
-                        Vector3 sproutAxis = GDUtils.GetSproutVector(ref cellj, ref gameReactor.model.BrushData.fastCells, ref neighborsOrtho);
+                        GDCell sproutCell = gameReactor.model.CellAt(new GDVector3Int(jumpPoint));
+                        Vector3 sproutAxis = GDUtils.GetSproutVector(ref sproutCell, ref gameReactor.model.BrushData.fastCells, ref neighborsOrtho);
                         int modifier = 0;
 						sproutAxis.Normalize();
 						sproutAxis = new Vector3(sproutAxis.X + GDUtils.Random() / 400f * GDUtils.RandomSign(), 
@@ -177,15 +177,15 @@ using Microsoft.Xna.Framework.Input;
                         if (sproutAxis.X == 0f && sproutAxis.Y == 0f && sproutAxis.Z == 0f)
                             sproutAxis.X = .5f;
 						sproutAxis *= 20f;
-                        SpawnSprout(neoplasmPoint3, sproutAxis, modifier, true);
+                        SpawnSprout(jumpPoint, sproutAxis, modifier, true);
                     }
                     break;
                 case "CancerBifurcated":
-                    Vector3 neoplasmPoint4 = (Vector3)((object[])message.args)[0];
-                    if (gameReactor.reactor.InBounds(neoplasmPoint4))
+                    Vector3 bifurcationPoint = (Vector3)((object[])message.args)[0];
+                    if (gameReactor.reactor.InBounds(bifurcationPoint))
                     {
-                        GDCell cellj = gameReactor.model.CellAt(new GDVector3Int(neoplasmPoint4));
-                        Vector3 sproutAxis = GDUtils.GetSproutVector(ref cellj, ref gameReactor.model.BrushData.fastCells, ref neighborsOrtho);
+                        GDCell sproutCell = gameReactor.model.CellAt(new GDVector3Int(bifurcationPoint));
+                        Vector3 sproutAxis = GDUtils.GetSproutVector(ref sproutCell, ref gameReactor.model.BrushData.fastCells, ref neighborsOrtho);
                         int modifier = 0;
                         if (((string)message.name) == "CancerBifurcated" && ((object[])message.args).Count() > 2)
                             modifier = int.Parse(((object[])message.args)[2].ToString());
@@ -197,9 +197,9 @@ using Microsoft.Xna.Framework.Input;
                             sproutAxis.X = .5f;
 						sproutAxis *= 20f;
                         if (((string)message.name) == "CancerBifurcated")
-                            SpawnSprout(neoplasmPoint4, sproutAxis, modifier, false);
+                            SpawnSprout(bifurcationPoint, sproutAxis, modifier, false);
                         else
-                            SpawnSprout(neoplasmPoint4, sproutAxis, modifier, true);
+                            SpawnSprout(bifurcationPoint, sproutAxis, modifier, true);
                     }
                     break;
                 case "PlaySparkSound":
@@ -472,8 +472,8 @@ using Microsoft.Xna.Framework.Input;
                     break;
                 case "SpikeDone":
                     {
-                        CellCircuitSpike spikeDeadEnd = (CellCircuitSpike)message.from;
-                        spikePool.Return(spikeDeadEnd);
+                        CellCircuitSpike doneSpike = (CellCircuitSpike)message.from;
+                        spikePool.Return(doneSpike);
                         break;
                     }
                 case "GermLightDone":
@@ -543,7 +543,7 @@ using Microsoft.Xna.Framework.Input;
 		{
 			if (fullScreenFlashes.AvailableCount > 0)
 			{
-				SEWidgetAnimation seflashGDCellChangeList = fullScreenFlashes.Get();
+				SEWidgetAnimation screenFlash = fullScreenFlashes.Get();
 				Color color = new Color(GDUtils.Random(255), GDUtils.Random(255), GDUtils.Random(255));
 				if (color.R > color.G && color.R > color.B)
 					color.R = 255;
@@ -551,8 +551,8 @@ using Microsoft.Xna.Framework.Input;
 					color.G = 255;
                 else
                     color.B = 255;
-				seflashGDCellChangeList.Color = color;
-				seflashGDCellChangeList.Flash();
+				screenFlash.Color = color;
+				screenFlash.Flash();
 			}
 			structureMeltSounds.PlayRandom(1f);
 		}
