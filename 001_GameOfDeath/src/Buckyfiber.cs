@@ -72,12 +72,12 @@ public partial class Buckyfiber
                 if (direction == 6) { direction = 5; }
                 nbrCell = neighbors[direction];
                 bool antibody = cell.cellState == (int)BuckyfiberStates.Antibody;
-                if (nbrCell.cellType == 128 && nbrCell.cellState == (int)BuckyfiberStates.Mature)
+                if (nbrCell.cellType == (int)CellTypes.Buckyfiber && nbrCell.cellState == (int)BuckyfiberStates.Mature)
                 {
                     if (antibody) MoveAntibodyToBuckyfiber(nbrCell, cell, registers->changes);
                     else MoveGermToBuckyfiber(nbrCell, cell, registers->changes);
                 }
-                else if (nbrCell.cellType == 16 && nbrCell.cellState == (int)MembraneStates.Normal)
+                else if (nbrCell.cellType == (int)CellTypes.Membrane && nbrCell.cellState == (int)MembraneStates.Normal)
                 {
                     if (antibody) MoveAntibodyToMembrane(nbrCell, cell, registers->changes);
                     else MoveGermToMembrane(nbrCell, cell, registers->changes);
@@ -158,7 +158,7 @@ public partial class Buckyfiber
     public static unsafe void GrowToCell(GDCell cell, RuleRegisters* registers, int modifier)
     {
         // Type 8 cells are never grown into.
-        if (cell.cellType == 8)
+        if (cell.cellType == (int)CellTypes.Seed)
             return;
 
         SetChangeType(128, registers->changes);

@@ -250,7 +250,7 @@ public partial class Cell : GDGame
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    corrosionBrush.BrushData.fastCells[i][j][k].cellType = 512;
+                    corrosionBrush.BrushData.fastCells[i][j][k].cellType = (int)CellTypes.Corrosion;
                     corrosionBrush.BrushData.fastCells[i][j][k].cellModifier = 140;
                 }
             }
@@ -280,7 +280,7 @@ public partial class Cell : GDGame
                 {
                     if (formBrush.BrushData.fastCells[i][j][k].voxel.color != 0)
                     {
-                        formBrush.BrushData.fastCells[i][j][k].cellType = 32;
+                        formBrush.BrushData.fastCells[i][j][k].cellType = (int)CellTypes.JumpingCancer;
                         formBrush.BrushData.fastCells[i][j][k].cellState = 1111123;
                         formBrush.BrushData.fastCells[i][j][k].cellModifier = 100;
                     }
@@ -299,7 +299,7 @@ public partial class Cell : GDGame
                     if (formBrushGerms.BrushData.fastCells[i][j][k].voxel.color != 0)
                     {
                         formBrushGerms.BrushData.fastCells[i][j][k].voxel.color = unchecked((int)0xFD5F5FBD);
-                        formBrushGerms.BrushData.fastCells[i][j][k].cellType = 32;
+                        formBrushGerms.BrushData.fastCells[i][j][k].cellType = (int)CellTypes.JumpingCancer;
                         formBrushGerms.BrushData.fastCells[i][j][k].cellState = 1111123;
                         formBrushGerms.BrushData.fastCells[i][j][k].cellModifier = 100;
                     }
@@ -457,7 +457,7 @@ public partial class Cell : GDGame
                     if ((i == 1 && j == 1) || (j == 1 && k == 1)
                         || (i == 1 && k == 1))
                     {
-                        cancerBrush.BrushData.fastCells[i][j][k].cellType = 32;
+                        cancerBrush.BrushData.fastCells[i][j][k].cellType = (int)CellTypes.JumpingCancer;
                         cancerBrush.BrushData.fastCells[i][j][k].cellState = 1;
                     }
                 }
@@ -472,7 +472,7 @@ public partial class Cell : GDGame
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    buckyInfectBrush.BrushData.fastCells[i][j][k].cellType = 128;
+                    buckyInfectBrush.BrushData.fastCells[i][j][k].cellType = (int)CellTypes.Buckyfiber;
                     buckyInfectBrush.BrushData.fastCells[i][j][k].cellState = 8;
                     buckyInfectBrush.BrushData.fastCells[i][j][k].cellModifier = 0;
                     buckyInfectBrush.BrushData.fastCells[i][j][k].voxel.color = unchecked((int)0x99FF0000);
@@ -488,7 +488,7 @@ public partial class Cell : GDGame
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    singeBrush.BrushData.fastCells[i][j][k].cellType = 1024;
+                    singeBrush.BrushData.fastCells[i][j][k].cellType = (int)CellTypes.Circuit;
                     singeBrush.BrushData.fastCells[i][j][k].cellState = 64;
                     singeBrush.BrushData.fastCells[i][j][k].cellModifier = 0;
                     singeBrush.BrushData.fastCells[i][j][k].voxel.color = unchecked((int)0x33FF3300);
@@ -582,7 +582,7 @@ public partial class Cell : GDGame
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    acidBrush.BrushData.fastCells[i][j][k].cellType = 2;
+                    acidBrush.BrushData.fastCells[i][j][k].cellType = (int)CellTypes.Acid;
                     acidBrush.BrushData.fastCells[i][j][k].cellState = 16;
                     acidBrush.BrushData.fastCells[i][j][k].cellModifier = 0;
                 }

@@ -47,7 +47,7 @@ using Microsoft.Xna.Framework.Input;
                                 iCellChange.y = virusPoint.Y;
                                 iCellChange.z = virusPoint.Z;
                                 iCellChange.cellTypeChanged = true;
-                                iCellChange.cellType = 4;
+                                iCellChange.cellType = (int)CellTypes.DaisyCutter;
                                 iCellChange.cellStateChanged = true;
                                 iCellChange.cellState = 20;
                                 iCellChange.colorChanged = true;
@@ -86,7 +86,7 @@ using Microsoft.Xna.Framework.Input;
                                 cfcell.y = resinPoint.Y;
                                 cfcell.z = resinPoint.Z;
                                 cfcell.cellTypeChanged = true;
-                                cfcell.cellType = 128;
+                                cfcell.cellType = (int)CellTypes.Buckyfiber;
                                 cfcell.cellStateChanged = true;
                                 cfcell.cellState = 1;
                                 cfcell.cellModifierChanged = true;
@@ -102,7 +102,7 @@ using Microsoft.Xna.Framework.Input;
                                 bcell.y = buckyPoint.Y;
                                 bcell.z = buckyPoint.Z;
                                 bcell.cellTypeChanged = true;
-                                bcell.cellType = 1024;
+                                bcell.cellType = (int)CellTypes.Circuit;
                                 bcell.cellStateChanged = true;
                                 bcell.cellState = 8;
                                 bcell.cellModifierChanged = true;
@@ -264,7 +264,7 @@ using Microsoft.Xna.Framework.Input;
                     {
                         Vector3 bulletPosition = message.position;
                         GDCell cell = gameReactor.model.CellAt(bulletPosition);
-                        if (cell.cellType == 32 || cell.cellType == 512)
+                        if (cell.cellType == (int)CellTypes.JumpingCancer || cell.cellType == (int)CellTypes.Corrosion)
                         {
                             acidBrush.Position = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
                             CollideWithSprouts(acidBrush.Position);
@@ -279,13 +279,13 @@ using Microsoft.Xna.Framework.Input;
                                 burnStartSounds.PlayRandom3D(bulletPosition, Vector3.Zero, saveGameData.Settings.AcidStartSecondaryVolume);
                             audioManager.AdjustVolumeSmoothly("BurnLoop", 0.2f);
                         }
-                        else if (cell.cellType == 128)
+                        else if (cell.cellType == (int)CellTypes.Buckyfiber)
                         {
                             bool charged = false;
                             GDUtils.GetOrthoNeighborsFast(ref cell, ref gameReactor.model.BrushData.fastCells, ref neighborsOrtho);
                             for (int i = 0; i < 6; i++)
                             {
-                                if (neighborsOrtho[i].cellType == 128
+                                if (neighborsOrtho[i].cellType == (int)CellTypes.Buckyfiber
                                     && neighborsOrtho[i].cellState == 16
                                     && neighborsOrtho[i].cellModifier > 130)
                                 {
@@ -308,7 +308,7 @@ using Microsoft.Xna.Framework.Input;
                                 buckyHitSounds.PlayRandom();
                             }
                         }
-                        else if (cell.cellType == 1024)
+                        else if (cell.cellType == (int)CellTypes.Circuit)
                         {
                             meltLocation = new GDVector3Int(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
                             GDUtils.FillEllipsoid(SparkCircuitArea, meltLocation, 2, 2, 2);
@@ -317,7 +317,7 @@ using Microsoft.Xna.Framework.Input;
                             GDUtils.GetAllNeighborsFast(ref cell, ref gameReactor.model.BrushData.fastCells, ref neighborsAll);
                             for (int i = 0; i < 26; i++)
                             {
-                                if (neighborsAll[i].cellType == 1024
+                                if (neighborsAll[i].cellType == (int)CellTypes.Circuit
                                     && (neighborsAll[i].cellState & circuitStatesToBlock) != 0)
                                 {
                                     if (neighborsAll[i].cellState == 2)
@@ -344,12 +344,12 @@ using Microsoft.Xna.Framework.Input;
                                 purpleHitSounds.PlayRandom3D(bulletPosition, Vector3.Zero);
                             }
                         }
-                        else if (cell.cellType == 8
-                            || cell.cellType == 64)
+                        else if (cell.cellType == (int)CellTypes.Seed
+                            || cell.cellType == (int)CellTypes.TCell)
                         {
                             hitIneffectiveSounds.PlayRandom();
                         }
-                        else if (cell.cellType == 2048)
+                        else if (cell.cellType == (int)CellTypes.Inert)
                         {
                             hitIneffectiveSounds.PlayRandom();
                         }
@@ -392,13 +392,13 @@ using Microsoft.Xna.Framework.Input;
                         Vector3 bulletPosition2 = message.position;
                         GDCell cell = gameReactor.model.CellAt(bulletPosition2);
                         bool psap = false;
-                        if (cell.cellType == 1024)
+                        if (cell.cellType == (int)CellTypes.Circuit)
                         {
                             psap = true;
                             GDUtils.GetAllNeighborsFast(ref cell, ref gameReactor.model.BrushData.fastCells, ref neighborsAll);
                             for (int i = 0; i < 26; i++)
                             {
-                                if (neighborsAll[i].cellType == 1024
+                                if (neighborsAll[i].cellType == (int)CellTypes.Circuit
                                     && neighborsAll[i].cellState == 256)
                                 {
                                     psap = false;
@@ -411,7 +411,7 @@ using Microsoft.Xna.Framework.Input;
                             SpawnBurn(new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z));
                             purpleHitSounds.PlayRandom3D(bulletPosition2, Vector3.Zero);
                         }
-                        else if (cell.cellType == 32)
+                        else if (cell.cellType == (int)CellTypes.JumpingCancer)
                         {
                             corrosionBrush.Position = new Vector3(cell.voxel.X, cell.voxel.Y, cell.voxel.Z);
                             gameReactor.model.CompositeBrushBufferedMaskedClipped(corrosionBrush, GDRenderOperation.Copy, 0, formExclusionMask, false,
@@ -528,7 +528,7 @@ using Microsoft.Xna.Framework.Input;
         }
         public void FillCthulu(GDCell cell)
         {
-            if (cell.cellType != 1024)
+            if (cell.cellType != (int)CellTypes.Circuit)
                 gameReactor.model.WriteCell(new GDVector3Int(cell.voxel.X, cell.voxel.Y, cell.voxel.Z), 32, 1111123, 100, unchecked((int)0xff5f5fbd));
         }
 		public void LoadLevel10()

@@ -14,7 +14,7 @@ public partial class Cell : GDGame
     public void MeltCircuitArea(GDCell cell)
     {
         // Only cells of type 1024 in state 8 take melt. Any other cell is left untouched.
-        if (cell.cellType == 1024
+        if (cell.cellType == (int)CellTypes.Circuit
             && cell.cellState == 8)
         {
             int meltMagnitude = 40;
@@ -53,7 +53,7 @@ public partial class Cell : GDGame
     public void SparkCircuitArea(GDCell cell)
     {
         bool sparked = false;
-        if (cell.cellType == 1024)
+        if (cell.cellType == (int)CellTypes.Circuit)
         {
             // Only states 64 and 256 spark. The cell is rewritten to state 4, so the same cell
             // does not spark again until it returns to one of those states.

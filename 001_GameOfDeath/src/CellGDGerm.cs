@@ -172,7 +172,7 @@ public partial class Cell
 
                 GDCell cell = game.gameReactor.model.CellAt(position);
 
-                if (cell.cellType == (int)CellTypes.Membrane || cell.cellType == 128)
+                if (cell.cellType == (int)CellTypes.Membrane || cell.cellType == (int)CellTypes.Buckyfiber)
                 {
                     materialCollidedWith = cell.cellType;
 
@@ -236,7 +236,7 @@ public partial class Cell
                         }
                     }
                 }
-                else if (cell.cellType == 2048 || cell.cellType == 8)
+                else if (cell.cellType == (int)CellTypes.Inert || cell.cellType == (int)CellTypes.Seed)
                 {
                     Hide();
                 }

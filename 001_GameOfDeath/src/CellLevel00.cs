@@ -135,7 +135,7 @@ public class CellLevel00 : CellLevel {
         .BrushData.fastCells;
 
     int r, y, g;
-    ac.cellType = 32;
+    ac.cellType = (int)CellTypes.JumpingCancer;
     ac.cellTypeChanged = ac.colorChanged = ac.cellStateChanged = ac.cellModifierChanged = true;
     ac.color = JumpingCancer.GetBudColor(300);
     ac.cellState = 2;
@@ -202,7 +202,7 @@ public class CellLevel00 : CellLevel {
                 // The bud write replaces this cell, so skip the inert-tissue setup below.
                 continue;
               }
-              cells[r][y][g].cellType = 8;
+              cells[r][y][g].cellType = (int)CellTypes.Seed;
               cells[r][y][g].cellState = unchecked((int)0xFF000000);
               cells[r][y][g].cellModifier = unchecked((int)0xFFFF0000);
               // Random2()/25 + 0.5, rounded, gives a shade of 1 to 4 for draws in range; any other
@@ -216,7 +216,7 @@ public class CellLevel00 : CellLevel {
               }
             }
             else {
-              cells[r][y][g].cellType = 8;
+              cells[r][y][g].cellType = (int)CellTypes.Seed;
               cells[r][y][g].cellState = unchecked((int)0xFF111111);
               cells[r][y][g].cellModifier = unchecked((int)0xFF000000);
               cells[r][y][g].voxel.color = unchecked((int)0xFF111111);
@@ -284,7 +284,7 @@ public class CellLevel00 : CellLevel {
     // The texture is indexed by voxel Y and X, so the plane must fit within the texture's height
     // and width or this throws.
     int color = (int)membranePixels[cell.voxel.Y, cell.voxel.X].PackedValue;
-    cell.cellType = 16;
+    cell.cellType = (int)CellTypes.Membrane;
     cell.cellState = 0;
     cell.cellModifier = color;
     cell.voxel.color = color;
@@ -292,7 +292,7 @@ public class CellLevel00 : CellLevel {
   public virtual void FillMembraneSide(GDCell cell) {
     // Side planes sample by Y and Z instead, so the texture must cover the board depth as well.
     int color = (int)membranePixels[cell.voxel.Y, cell.voxel.Z].PackedValue;
-    cell.cellType = 16;
+    cell.cellType = (int)CellTypes.Membrane;
     cell.cellState = 0;
     cell.cellModifier = color;
     cell.voxel.color = color;
@@ -445,11 +445,11 @@ public static class TCell {
           GDCell neighbor = neighbors[i];
           // Streaker neighbours (type 128) both set the found flag and receive antibodies;
           // membrane neighbours only receive antibodies.
-          if (neighbor.cellType == 128) {
+          if (neighbor.cellType == (int)CellTypes.Buckyfiber) {
             membraneFound = true;
             EmitAntibody(neighbor, registers);
           }
-          else if (neighbor.cellType == 16) {
+          else if (neighbor.cellType == (int)CellTypes.Membrane) {
             EmitAntibody(neighbor, registers);
           }
         }
@@ -484,12 +484,12 @@ public static class TCell {
   /// <param name="registers">Change registers.</param>
   public static unsafe void EmitAntibody(GDCell cell, RuleRegisters* registers) {
     // Cells of any other type still reach CommitChange with whatever changes are already queued.
-    if (cell.cellType == 16) {
+    if (cell.cellType == (int)CellTypes.Membrane) {
       SetChangeType(16, (*registers).changes);
       SetChangeState(9998765, (*registers).changes);
       SetChangeColor(0x44FED0D0, (*registers).changes);
     }
-    else if (cell.cellType == 128) {
+    else if (cell.cellType == (int)CellTypes.Buckyfiber) {
       SetChangeType(128, (*registers).changes);
       SetChangeState(4, (*registers).changes);
       SetChangeColor(unchecked((int)0x995555FF), (*registers).changes);
@@ -540,10 +540,10 @@ public class Membrane {
         direction = (int)Math.Floor((float)(GDUtils.Random() / directionRangeFactor));
         if (direction == 6) { direction = 5; }
         nbrCell = neighbors[direction];
-        if (nbrCell.cellType == 16 && nbrCell.cellState == 0) {
+        if (nbrCell.cellType == (int)CellTypes.Membrane && nbrCell.cellState == 0) {
           MoveAntibodyToMembrane(nbrCell, cell, (*registers).changes);
         }
-        else if (nbrCell.cellType == 128 && nbrCell.cellState == 2) {
+        else if (nbrCell.cellType == (int)CellTypes.Buckyfiber && nbrCell.cellState == 2) {
           MoveAntibodyToBuckyfiber(nbrCell, cell, (*registers).changes);
         }
         break;
@@ -552,7 +552,7 @@ public class Membrane {
       case 3:
           for (direction = 0; direction < 6; direction++) {
             nbrCell = neighbors[direction];
-            if (nbrCell.cellType == 16) {
+            if (nbrCell.cellType == (int)CellTypes.Membrane) {
               if (nbrCell.cellState == 9998765 ||
                   nbrCell.cellState == 4)
               {
@@ -570,7 +570,7 @@ public class Membrane {
         if (r < 5) {
           for (direction = 0; direction < 6; direction++) {
             nbrCell = neighbors[direction];
-            if (nbrCell.cellType == 16 &&
+            if (nbrCell.cellType == (int)CellTypes.Membrane &&
                 nbrCell.cellState == 0) {
               SetChangeType(16, (*registers).changes);
               SetChangeState(9998765, (*registers).changes);
@@ -591,12 +591,12 @@ public class Membrane {
   /// <param name="cell">Cell to process.</param>
   /// <param name="registers">Change registers.</param>
   public static unsafe void EmitAntibody(GDCell cell, RuleRegisters* registers) {
-    if (cell.cellType == 16) {
+    if (cell.cellType == (int)CellTypes.Membrane) {
       SetChangeType(16, (*registers).changes);
       SetChangeState(9998765, (*registers).changes);
       SetChangeColor(0x44FED0D0, (*registers).changes);
     }
-    else if (cell.cellType == 128) {
+    else if (cell.cellType == (int)CellTypes.Buckyfiber) {
       SetChangeType(128, (*registers).changes);
       SetChangeState(4, (*registers).changes);
       SetChangeColor(unchecked((int)0x995555FF), (*registers).changes);

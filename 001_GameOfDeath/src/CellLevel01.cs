@@ -407,7 +407,7 @@ public class CellLevel01 : CellLevel
 		// fall inside membranePixels.
 		Color color = membranePixels[cell.voxel.Y + cell.voxel.Z / 3, cell.voxel.X];
 		color.A = 34;
-		cell.cellType = 16;
+		cell.cellType = (int)CellTypes.Membrane;
 		cell.cellState = 0;
 		cell.cellModifier = (int)color.PackedValue;
 		cell.voxel.color = (int)color.PackedValue;
@@ -469,7 +469,7 @@ public class CellLevel01 : CellLevel
 			// membranePixels, or the lookup throws.
 			Color color = membranePixels[(center.X + 60) / 2 + dx - deltaY / 2, (center.Z + 60) / 2 + dz - deltaY / 2];
 			color.A = 17;
-			cell.cellType = 16;
+			cell.cellType = (int)CellTypes.Membrane;
 			cell.cellState = 0;
 			cell.cellModifier = (int)color.PackedValue;
 			cell.voxel.color = (int)color.PackedValue;
@@ -498,14 +498,14 @@ public class CellLevel01 : CellLevel
 		int random = GDUtils.Random();
 		if (random < chanceOfGlow)
 		{
-			cell.cellType = 8;
+			cell.cellType = (int)CellTypes.Seed;
 			cell.cellState = (int)CellColors.JumpingStart;
 			cell.cellModifier = unchecked((int)0xFFFF00FF);
 			cell.voxel.color = (int)CellColors.JumpingStart;
 		}
 		else
 		{
-			cell.cellType = 8;
+			cell.cellType = (int)CellTypes.Seed;
 			cell.cellState = (int)CellColors.DudSeedStart;
 			cell.cellModifier = unchecked((int)0xFF000000);
 			cell.voxel.color = (int)CellColors.DudSeedStart;

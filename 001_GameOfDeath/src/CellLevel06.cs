@@ -221,7 +221,7 @@ public class CellLevel06 : CellLevel {
 
 		GDCell[][][] cells = ((GDBrushModel)game.gameReactor.model).BrushData.fastCells;
 
-		ac.cellType = 32;
+		ac.cellType = (int)CellTypes.JumpingCancer;
 		ac.cellTypeChanged = true;
 		ac.colorChanged = true;
 		ac.color = JumpingCancer.GetBudColor(300);

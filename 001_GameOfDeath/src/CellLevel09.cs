@@ -288,7 +288,7 @@ public class CellLevel09 : CellLevel
 
 	public override void FillMembrane(GDCell cell)
 	{
-		cell.cellType = 16;
+		cell.cellType = (int)CellTypes.Membrane;
 		cell.cellState = 0;
 		cell.cellModifier = 0x40404040;
 		cell.voxel.color = 0x40404040;
@@ -423,7 +423,7 @@ public class CellLevel09 : CellLevel
 			int y = GDUtils.Random(rangeY);
 			int z = GDUtils.Random(rangeZ);
 			GDCell cell = cells[x + startX][y + startY][z + startZ];
-			if (cell.cellType == 1024)
+			if (cell.cellType == (int)CellTypes.Circuit)
 			{
 				cell.cellState = 4;
 				cell.cellModifier = 35;

@@ -877,7 +877,7 @@ public class CellLevel10 : CellLevel
                 {
                     GDCell cell = matrix[x][y][z];
 
-                    if (cell.cellType == 1024)
+                    if (cell.cellType == (int)CellTypes.Circuit)
                     {
                         cell.cellState = 4;
                         cell.cellModifier = 35;

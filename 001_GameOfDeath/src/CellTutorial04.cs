@@ -42,7 +42,7 @@ public class CellTutorial04 : CellLevel
         cancerSpeedInMembrane = 3;
         // Every field of the bud change is marked changed, so applying it sets type 32, Budding
         // state, modifier 300 and the matching bud colour in one step.
-        budChanges.cellType = 32;
+        budChanges.cellType = (int)CellTypes.JumpingCancer;
         budChanges.cellTypeChanged = true;
         budChanges.colorChanged = true;
         budChanges.color = JumpingCancer.GetBudColor(300);
@@ -270,7 +270,7 @@ public class CellTutorial04 : CellLevel
                         {
                             // Type 64 marks the fibre clusters: one large ellipsoid and two
                             // smaller spikes.
-                            fastCells[x][y][z].cellType = 64;
+                            fastCells[x][y][z].cellType = (int)CellTypes.TCell;
                             fastCells[x][y][z].cellState = 0;
                             fastCells[x][y][z].voxel.color = (int)CellColors.TCellCold;
                         }
@@ -326,7 +326,7 @@ public class CellTutorial04 : CellLevel
         // The alpha is forced to 17 before packing, so the modifier and the voxel colour hold the
         // same packed value.
         colorV4.A = (byte)(17);
-        cell.cellType = 16;
+        cell.cellType = (int)CellTypes.Membrane;
         cell.cellState = (int)MembraneStates.Normal;
         cell.cellModifier = (int)colorV4.PackedValue;
         cell.voxel.color = (int)colorV4.PackedValue;
@@ -356,14 +356,14 @@ public class CellTutorial04 : CellLevel
         int random = GDUtils.Random();
         if (random < denom)
         {
-            cell.cellType = 8;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = (int)CellColors.GreenSeedStart;
             cell.cellModifier = (int)CellColors.GreenSeedEnd;
             cell.voxel.color = (int)CellColors.GreenSeedStart;
         }
         else
         {
-            cell.cellType = 8;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = (int)CellColors.DudSeedStart;
             cell.cellModifier = (int)CellColors.DudSeedEnd;
             cell.voxel.color = (int)CellColors.DudSeedStart;
@@ -401,14 +401,14 @@ public class CellTutorial04 : CellLevel
         int random = GDUtils.Random();
         if (random < denom)
         {
-            cell.cellType = 8;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = passColor;
             cell.cellModifier = (int)CellColors.JumpingEnd;
             cell.voxel.color = passColor;
         }
         else
         {
-            cell.cellType = 8;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = (int)CellColors.DudSeedStart;
             cell.cellModifier = (int)CellColors.DudSeedEnd;
             cell.voxel.color = (int)CellColors.DudSeedStart;
@@ -438,14 +438,14 @@ public class CellTutorial04 : CellLevel
         int random = GDUtils.Random();
         if (random < denom)
         {
-            cell.cellType = 8;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = (int)CellColors.GreenSeedStart;
             cell.cellModifier = (int)CellColors.GreenSeedEnd;
             cell.voxel.color = (int)CellColors.GreenSeedStart;
         }
         else
         {
-            cell.cellType = 8;
+            cell.cellType = (int)CellTypes.Seed;
             cell.cellState = (int)CellColors.DudSeedStart;
             cell.cellModifier = (int)CellColors.DudSeedEnd;
             cell.voxel.color = (int)CellColors.DudSeedStart;
@@ -454,7 +454,7 @@ public class CellTutorial04 : CellLevel
 
     public void FillBud(GDCell cell)
     {
-        cell.cellType = 8;
+        cell.cellType = (int)CellTypes.Seed;
         cell.cellModifier = (int)CellColors.JumpingEnd;
         int random = GDUtils.Random();
         // The roll splits as follows: under 10 is quick, 10 to 39 is normal, 40 to 69 is slow, and

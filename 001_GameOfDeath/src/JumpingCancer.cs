@@ -49,7 +49,7 @@ public partial class JumpingCancer
     /// </summary>
     public JumpingCancer()
     {
-        this.budChanges.cellType = 32;
+        this.budChanges.cellType = (int)CellTypes.JumpingCancer;
         this.budChanges.cellTypeChanged = true;
         this.budChanges.colorChanged = true;
         this.budChanges.color = GetBudColor(300);
@@ -372,7 +372,7 @@ public partial class JumpingCancer
     {
         // Formation never overwrites type 32 or 1024, and each neighbor has its own formSpeed2
         // roll.
-        if (cell.cellType != 32 && cell.cellType != 1024 && GDUtils.Random() < formSpeed2)
+        if (cell.cellType != (int)CellTypes.JumpingCancer && cell.cellType != (int)CellTypes.Circuit && GDUtils.Random() < formSpeed2)
         {
             SetChangeType(32, changes);
             SetChangeState(1111123, changes);

@@ -471,7 +471,7 @@ namespace CellGame
             // separate seeds from phase-5 filler.
             if (drawSeedChance1 < drawSeedChance)
             {
-                cell.cellType = 8;
+                cell.cellType = (int)CellTypes.Seed;
                 cell.cellState = (int)CellColors.JumpingStart;
                 // This modifier is one of the two that InitializeHUD counts for the seed total.
                 cell.cellModifier = -65281;
@@ -479,7 +479,7 @@ namespace CellGame
             }
             else
             {
-                cell.cellType = 8;
+                cell.cellType = (int)CellTypes.Seed;
                 cell.cellState = (int)CellColors.DudSeedStart;
                 cell.cellModifier = (int)Color.Black.PackedValue;
                 cell.voxel.color = (int)CellColors.DudSeedStart;		              

@@ -99,27 +99,27 @@ namespace GameOfDeath
 							{
 								case 0:
 									cells[i][j][k].voxel.color = -14286840;
-									cells[i][j][k].cellType = 1;
+									cells[i][j][k].cellType = (int)CellTypes.Tumor;
 									cells[i][j][k].cellState = 1;
 									break;
 								case 1:
 									cells[i][j][k].voxel.color = -13631478;
-									cells[i][j][k].cellType = 1;
+									cells[i][j][k].cellType = (int)CellTypes.Tumor;
 									cells[i][j][k].cellState = 1;
 									break;
 								case 2:
 									cells[i][j][k].voxel.color = -12976115;
-									cells[i][j][k].cellType = 1;
+									cells[i][j][k].cellType = (int)CellTypes.Tumor;
 									cells[i][j][k].cellState = 1;
 									break;
 								case 3:
 									cells[i][j][k].voxel.color = -12451826;
-									cells[i][j][k].cellType = 1;
+									cells[i][j][k].cellType = (int)CellTypes.Tumor;
 									cells[i][j][k].cellState = 1;
 									break;
 								case 4:
 									cells[i][j][k].voxel.color = -11862000;
-									cells[i][j][k].cellType = 1;
+									cells[i][j][k].cellType = (int)CellTypes.Tumor;
 									cells[i][j][k].cellState = 1;
 									break;
 							}
