@@ -146,7 +146,7 @@ using Microsoft.Xna.Framework.Input;
                     if (buckyFragPool.ActiveCount >= 37 && GDUtils.Random() >= 40
                         || buckyFragPool.ActiveCount >= 200)
                         break;
-                    Vector3 burstPoint = (Vector3)((object[])message.args)[0];
+                    Vector3 burstPoint = (Vector3)message.args[0];
                     for (int i = 0; i < fragVelocities.Length; i++)
                     {
                         Vector3 velocity = fragVelocities[i] * 35f;
@@ -164,7 +164,7 @@ using Microsoft.Xna.Framework.Input;
                     audioManager.Play("FX_stereo_explosion1", saveGameData.Settings.BuckyBoomVolume, GDUtils.Random() / 250f - .2f);
                     break;
                 case "CancerJumped":
-                    Vector3 jumpPoint = (Vector3)((object[])message.args)[0];
+                    Vector3 jumpPoint = (Vector3)message.args[0];
                     if (gameReactor.reactor.InBounds(jumpPoint))
                     {
                         GDCell sproutCell = gameReactor.model.CellAt(new GDVector3Int(jumpPoint));
@@ -181,14 +181,14 @@ using Microsoft.Xna.Framework.Input;
                     }
                     break;
                 case "CancerBifurcated":
-                    Vector3 bifurcationPoint = (Vector3)((object[])message.args)[0];
+                    Vector3 bifurcationPoint = (Vector3)message.args[0];
                     if (gameReactor.reactor.InBounds(bifurcationPoint))
                     {
                         GDCell sproutCell = gameReactor.model.CellAt(new GDVector3Int(bifurcationPoint));
                         Vector3 sproutAxis = GDUtils.GetSproutVector(ref sproutCell, ref gameReactor.model.BrushData.fastCells, ref neighborsOrtho);
                         int modifier = 0;
-                        if (((string)message.name) == "CancerBifurcated" && ((object[])message.args).Count() > 2)
-                            modifier = int.Parse(((object[])message.args)[2].ToString());
+                        if (message.name == "CancerBifurcated" && message.args.Count() > 2)
+                            modifier = int.Parse(message.args[2].ToString());
 						sproutAxis.Normalize();
 						sproutAxis = new Vector3(sproutAxis.X + GDUtils.Random() / 400f * GDUtils.RandomSign(), 
 							sproutAxis.Y + GDUtils.Random2() / 400f * GDUtils.RandomSign2(),
@@ -196,7 +196,7 @@ using Microsoft.Xna.Framework.Input;
                         if (sproutAxis.X == 0f && sproutAxis.Y == 0f && sproutAxis.Z == 0f)
                             sproutAxis.X = .5f;
 						sproutAxis *= 20f;
-                        if (((string)message.name) == "CancerBifurcated")
+                        if (message.name == "CancerBifurcated")
                             SpawnSprout(bifurcationPoint, sproutAxis, modifier, false);
                         else
                             SpawnSprout(bifurcationPoint, sproutAxis, modifier, true);
@@ -365,7 +365,7 @@ using Microsoft.Xna.Framework.Input;
                         break;
                     }
                 case "GermHatched":
-                    Vector3 seedPosition = (Vector3)((object[])message.args)[0];
+                    Vector3 seedPosition = (Vector3)message.args[0];
                     SpawnGermRandom(seedPosition);
                     break;
                 case "FragCollided":
@@ -431,7 +431,7 @@ using Microsoft.Xna.Framework.Input;
                     QueueMessage(message);
                     break;
                 case "JumpSproutDone":
-                    jumpSproutPool.Return((GDSprout)((object[])message.args)[0]);
+                    jumpSproutPool.Return((GDSprout)message.args[0]);
                     break;
                 case "GermDone":
                     germPool.Return((GDGerm)message.callData);
