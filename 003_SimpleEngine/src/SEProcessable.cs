@@ -6,12 +6,6 @@ namespace SimpleEngine
 {
 	public class SEProcessable : IProcessable, INameable, IMessageReceiver
 	{
-		/// <summary>
-		/// Shared by every instance. Dispatch copies listeners into a local array instead, so a
-		/// listener may change the list during dispatch and nested sends do not interfere.
-		/// </summary>
-		static protected IMessageReceiver[] listenersBuffer = new IMessageReceiver[2005];
-		
 		protected string name = "";
 		protected int type;
 		protected bool terminated;
