@@ -26,15 +26,15 @@ using Microsoft.Xna.Framework.Input;
                         GDCell seedCell = (GDCell)message.callData;
                         switch (seedCell.cellState)
                         {
-                            case -16777216:
-                            case -15663104:
-                            case -14548992:
-                            case -13434880:
+                            case (int)CellColors.GreenSeedStart:
+                            case (int)CellColors.GreenSeedStart2:
+                            case (int)CellColors.GreenSeedStart3:
+                            case (int)CellColors.GreenSeedStart4:
                                 EnemySeedCount--;
                                 Vector3 zeroPosition = new Vector3(seedCell.voxel.X, seedCell.voxel.Y, seedCell.voxel.Z);
                                 SpawnGermRandom(zeroPosition);
                                 break;
-                            case 1727987712:
+                            case (int)CellColors.DaisySeedStart:
                                 GDVector3Int virusPoint = new GDVector3Int(seedCell.voxel.X, seedCell.voxel.Y, seedCell.voxel.Z);
                                 if (SimpleEngine.SECore.stopwatch.ElapsedMilliseconds > lastDaisyCutter + 600)
                                 {
@@ -54,10 +54,10 @@ using Microsoft.Xna.Framework.Input;
                                 iCellChange.color = -1426063361;
                                 gameReactor.model.WriteCell(&iCellChange);
                                 break;
-                            case -16711680:
-                            case -14548958:
-                            case -12320700:
-                            case -1179410:
+                            case (int)CellColors.JumpingStartVerySlowly:
+                            case (int)CellColors.JumpingStartSlowly:
+                            case (int)CellColors.JumpingStart:
+                            case (int)CellColors.JumpingStartQuickly:
                                 EnemySeedCount--;
                                 Vector3 neoplasmPoint = new Vector3(seedCell.voxel.X, seedCell.voxel.Y, seedCell.voxel.Z);
                                 if (gameReactor.reactor.InBounds(neoplasmPoint))
@@ -74,7 +74,7 @@ using Microsoft.Xna.Framework.Input;
                                     SpawnSprout(neoplasmPoint, sproutAxis, modifier, false);
                                 }
                                 break;
-                            case -10066330:
+                            case (int)CellColors.BuckyfiberSeedStart:
                                 GDVector3Int resinPoint = new GDVector3Int(seedCell.voxel.X, seedCell.voxel.Y, seedCell.voxel.Z);
                                 if (buckyBurstLastTime < SimpleEngine.SECore.stopwatch.ElapsedMilliseconds - buckyBurstCooldown)
                                 {
@@ -95,7 +95,7 @@ using Microsoft.Xna.Framework.Input;
                                 cfcell.color = unchecked((int)0xffffffff);
                                 gameReactor.model.WriteCell(&cfcell);
                                 break;
-                            case -1862270977:
+                            case (int)CellColors.CircuitSeedStart:
                                 GDVector3Int buckyPoint = new GDVector3Int(seedCell.voxel.X, seedCell.voxel.Y, seedCell.voxel.Z);
                                 GDCellChangeList bcell;
                                 bcell.x = buckyPoint.X;
@@ -111,11 +111,11 @@ using Microsoft.Xna.Framework.Input;
                                 bcell.color = 150929544;
                                 gameReactor.model.WriteCell(&bcell);
                                 break;
-                            case 561477546:
+                            case (int)CellColors.CthuluSeedStart:
                                 GDVector3Int daisyPoint = new GDVector3Int(seedCell.voxel.X, seedCell.voxel.Y, seedCell.voxel.Z);
                                 GDUtils.DrawSpackle(FillCthulu, daisyPoint, 4, 4, 4, 10);
                                 break;
-                            case -15658735:
+                            case (int)CellColors.DudSeedStart:
                                 EnemySeedCount--;
                                 break;
                         }
