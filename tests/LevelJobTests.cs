@@ -143,27 +143,45 @@ namespace CellTests
             Assert.True(acid > 0, "no cell turned to acid");
         }
 
-        /// <summary>Lev11 won while a glitch is under way: the glitch's return starts no further glitch.</summary>
-        [Fact]
-        public void Lev11sGlitchesEndWithTheLevel()
+        /// <summary>
+        /// Lev10 and Lev11 won while a glitch (and Lev10's jig spawn) is under way: their returns
+        /// queue neither loop again.
+        /// </summary>
+        [Theory]
+        [InlineData("Lev10", "32=0,8=0,1024=0")]
+        [InlineData("Lev11", "32=0,8=0")]
+        public void GlitchesAndJigsEndWithTheLevel(string name, string counts)
         {
-            CellLevel11 lev11 = null;
+            CellLevel level = null;
             int frames = 0;
-            Start("Lev11")
+            Start(name)
                 .Do(() =>
                 {
-                    lev11 = (CellLevel11)game.Level;
+                    level = (CellLevel)game.Level;
                     Play();
-                    game.Stats.TypeCounts[(int)CellTypes.JumpingCancer] = 0;
-                    game.Stats.TypeCounts[(int)CellTypes.Seed] = 0;
+                    foreach (string count in counts.Split(','))
+                        game.Stats.TypeCounts[int.Parse(count.Split('=')[0])] = 0;
                     SEMessage stats = default(SEMessage);
                     stats.name = "NewStats";
-                    lev11.MessageReceived(stats);
-                    SECore.SendMessageDelayed("FinishGlitch", lev11);
+                    level.MessageReceived(stats);
+                    SECore.SendMessageDelayed("FinishGlitch", level);
+                    SECore.SendMessageDelayed("FinishSpawningAJig", level);
                 })
                 .Then(() => ++frames > 5)
                 .Play();
-            Assert.DoesNotContain(lev11.gameScriptGlitch, game.processHost.Processables);
+            CellLevel10 lev10 = level as CellLevel10;
+            Assert.DoesNotContain(lev10 != null ? lev10.gameScriptGlitch : ((CellLevel11)level).gameScriptGlitch, game.processHost.Processables);
+            if (lev10 != null)
+                Assert.DoesNotContain(lev10.gameScriptSpawn, game.processHost.Processables);
+        }
+
+        /// <summary>A melting circuit's boom plays at the boom volume setting, whichever variant is drawn.</summary>
+        [Fact]
+        public void CircuitMeltBoomsAllTakeTheBoomVolume()
+        {
+            float[] volumes = Enumerable.Range(1, 5).Select(i => game.audioManager.Sounds["FX_electricboom_0" + i].Volume).ToArray();
+            Assert.All(volumes, v => Assert.Equal(volumes[0], v));
+            Assert.NotEqual(1f, volumes[0]);
         }
 
         [Fact]

@@ -23,6 +23,7 @@ public class CellLevel10 : CellLevel
     public SEProcess gameScriptGlitch;
     SEPauser glitchPauser;
     public int glitchSpawnDelay = 17500;
+    bool loopsEnded;
 
     public SEProcess CS08;
     public SEProcess delayedInfo;    
@@ -594,6 +595,7 @@ public class CellLevel10 : CellLevel
         gameScriptSpawn.Add(new SEMessageSender(this, "SpawnAJig"));
 
         numJigsDrawn = 0;
+        loopsEnded = false;
 
         glitchPauser = new SEPauser(1000);
         gameScriptGlitch = new SEProcess();
@@ -764,7 +766,8 @@ public class CellLevel10 : CellLevel
 
     public override void End()
     {
-        // Only scripts still queued are removed. The spawn and glitch loops are not removed here.
+        // Only scripts still queued are removed. The spawn and glitch loops are stopped too, so a
+        // return still in flight queues neither again.
         if (game.processHost.Processables.Contains(introScript))
         {
             game.processHost.Remove(introScript);
@@ -776,6 +779,15 @@ public class CellLevel10 : CellLevel
         if (game.processHost.Processables.Contains(gameScriptRadiate))
         {
             game.processHost.Remove(gameScriptRadiate);
+        }
+        loopsEnded = true;
+        if (game.processHost.Processables.Contains(gameScriptSpawn))
+        {
+            game.processHost.Remove(gameScriptSpawn);
+        }
+        if (game.processHost.Processables.Contains(gameScriptGlitch))
+        {
+            game.processHost.Remove(gameScriptGlitch);
         }
 
         game.audioManager.UnloadSound("Voice/Level10/10_info1");
@@ -833,7 +845,8 @@ public class CellLevel10 : CellLevel
                     // script is re-queued. When the count is reached it is not returned.
                     SECore.messagePool.Return((SEMessageSender)message.callData);
                     spawnPauser.duration = 2000 + GDUtils.Random(jigSpawnDelay);
-                    game.processHost.Add(gameScriptSpawn);
+                    if (!loopsEnded)
+                        game.processHost.Add(gameScriptSpawn);
                 }
                 break;
 
@@ -847,7 +860,8 @@ public class CellLevel10 : CellLevel
                 // The glitch loop has no count limit. Each cycle waits Random(glitchSpawnDelay)
                 // ms, so with the 17500 default a wait can be near zero.
                 glitchPauser.duration = GDUtils.Random(glitchSpawnDelay);
-                game.processHost.Add(gameScriptGlitch);
+                if (!loopsEnded)
+                    game.processHost.Add(gameScriptGlitch);
                 break;
         }
     }
