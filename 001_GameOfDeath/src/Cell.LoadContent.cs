@@ -186,12 +186,15 @@ public partial class Cell : GDGame
         audioManager.Sounds["FX_electricboom_02"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("FX_electricboom_03");
         audioManager.Sounds["FX_electricboom_03"].NumInstances = 1;
+        audioManager.AdjustVolumes("FX_electricboom_03", saveGameData.Settings.ElectricBoomVolume);
         audioManager.Sounds["FX_electricboom_03"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("FX_electricboom_04");
         audioManager.Sounds["FX_electricboom_04"].NumInstances = 1;
+        audioManager.AdjustVolumes("FX_electricboom_04", saveGameData.Settings.ElectricBoomVolume);
         audioManager.Sounds["FX_electricboom_04"].DuckType = SEDuckType.ShouldCauseDuck;
         audioManager.LoadSound("FX_electricboom_05");
         audioManager.Sounds["FX_electricboom_05"].NumInstances = 1;
+        audioManager.AdjustVolumes("FX_electricboom_05", saveGameData.Settings.ElectricBoomVolume);
         audioManager.Sounds["FX_electricboom_05"].DuckType = SEDuckType.ShouldCauseDuck;
 
         audioManager.LoadSound("FX_ElectricBurnLoop");
