@@ -40,6 +40,13 @@ namespace CellTests
             Assert.Equal(1, GDUtils.CountOrthoNeighbors(ref cell, ref c, 1));
             Assert.Equal(2, GDUtils.CountOrthoNeighborsMask(ref cell, ref c, 1));
             Assert.Equal(3, GDUtils.CountOrthoNeighborsMask(ref cell, ref c, 3));
+
+            // A sprout grows towards the one empty side: +x, for the line's last cell once it is
+            // walled in.
+            c[5][3][4].cellType = c[5][5][4].cellType = c[5][4][3].cellType = c[5][4][5].cellType = 1;
+            GDCell[] neighbours = new GDCell[6];
+            cell = c[5][4][4];
+            Assert.Equal(Vector3.UnitX, GDUtils.GetSproutVector(ref cell, ref c, ref neighbours));
         }
 
         [Fact]
@@ -52,6 +59,17 @@ namespace CellTests
             Assert.Equal(0x00d00000, GDUtils.SubtractColorFromPixel(&a));
             a.factor = 0x90;
             Assert.Equal(0x00f01020, GDUtils.SubtractAlphaFromPixel(&a));
+            // Light on an opaque target keeps it opaque.
+            a.colorTarget = unchecked((int)0xff000000);
+            a.factor = 0xff;
+            Assert.Equal(0xffu, (uint)GDUtils.AddLightToPixel(&a) >> 24);
+
+            // An instance's averaged colour keeps the top byte its Color set.
+            SEInstanceColoredLite instance = new SEInstanceColoredLite();
+            instance.Color = 0x40112233;
+            SEColorBytes light = new SEColorBytes { A = 0xff, R = 0x10, G = 0x10, B = 0x10 };
+            instance.ApplyAverage(&light, 0xff);
+            Assert.Equal(0x40101010, instance.Color);
         }
 
         [Fact]

@@ -769,19 +769,19 @@ namespace GameOfDeath
                 {
                     vect.X = -1;
                 }
-                else if (retList[1].cellType == 0)
+                else if (retList[3].cellType == 0)
                 {
                     vect.X = 1;
                 }
-                if (retList[2].cellType == 0)
+                if (retList[1].cellType == 0)
                 {
                     vect.Y = -1;
                 }
-                else if (retList[3].cellType == 0)
+                else if (retList[4].cellType == 0)
                 {
                     vect.Y = 1;
                 }
-                if (retList[4].cellType == 0)
+                if (retList[2].cellType == 0)
                 {
                     vect.Z = -1;
                 }
@@ -792,7 +792,7 @@ namespace GameOfDeath
             }
             else
             {
-                if (retList[1].cellType == 0)
+                if (retList[3].cellType == 0)
                 {
                     vect.X = 1;
                 }
@@ -800,11 +800,11 @@ namespace GameOfDeath
                 {
                     vect.X = -1;
                 }
-                if (retList[3].cellType == 0)
+                if (retList[4].cellType == 0)
                 {
                     vect.Y = 1;
                 }
-                else if (retList[2].cellType == 0)
+                else if (retList[1].cellType == 0)
                 {
                     vect.Y = -1;
                 }
@@ -812,7 +812,7 @@ namespace GameOfDeath
                 {
                     vect.Z = 1;
                 }
-                else if (retList[4].cellType == 0)
+                else if (retList[2].cellType == 0)
                 {
                     vect.Z = -1;
                 }
@@ -842,8 +842,9 @@ namespace GameOfDeath
             uint sB = ((uint)args->colorSource & 0x000000ff);
             
             uint factor = sA * (uint)args->factor;
-            // The new alpha is the target alpha plus the weight / 256, placed in the top byte.
-            sA = ((tA << 8) + factor) >> 8 << 24;
+            // The new alpha is the target alpha plus the weight / 256, capped at 255 and placed in
+            // the top byte.
+            sA = Math.Min(((tA << 8) + factor) >> 8, 255) << 24;
             uint antiFactor = (0x00ffff) - factor;
             
             sR = (sR * factor + tR * antiFactor) & 0x00ff0000;

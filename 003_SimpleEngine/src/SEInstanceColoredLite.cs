@@ -6,7 +6,8 @@ namespace SimpleEngine
 {
     /// <summary>
     /// Packs one instance into a single Vector4. X holds the position, Y the RGB color, Z the
-    /// emissive or light RGB, and W the top color byte, alpha and average weight.
+    /// emissive or light RGB, and W the top color byte (bits 0 to 7), the average weight (bits 8
+    /// to 15) and alpha (bits 16 to 23).
     /// </summary>
     public struct SEInstanceColoredLite
     {
@@ -144,14 +145,14 @@ namespace SimpleEngine
         public unsafe void ApplyAverage(SEColorBytes* colorSource, int alpha)
         {
             // reverse engineer average by calculating a previous average of averages
-            uint oldA = ((uint)instanceData.W & 0xFF) << 8;
+            uint oldA = (uint)instanceData.W & 0xFF00;
             uint newA = colorSource->A * (uint)alpha;
             uint finalA = (newA + oldA) >> 8;
             // A zero combined weight clears the weight byte and the color instead of dividing by
             // it.
             if (finalA == 0)
             {
-                instanceData.W = (int)instanceData.W & ~(0xFF);
+                instanceData.W = (int)instanceData.W & ~(0xFF00);
                 instanceData.Y = 0; // Black anyway because no lights
                 return;
             }
@@ -178,7 +179,7 @@ namespace SimpleEngine
             if (finalR > 0xFFFF) { finalR = 0xFFFF; }
             if (finalG > 0xFFFF) { finalG = 0xFFFF; }
             if (finalB > 0xFFFF) { finalB = 0xFFFF; }
-            instanceData.W = ((uint)(instanceData.W) & 0xFFFFFF00) | finalA;
+            instanceData.W = ((uint)(instanceData.W) & 0xFFFF00FF) | (finalA << 8);
             instanceData.Y = (int)(((finalR & 0xFF00) << 8) | (finalG & 0xFF00) | ((finalB & 0xFF00) >> 8));
 
         }
