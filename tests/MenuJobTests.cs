@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameOfDeath;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SimpleEngine;
@@ -132,6 +133,35 @@ namespace CellTests
                 .Then(() => game.screenCurrent == CellScreens.MainMenu)
                 .Play();
             Assert.DoesNotContain(game.Private<SEProcess>("creditsScript"), game.processHost.Processables);
+        }
+
+        /// <summary>
+        /// The credits list's layout: a group (items between " " separators) that would pass the
+        /// bottom starts again at the top, judged by its own height, also after a group that fitted.
+        /// </summary>
+        [Fact]
+        public void CreditsGroupThatDoesNotFitStartsAgainAtTheTop()
+        {
+            SEWidgetText[] items = new SEWidgetText[10];
+            SEWidgetList list = null;
+            game.Do(() =>
+                {
+                    list = new SEWidgetList(game.spriteBatch);
+                    string[] texts = { "A", " ", "B", " ", "C1", "C2", "C3", "C4", " ", "D" };
+                    for (int i = 0; i < items.Length; i++)
+                    {
+                        items[i] = new SEWidgetText(game.spriteBatch, game.uiFontSmall);
+                        items[i].Text = texts[i];
+                        items[i].Center = new Vector2(0, 0);
+                        list.Add(items[i]);
+                    }
+                    int line = items[0].Extent.Height + list.PaddingVertical;
+                    // Room for A and B's group; not for the four C lines after them.
+                    list.Extent = new Rectangle(0, 0, 1280, 10 + 6 * line);
+                    list.CalculateLayout();
+                })
+                .Play();
+            Assert.Equal(10f, items[4].Position.Y);
         }
 
         [Fact]

@@ -110,9 +110,9 @@ namespace SimpleEngine
                     // x.
                     if (text != null && text.Text == " " && lineIndex < lineHeights.Count - 1)
                     {
-                        if (y + lineHeights[lineIndex + 1] > extent.Y + extent.Height)
+                        lineIndex++;
+                        if (y + lineHeights[lineIndex] > extent.Y + extent.Height)
                         {
-                            lineIndex++;
                             y = itemY;
                         }
                     }
