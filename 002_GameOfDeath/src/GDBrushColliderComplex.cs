@@ -70,9 +70,10 @@ namespace GameOfDeath
                             }
                             if (collided)
                             {
-                                // Position is snapped to the contact point even when AutoTerminate
-                                // is off and the brush keeps going.
-                                Position = cur;
+                                // Position is snapped to the contact point only when the brush
+                                // stops there; with AutoTerminate off it keeps going.
+                                if (AutoTerminate)
+                                    Position = cur;
                                 SendMessage(collideMessage, cur);
                                 if (AutoTerminate)
                                 {
@@ -118,7 +119,8 @@ namespace GameOfDeath
                             }
                             if (collided)
                             {
-                                Position = cur;
+                                if (AutoTerminate)
+                                    Position = cur;
                                 SendMessage(collideMessage, cur);
                                 if (AutoTerminate)
                                 {

@@ -88,8 +88,8 @@ namespace GameOfDeath {
 				if(value) {
 					NumInstances = 0;
 				} else {
-					if(NumInstances == 0) NumInstances = 1;
 					dynamic = false;
+					if(NumInstances == 0) NumInstances = 1;
 				}
 			}
 		}
