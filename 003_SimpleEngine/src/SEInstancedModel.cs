@@ -445,14 +445,15 @@ namespace SimpleEngine
         #endregion Method: QueueInstanceForDrawing(Vector4,Vector4)
 
         /// <summary>
-        /// Draws from instanceData, not from the queued arrays, with dataIndexY as the instance
-        /// count; a dataIndexY of 0 draws nothing.
+        /// Draws from instanceData with dataIndexY as the instance count, then the instances queued
+        /// since QueueInitialize; a count of 0 draws nothing.
         /// </summary>
         public void QueueFinish(Matrix view, Matrix projection)
         {
             for (int i = 0; i < modelParts.Count; i++)
             {
                 modelParts[i].Draw(instancingTechnique, instanceData, view, projection, dataIndexY);
+                modelParts[i].Draw(instancingTechnique, queuedInstanceData, view, projection, currentQueueIndex);
 
             }
         }
