@@ -836,9 +836,9 @@ public class CellLevel10 : CellLevel
                 break;
 
             case "FinishSpawningAJig":
-                // Spawning stops after 20 jigs. Below that, the pauser is rearmed for a random
-                // 2000 to 2000+jigSpawnDelay ms and the same spawn script is queued again. The
-                // first wait is 90000 ms.
+                // Spawning stops after 20 jigs or with the level. Below that, the pauser is rearmed
+                // for a random 2000 to 2000+jigSpawnDelay ms and the same spawn script is queued
+                // again. The first wait is 90000 ms.
                 if (numJigsDrawn < 20)
                 {
                     // The sender delivered with this message goes back to the pool before the
@@ -857,8 +857,8 @@ public class CellLevel10 : CellLevel
 
             case "FinishGlitch":
                 SECore.messagePool.Return((SEMessageSender)message.callData);
-                // The glitch loop has no count limit. Each cycle waits Random(glitchSpawnDelay)
-                // ms, so with the 17500 default a wait can be near zero.
+                // The glitch loop has no count limit; it stops with the level. Each cycle waits
+                // Random(glitchSpawnDelay) ms, so with the 17500 default a wait can be near zero.
                 glitchPauser.duration = GDUtils.Random(glitchSpawnDelay);
                 if (!loopsEnded)
                     game.processHost.Add(gameScriptGlitch);
