@@ -50,29 +50,31 @@ namespace CellTests
         /// The level runs some frames of its intro; then the stats report the given counts (type=count,
         /// the rest as counted) and the game must begin what the level decides: the won script
         /// (LoadingLevel), the lost script (GameOver) or Lev09's outro to Lev10 (Transitioning).
+        /// A loop's return (message:script) still on its way then queues its script no more.
         /// </summary>
         [Theory]
         [InlineData("Tut01", "32=0", CellScreens.LoadingLevel)]
         [InlineData("Tut02", "32=0", CellScreens.LoadingLevel)]
         [InlineData("Tut03", "32=0,8=0", CellScreens.LoadingLevel)]
-        [InlineData("Lev02", "16=0", CellScreens.GameOver)]
+        [InlineData("Lev02", "16=0", CellScreens.GameOver, "FinishSpawningAGerm:gameScriptSpawn")]
         [InlineData("Lev01", "32=0,8=0", CellScreens.LoadingLevel)]
-        [InlineData("Tut04", "32=0,8=0", CellScreens.LoadingLevel)]
+        [InlineData("Tut04", "32=0,8=0", CellScreens.LoadingLevel, "FinishSpawningAGerm:gameScriptSpawn")]
         [InlineData("Lev03", "32=0,8=0", CellScreens.LoadingLevel)]
         [InlineData("Lev05", "32=0,8=0", CellScreens.LoadingLevel)]
         [InlineData("Lev06", "32=0,8=0", CellScreens.LoadingLevel)]
-        [InlineData("Lev08", "32=0,8=0,1024=0", CellScreens.LoadingLevel)]
+        [InlineData("Lev08", "32=0,8=0,1024=0", CellScreens.LoadingLevel, "FinishSpawningAGerm:gameScriptSpawn")]
         [InlineData("Lev09", "1024=35000", CellScreens.Transitioning)]
-        [InlineData("Lev10", "32=0,8=0,1024=0", CellScreens.LoadingLevel)]
-        [InlineData("Lev11", "32=0,8=0", CellScreens.LoadingLevel)]
-        [InlineData("Lev12", "32=50000", CellScreens.GameOver)]
-        [InlineData("Lev13", "32=0,8=0,1024=0", CellScreens.LoadingLevel)]
-        [InlineData("Lev15", "32=0,8=0,1024=0", CellScreens.LoadingLevel)]
-        [InlineData("Lev18", "32=40000", CellScreens.GameOver)]
-        public void LevelEndsOnItsCellCounts(string name, string counts, CellScreens expected)
+        [InlineData("Lev10", "32=0,8=0,1024=0", CellScreens.LoadingLevel, "FinishGlitch:gameScriptGlitch,FinishSpawningAJig:gameScriptSpawn")]
+        [InlineData("Lev11", "32=0,8=0", CellScreens.LoadingLevel, "FinishGlitch:gameScriptGlitch")]
+        [InlineData("Lev12", "32=50000", CellScreens.GameOver, "FinishSpawningAGerm:gameScriptSpawn")]
+        [InlineData("Lev13", "32=0,8=0,1024=0", CellScreens.LoadingLevel, "FinishSpawningAJig:gameScriptSpawn")]
+        [InlineData("Lev15", "32=0,8=0,1024=0", CellScreens.LoadingLevel, "FinishRespawningJigs:respawnJigsScript,FinishRespawningWalls:respawnWallsScript,FinishSpawningGerm:spawnGermScript")]
+        [InlineData("Lev18", "32=40000", CellScreens.GameOver, "FinishRespawningWalls:respawnJigsScript,FinishEncouragement:encouragementClock")]
+        public void LevelEndsOnItsCellCounts(string name, string counts, CellScreens expected, string loops = "")
         {
             CellScreens screen = CellScreens.Playing, before = CellScreens.Playing;
             int frames = 0;
+            CellLevel level = null;
             Start(name)
                 .Do(() =>
                 {
@@ -89,9 +91,19 @@ namespace CellTests
                     ((CellLevel)game.Level).MessageReceived(stats);
                 })
                 .Then(() => (screen = game.screenCurrent) == expected || ++frames > 20)
+                .Do(() =>
+                {
+                    level = (CellLevel)game.Level;
+                    frames = 0;
+                    foreach (string loop in loops.Split(',', StringSplitOptions.RemoveEmptyEntries))
+                        SECore.SendMessageDelayed(loop.Split(':')[0], level);
+                })
+                .Then(() => ++frames > 5)
                 .Play();
             Assert.NotEqual(expected, before);
             Assert.Equal(expected, screen);
+            foreach (string loop in loops.Split(',', StringSplitOptions.RemoveEmptyEntries))
+                Assert.DoesNotContain(level.GetType().GetField(loop.Split(':')[1]).GetValue(level), game.processHost.Processables);
         }
 
         [Fact]
@@ -141,38 +153,6 @@ namespace CellTests
                 .Play();
             Assert.Contains(bullets, b => b.collider.Velocity != Vector3.Zero);
             Assert.True(acid > 0, "no cell turned to acid");
-        }
-
-        /// <summary>
-        /// Lev10 and Lev11 won while a glitch (and Lev10's jig spawn) is under way: their returns
-        /// queue neither loop again.
-        /// </summary>
-        [Theory]
-        [InlineData("Lev10", "32=0,8=0,1024=0")]
-        [InlineData("Lev11", "32=0,8=0")]
-        public void GlitchesAndJigsEndWithTheLevel(string name, string counts)
-        {
-            CellLevel level = null;
-            int frames = 0;
-            Start(name)
-                .Do(() =>
-                {
-                    level = (CellLevel)game.Level;
-                    Play();
-                    foreach (string count in counts.Split(','))
-                        game.Stats.TypeCounts[int.Parse(count.Split('=')[0])] = 0;
-                    SEMessage stats = default(SEMessage);
-                    stats.name = "NewStats";
-                    level.MessageReceived(stats);
-                    SECore.SendMessageDelayed("FinishGlitch", level);
-                    SECore.SendMessageDelayed("FinishSpawningAJig", level);
-                })
-                .Then(() => ++frames > 5)
-                .Play();
-            CellLevel10 lev10 = level as CellLevel10;
-            Assert.DoesNotContain(lev10 != null ? lev10.gameScriptGlitch : ((CellLevel11)level).gameScriptGlitch, game.processHost.Processables);
-            if (lev10 != null)
-                Assert.DoesNotContain(lev10.gameScriptSpawn, game.processHost.Processables);
         }
 
         /// <summary>A melting circuit's boom plays at the boom volume setting, whichever variant is drawn.</summary>

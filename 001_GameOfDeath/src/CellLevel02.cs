@@ -462,6 +462,8 @@ public class CellLevel02 : CellLevel
     	// after the level ends.
     	if (game.processHost.Processables.Contains(introScript))
     		game.processHost.Remove(introScript);
+    	if (game.processHost.Processables.Contains(gameScriptSpawn))
+    		game.processHost.Remove(gameScriptSpawn);
 
         // The guard keeps the sound unload and base.End from running twice when End is called
         // again after termination.
@@ -505,7 +507,8 @@ public class CellLevel02 : CellLevel
                 spawnPauser.duration = GDUtils.Random() * 15;
                 // Re-adding the same process keeps germs arriving until the level ends; each pass
                 // runs the pauser and then sends SpawnAGerm again.
-                game.processHost.Add(gameScriptSpawn);
+                if (!terminated)
+                    game.processHost.Add(gameScriptSpawn);
             break;
         }
     }

@@ -810,6 +810,10 @@ public class CellLevel08 : CellLevel
         {
             game.processHost.Remove(introScript);
         }
+        if (game.processHost.Processables.Contains(gameScriptSpawn))
+        {
+            game.processHost.Remove(gameScriptSpawn);
+        }
 
         game.audioManager.UnloadSound("Voice/Level08/08_intro");
 
@@ -848,7 +852,8 @@ public class CellLevel08 : CellLevel
                 }
                 // Re-adds the same spawn process, so the pauser duration set above only takes
                 // effect because it is changed before the process is queued again.
-                game.processHost.Add(gameScriptSpawn);
+                if (!terminated)
+                    game.processHost.Add(gameScriptSpawn);
                 break;
 
         }

@@ -23,7 +23,6 @@ public class CellLevel10 : CellLevel
     public SEProcess gameScriptGlitch;
     SEPauser glitchPauser;
     public int glitchSpawnDelay = 17500;
-    bool loopsEnded;
 
     public SEProcess CS08;
     public SEProcess delayedInfo;    
@@ -595,7 +594,6 @@ public class CellLevel10 : CellLevel
         gameScriptSpawn.Add(new SEMessageSender(this, "SpawnAJig"));
 
         numJigsDrawn = 0;
-        loopsEnded = false;
 
         glitchPauser = new SEPauser(1000);
         gameScriptGlitch = new SEProcess();
@@ -780,7 +778,6 @@ public class CellLevel10 : CellLevel
         {
             game.processHost.Remove(gameScriptRadiate);
         }
-        loopsEnded = true;
         if (game.processHost.Processables.Contains(gameScriptSpawn))
         {
             game.processHost.Remove(gameScriptSpawn);
@@ -845,7 +842,7 @@ public class CellLevel10 : CellLevel
                     // script is re-queued. When the count is reached it is not returned.
                     SECore.messagePool.Return((SEMessageSender)message.callData);
                     spawnPauser.duration = 2000 + GDUtils.Random(jigSpawnDelay);
-                    if (!loopsEnded)
+                    if (!terminated)
                         game.processHost.Add(gameScriptSpawn);
                 }
                 break;
@@ -860,7 +857,7 @@ public class CellLevel10 : CellLevel
                 // The glitch loop has no count limit; it stops with the level. Each cycle waits
                 // Random(glitchSpawnDelay) ms, so with the 17500 default a wait can be near zero.
                 glitchPauser.duration = GDUtils.Random(glitchSpawnDelay);
-                if (!loopsEnded)
+                if (!terminated)
                     game.processHost.Add(gameScriptGlitch);
                 break;
         }

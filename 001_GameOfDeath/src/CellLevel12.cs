@@ -444,6 +444,10 @@ public class CellLevel12 : CellLevel
         {
             game.processHost.Remove(delayedDialogue);
         }
+        if (game.processHost.Processables.Contains(gameScriptSpawn))
+        {
+            game.processHost.Remove(gameScriptSpawn);
+        }
         game.audioManager.UnloadSound("Voice/Level12/12_intro");
         game.audioManager.UnloadSound("Voice/Level12/12_info");
         game.audioManager.UnloadSound("Voice/Level17/17_intro");
@@ -473,7 +477,8 @@ public class CellLevel12 : CellLevel
                 SECore.messagePool.Return((SEMessageSender)message.callData);
 
                 spawnPauser.duration = GDUtils.Random() * 15;
-                game.processHost.Add(gameScriptSpawn);
+                if (!terminated)
+                    game.processHost.Add(gameScriptSpawn);
                 break;
         }
     }

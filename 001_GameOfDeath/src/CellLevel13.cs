@@ -788,7 +788,8 @@ if (Strings.Presents == "präsentiert")
                     spawnPauser.duration = 25000 + 2000 + GDUtils.Random(10000);
                     // The same process object is re-added each time, so only one pending spawn is
                     // queued at a time.
-                    game.processHost.Add(gameScriptSpawn);
+                    if (!terminated)
+                        game.processHost.Add(gameScriptSpawn);
                 }
                 else
                 {
@@ -797,7 +798,8 @@ if (Strings.Presents == "präsentiert")
                         spawnCount = 0;
                         circuitZ -= 0.08f;
                         spawnPauser.duration = 25000 + 2000 + GDUtils.Random(10000);
-                        game.processHost.Add(gameScriptSpawn);
+                        if (!terminated)
+                            game.processHost.Add(gameScriptSpawn);
                     }
                 }
                 break;

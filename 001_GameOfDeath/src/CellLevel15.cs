@@ -1069,6 +1069,12 @@ public class CellLevel15 : CellLevel
 
         if (game.processHost.Processables.Contains(delayedDialogue))
             game.processHost.Remove(delayedDialogue);
+        if (game.processHost.Processables.Contains(respawnJigsScript))
+            game.processHost.Remove(respawnJigsScript);
+        if (game.processHost.Processables.Contains(respawnWallsScript))
+            game.processHost.Remove(respawnWallsScript);
+        if (game.processHost.Processables.Contains(spawnGermScript))
+            game.processHost.Remove(spawnGermScript);
 
         game.audioManager.UnloadSound(@"Voice/Level15/15_intro");
         game.audioManager.UnloadSound(@"Voice/Level15/15_info1");
@@ -1118,7 +1124,8 @@ public class CellLevel15 : CellLevel
                 // The next jig round waits 8000 ms plus GDUtils.Random(6000), so the delay varies
                 // from round to round.
                 respawnPauser.duration = 8000 + GDUtils.Random(6000);
-                game.processHost.Add(respawnJigsScript);
+                if (!terminated)
+                    game.processHost.Add(respawnJigsScript);
                 break;
             }
 
@@ -1147,7 +1154,8 @@ public class CellLevel15 : CellLevel
             {
                 SECore.messagePool.Return((SEMessageSender)message.callData);
                 respawnWallsPauser.duration = 8000 + GDUtils.Random(6000);
-                game.processHost.Add(respawnWallsScript);
+                if (!terminated)
+                    game.processHost.Add(respawnWallsScript);
                 break;
             }
 
@@ -1214,7 +1222,8 @@ public class CellLevel15 : CellLevel
                 SECore.messagePool.Return((SEMessageSender)message.callData);
                 // The germ interval is 4000 ms plus 80 times GDUtils.Random().
                 spawnGermPauser.duration = 4000 + GDUtils.Random() * 80;
-                game.processHost.Add(spawnGermScript);
+                if (!terminated)
+                    game.processHost.Add(spawnGermScript);
                 break;
             }
         }

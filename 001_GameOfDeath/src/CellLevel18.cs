@@ -1512,7 +1512,8 @@ public class CellLevel18 : CellLevel
 			// ms to 2000 plus Random(2000), and the walls follow 2000 ms after the jigs. Re-adding
 			// respawnJigsScript restarts this loop.
 			respawnPauser.duration = 2000 + (int)GDUtils.Random(2000);
-            game.processHost.Add(respawnJigsScript);
+			if (!terminated)
+				game.processHost.Add(respawnJigsScript);
 			return;
 		case "Encouragement":
             SECore.SendMessageDelayed("FinishEncouragement", this);
@@ -1534,7 +1535,8 @@ public class CellLevel18 : CellLevel
 			// The next encouragement comes 45000 ms plus Random(30000) later. The first one comes
 			// after the 10000 ms set in BuildScripts.
 			encouragementPauser.duration = 45000 + (int)GDUtils.Random(30000);
-			game.processHost.Add(encouragementClock);
+			if (!terminated)
+				game.processHost.Add(encouragementClock);
 			return;
 		case "EnemyNaniteDone":
 			for (int i = 0;  i < 16;  ++i)

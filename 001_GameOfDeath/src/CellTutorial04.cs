@@ -545,6 +545,10 @@ public class CellTutorial04 : CellLevel
         {
             game.processHost.Remove(introScript);
         }
+        if (game.processHost.Processables.Contains(gameScriptSpawn))
+        {
+            game.processHost.Remove(gameScriptSpawn);
+        }
         game.audioManager.UnloadSound("Voice/Level01/01_intro");
         game.audioManager.UnloadSound("Voice/Level01/01_info1");
         base.End();
@@ -580,8 +584,9 @@ public class CellTutorial04 : CellLevel
                 // The next spawn delay is a roll times 30, assumed here to be ms under the same
                 // scale as Random elsewhere.
                 spawnPauser.duration = (GDUtils.Random() * 30);
-                // Re-adding the same process repeats the pause-then-send cycle indefinitely.
-                game.processHost.Add(gameScriptSpawn);
+                // Re-adding the same process repeats the pause-then-send cycle until the level ends.
+                if (!terminated)
+                    game.processHost.Add(gameScriptSpawn);
                 break;
         }
     }
