@@ -27,7 +27,6 @@ public class CellLevel11 : CellLevel {
     // script stuff
     public SEProcess gameScriptGlitch;
     private SEPauser glitchPauser;
-    private bool glitchEnded;
     // lev11 specific
     private Color[] membranePixels;
     private Texture2D membraneTexture;
@@ -497,7 +496,6 @@ public class CellLevel11 : CellLevel {
     }
     public void BuildScripts() {
         glitchPauser = new SEPauser(1000);
-        glitchEnded = false;
 
         gameScriptGlitch = new SEProcess();
         gameScriptGlitch.Add(glitchPauser);
@@ -627,7 +625,6 @@ public class CellLevel11 : CellLevel {
         if (game.processHost.Processables.Contains(delayedDialogue)) {
             game.processHost.Remove(delayedDialogue);
         }
-        glitchEnded = true;
         if (game.processHost.Processables.Contains(gameScriptGlitch)) {
             game.processHost.Remove(gameScriptGlitch);
         }
@@ -657,7 +654,7 @@ public class CellLevel11 : CellLevel {
                 // The first wait is the 1000 ms set in BuildScripts. After that, each wait is
                 // random and limited by glitchSpawnDelay, which defaults to 20000 ms.
                 glitchPauser.duration = GDUtils.Random(glitchSpawnDelay);
-                if (!glitchEnded)
+                if (!terminated)
                     game.processHost.Add(gameScriptGlitch);
                 break;
         }
