@@ -1471,8 +1471,8 @@ public class CellLevel18 : CellLevel
         if (this.game.processHost.Processables.Contains(this.wallDialogue2))
             this.game.processHost.Remove(this.wallDialogue2);
 
-        // Both clocks re-add themselves through messages, so they are ended explicitly to break
-        // the loop.
+        // Both clocks re-add themselves through messages. They are ended here, and their returns
+        // re-add them only while the level runs.
         respawnJigsScript.End();
         encouragementClock.End();
 
