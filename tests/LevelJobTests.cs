@@ -75,6 +75,7 @@ namespace CellTests
             CellScreens screen = CellScreens.Playing, before = CellScreens.Playing;
             int frames = 0;
             CellLevel level = null;
+            string[] returns = loops.Split(',', StringSplitOptions.RemoveEmptyEntries);
             Start(name)
                 .Do(() =>
                 {
@@ -95,14 +96,14 @@ namespace CellTests
                 {
                     level = (CellLevel)game.Level;
                     frames = 0;
-                    foreach (string loop in loops.Split(',', StringSplitOptions.RemoveEmptyEntries))
+                    foreach (string loop in returns)
                         SECore.SendMessageDelayed(loop.Split(':')[0], level);
                 })
                 .Then(() => ++frames > 5)
                 .Play();
             Assert.NotEqual(expected, before);
             Assert.Equal(expected, screen);
-            foreach (string loop in loops.Split(',', StringSplitOptions.RemoveEmptyEntries))
+            foreach (string loop in returns)
                 Assert.DoesNotContain(level.GetType().GetField(loop.Split(':')[1]).GetValue(level), game.processHost.Processables);
         }
 
